@@ -1,0 +1,245 @@
+using System;
+using System.Windows.Media;
+using System.IO;
+using System.Windows.Controls;
+using System.Windows.Shapes;
+using System.Windows;
+using SolvoRia.IPC;
+
+#region ImageLoader
+/// <summary>
+/// Two lazy disk caches: one keyed by file path for thumbnails, one keyed by extension for type
+/// icons. Either is null when the local app data folder could not be obtained.
+/// </summary>
+static class ImageLoader
+{
+	static readonly Lazy<string> CheminDossier;
+	static readonly Lazy<DiskCache> _BdCache;
+	static readonly Lazy<string> CheminDossierPourAvecProgCreation;
+	static readonly Lazy<DiskCache> _BdCache2;
+
+	static ImageLoader()
+	{
+		CheminDossier = new Lazy<string>(() => FileSystemHelper.localAppDataFolder == null || FileSystemHelper.localAppDataFolder.Value == null ? null : System.IO.Path.Combine(FileSystemHelper.localAppDataFolder.Value, "Cache"));
+		_BdCache = new Lazy<DiskCache>(() => CheminDossier.Value == null ? null : new DiskCache(CheminDossier.Value, false));
+		CheminDossierPourAvecProgCreation = new Lazy<string>(() => FileSystemHelper.localAppDataFolder == null || FileSystemHelper.localAppDataFolder.Value == null ? null : System.IO.Path.Combine(FileSystemHelper.localAppDataFolder.Value, "Aspect Miniature de Fichiers\\Cache"));
+		_BdCache2 = new Lazy<DiskCache>(() => CheminDossierPourAvecProgCreation.Value == null ? null : new DiskCache(CheminDossierPourAvecProgCreation.Value, false));
+	}
+
+	#region Charger vignette en ImageSource
+	/// <summary>
+	/// Cache hits are returned as is; a freshly decoded image is stored only when it was flagged
+	/// good quality, so fallback icons are retried next time.
+	/// </summary>
+	internal static CachedImage LoadImage(ImageRequest item, int largeur, int hauteur)
+	{
+		if (string.IsNullOrEmpty(item.ShortcutFilePath()))
+			return null;
+		CachedImage ret = null;
+		DiskCache BdCache = _BdCache.Value;
+		if (BdCache != null)
+		{
+			byte[] MonTab;
+			bool trouvé = BdCache.Obtention1(item.ShortcutFilePath(), out MonTab);
+			if (trouvé)
+				return new CachedImage(MonTab);
+		}
+
+		bool bonneQualité = false;
+		// Decoding runs only after a cache miss or when no cache exists.
+		ret = LoadImageFromSource(item, largeur, hauteur, out bonneQualité);
+		if (ret == null)
+			return null;
+
+		//Début Ajout du fichier dans le cache
+		if (bonneQualité && BdCache != null)
+			BdCache.Ajouter(item.ShortcutFilePath(), ret.GetBytes());
+		//Fin Ajout
+		return ret;
+	}
+
+	/// <summary>
+	/// Tries sources in a fixed order: icon location first for file requests, then alternate path
+	/// for URL and template items, then the target path, then icon location for other items, then
+	/// the alternate path. The first non-null result wins.
+	/// </summary>
+	internal static CachedImage LoadImageFromSource(ImageRequest item, int largeur, int hauteur, out bool bonneQualité)
+	{
+		CachedImage ret;
+		bool mauvaiseQualité;
+		if (item is FileImageRequest)
+		{
+			string nomPourMiniature0 = item.IconLocation();
+			if (nomPourMiniature0 != null)
+			{
+				ret = DecodeFile(nomPourMiniature0, largeur, hauteur, out mauvaiseQualité, item.IconIndex(), true, true);
+				if (ret != null) { bonneQualité = !mauvaiseQualité; return ret; }
+			}
+		}
+		if (item is UrlImageRequest || item is TemplateCommand)
+		{
+			string nomPourMiniature1 = item.AlternatePath();
+			ret = DecodeFile(nomPourMiniature1, largeur, hauteur, out mauvaiseQualité, 0, true, false);
+			if (ret != null) { bonneQualité = !mauvaiseQualité; return ret; }
+		}
+		ret = DecodeFile(item.ShortcutFilePath(), largeur, hauteur, out mauvaiseQualité, 0, true, false);
+		if (ret != null) { bonneQualité = !mauvaiseQualité; return ret; }
+		if (!(item is FileImageRequest))
+		{
+			string nomPourMiniature2 = item.IconLocation();
+			if (nomPourMiniature2 != null)
+			{
+				ret = DecodeFile(nomPourMiniature2, largeur, hauteur, out mauvaiseQualité, item.IconIndex(), true, true);
+				if (ret != null) { bonneQualité = !mauvaiseQualité; return ret; }
+			}
+		}
+		string nomPourMiniature = item.AlternatePath();
+		ret = DecodeFile(nomPourMiniature, largeur, hauteur, out mauvaiseQualité, item.IconIndex(), true, true);
+		if (ret != null) { bonneQualité = !mauvaiseQualité; return ret; }
+		// The last resort is never marked good quality, so it is never cached.
+		bonneQualité = false;
+		return ImageDecoder.FromPath(item.ShortcutFilePath());
+	}
+	/// <summary>
+	/// Tries the shell thumbnail, then, if essayerFakeFileXX, a basic icon, then, if reqSolvoRia,
+	/// the helper process. mauvaiseQualité starts true and is cleared only by a shell thumbnail or
+	/// a good helper result.
+	/// </summary>
+	internal static CachedImage DecodeFile(string nomFichierPourExtensions, int largeur, int hauteur, out bool mauvaiseQualité, int aeréMotClé, bool reqSolvoRia, bool essayerFakeFileXX)
+	{
+		mauvaiseQualité = true;
+		// CheckExists returns null for excluded paths; only an explicit false stops here, so null
+		// still lets decoding proceed.
+		if (string.IsNullOrEmpty(nomFichierPourExtensions) || FileSystemHelper.CheckExists(nomFichierPourExtensions, true, true) == false)
+			return null;
+
+		//Lecture miniature normal
+		CachedImage ret = null;
+		try
+		{
+			using (ShellIconLoader IR = new ShellIconLoader(nomFichierPourExtensions, largeur, hauteur, out mauvaiseQualité, aeréMotClé))
+			{
+				if (IR.GetThumbnail() != null)
+				{
+					ret = new CachedImage(IR.GetThumbnail());
+					mauvaiseQualité = false;
+				}
+			}
+		}
+		catch { }
+
+		//Lecture miniature basique
+		if (ret == null)
+		{
+			if (essayerFakeFileXX)
+			{
+				try
+				{
+					// A basic icon always counts as poor quality.
+					ret = CachedImage.FromCbUnitFileOrKnowledge(nomFichierPourExtensions); mauvaiseQualité = true;
+				}
+				catch { }
+			}
+		}
+
+		//Alp
+		if (ret == null)
+		{
+			if (reqSolvoRia)
+			{
+				ThumbnailIpcClient AP = ThumbnailIpcClient.Instance.Value;
+				if (AP != null)
+				{
+					RetourFonction1 RF1 = AP.GetThumbnail(nomFichierPourExtensions, largeur, hauteur);
+						if (RF1.OctetsImage != null)
+						{
+							ret = new CachedImage(RF1.OctetsImage);
+							// The helper reports its own quality; its result is kept even when
+							// flagged poor.
+							mauvaiseQualité = !RF1.BonneQualitéParMiniature;
+						}
+				}
+			}
+		}
+		return ret;
+	}
+
+	/// <summary>
+	/// Caches by extension, not by path, so all files sharing an extension share one icon. Folders
+	/// use the key "&lt;DOSSIER&gt;".
+	/// </summary>
+	internal static CachedImage LoadFromPath(string nomPourExtensions, int largeur, int hauteur, string nomPourExtensions2)
+	{
+		if (string.IsNullOrEmpty(nomPourExtensions))
+			return null;
+		string ext = System.IO.Path.GetExtension(nomPourExtensions);
+		bool dossier = false;
+
+		// A name without an extension is accepted only when it is an existing directory; anything
+		// else returns null.
+		if (string.IsNullOrEmpty(ext))
+		{
+			if (Directory.Exists(nomPourExtensions))
+			{
+				dossier = true;
+				ext = "<DOSSIER>";
+			}
+			else
+				return null;
+		}
+
+		CachedImage ret = null;
+		bool trouvé = false;
+		DiskCache BdCache2 = _BdCache2.Value;
+		if (BdCache2 != null)
+		{
+			byte[] MonTab;
+			trouvé = BdCache2.Obtention1(ext, out MonTab);
+			if (trouvé)
+				return new CachedImage(MonTab);
+		}
+
+		// Folders skip the type and path lookups and can only be resolved through
+		// nomPourExtensions2.
+		if (ret == null && !dossier)
+		{
+			ret = ImageDecoder.FromUnknownTypeFile(ext);
+		}
+		if (ret == null && !dossier)
+		{
+			ret = ImageDecoder.FromPath(nomPourExtensions);
+		}
+		if (ret == null && nomPourExtensions2 != null)
+		{
+			ret = ImageDecoder.FromPath(nomPourExtensions2);
+		}
+
+		if (ret == null)
+			return null;
+
+		//Début Ajout du fichier dans le cache
+		if (!trouvé && BdCache2 != null)
+			BdCache2.Ajouter(ext, ret.GetBytes());
+		//Fin Ajout
+		return ret;
+	}
+	#endregion
+}
+#endregion ImageLoader
+
+#region ClassesDivers
+/// <summary>
+/// Count, Minimum and Maximum of a value series; ToString shows only Count and Minimum.
+/// </summary>
+sealed class ValueRange
+{
+	public int Count;
+	public double Minimum;
+	public double Maximum;
+
+	public override string ToString()
+	{
+		return StringResources.ResolveString(916784077) + this.Count + StringResources.ResolveString(916783137) + Minimum;
+	}
+}
+#endregion

@@ -1,0 +1,11 @@
+internal interface ITreeContainer
+{
+	/// <summary>
+	/// Attaching and Detaching should be paired so links stay consistent.
+	/// </summary>
+	void Attach2(ITreeContainer item);
+
+	void Insert(ITreeContainer item, bool value);
+
+	void Detach(ITreeContainer item);
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Linq;
+
+/// <summary>
+/// HasWildcards is true when the pattern contains '?' or '*'; a null pattern throws.
+/// </summary>
+sealed class WildcardPattern
+{
+	internal readonly string Pattern;
+	internal readonly bool HasWildcards;
+
+	internal WildcardPattern(string nf)
+	{
+		Pattern = nf;
+		HasWildcards = nf.Contains('?') || nf.Contains('*');
+	}
+}

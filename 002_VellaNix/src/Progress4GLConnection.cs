@@ -1,0 +1,426 @@
+using System;
+using System.IO;
+using System.IO.Pipes;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Runtime.Serialization;
+using System.Threading;
+
+internal abstract class PipeServer : IDisposable
+{
+    internal readonly int Timeout;
+    bool isDisposed = false;
+    Thread threadConnecting;
+    EventWaitHandle connectionTimeoutHandle = null;
+    private readonly System.Collections.Generic.List<AutoResetEvent> workerHandles = new System.Collections.Generic.List<AutoResetEvent>();
+    internal readonly string PipeName;
+    readonly System.Collections.Generic.List<Thread> workerThreads;
+    private readonly bool s_bClosePageAndWaitForDisconnectFromClient;
+    private int iConnectionThreadsCount;
+    bool running;
+    object lockThis = new object();
+
+    internal abstract void DoProcess(NamedPipeServerStream pipeStream);
+
+    internal PipeServer(string pipeName_, bool startConnectFirstly_ = true, bool s_bClosePageAndWaitForDisconnectFromClient_ = false, int iTimeout_ = 500)
+    {
+        s_bClosePageAndWaitForDisconnectFromClient = s_bClosePageAndWaitForDisconnectFromClient_;
+        PipeName = pipeName_;
+        Timeout = iTimeout_;
+        workerThreads = new System.Collections.Generic.List<Thread>();
+        if (startConnectFirstly_)
+            Start();
+    }
+
+    protected internal bool IsRunning()
+    {
+        return running;
+    }
+
+    void SetIsRunning(bool isRunning)
+    {
+        running = isRunning;
+    }
+
+    internal void Start()
+    {
+        bool lockWasTaken = false;
+        try
+        {
+            System.Threading.Monitor.Enter(lockThis, ref lockWasTaken);
+            if (IsRunning() || isDisposed)
+                return;
+
+            iConnectionThreadsCount = 0;
+            connectionTimeoutHandle = new EventWaitHandle(false, EventResetMode.AutoReset);
+
+            SetIsRunning(true);
+
+            threadConnecting = new Thread(delegate ()
+            {
+                while (IsRunning())
+                {
+                    Connect();
+                }
+                connectionTimeoutHandle.Set();
+            })
+            {
+                IsBackground = true,
+                Name = "NamedPipeServerStream " + "pipeName"
+            };
+            threadConnecting.Start();
+        }
+        finally
+        {
+            if (lockWasTaken)
+                System.Threading.Monitor.Exit(lockThis);
+        }
+    }
+    internal void Stop()
+    {
+        StopWithTimeout(Timeout + 500);
+    }
+    internal void StopWithTimeout(int connectionTimeout)
+    {
+        bool lockWasTaken = false;
+        try
+        {
+            System.Threading.Monitor.Enter(lockThis, ref lockWasTaken);
+            SetIsRunning(false);
+
+            int minimumTick = Math.Min(100, connectionTimeout);
+
+            if (threadConnecting != null)
+            {
+                threadConnecting.Interrupt();
+                if (threadConnecting.IsAlive)
+                {
+                    int tickTimeout = 0;
+                    do
+                    {
+                        connectionTimeoutHandle.WaitOne(minimumTick);
+                        tickTimeout += minimumTick;
+                    }
+                    while ((tickTimeout < connectionTimeout) && threadConnecting.IsAlive);
+
+                    if (threadConnecting.IsAlive)
+                    {
+                        threadConnecting.Abort();
+                    }
+                }
+                threadConnecting = null;
+                try
+                {
+                    if (connectionTimeoutHandle != null)
+                    {
+                        connectionTimeoutHandle.Dispose();
+                        connectionTimeoutHandle = null;
+                    }
+                }
+                catch
+                {
+                }
+            }
+
+            if (workerThreads.Any(o => o.IsAlive))
+            {
+                WaitHandle.WaitAll(workerHandles.ToArray(), connectionTimeout);
+                for (int i_ = 0; i_ < workerThreads.Count; i_++)
+                {
+                    workerHandles[i_].Close();
+                    workerHandles[i_] = null;
+
+                    Thread thread2Close = workerThreads[i_];
+                    if ((thread2Close != Thread.CurrentThread) && (thread2Close.IsAlive))
+                    {
+                        thread2Close.Abort();
+                    }
+                    workerThreads[i_] = null;
+                }
+            }
+
+            workerThreads.Clear();
+            workerHandles.Clear();
+        }
+        finally
+        {
+            if (lockWasTaken)
+                System.Threading.Monitor.Exit(lockThis);
+
+        }
+    }
+
+    private void Process(AutoResetEvent handle, NamedPipeServerStream pipeStream)
+    {
+        Interlocked.Increment(ref iConnectionThreadsCount);
+        DoProcess(pipeStream);
+
+        pipeStream.Close();
+        pipeStream.Dispose();
+        handle.Set();
+
+        Interlocked.Increment(ref iConnectionThreadsCount);
+        if (s_bClosePageAndWaitForDisconnectFromClient && (iConnectionThreadsCount == 2))
+        {
+            CheckKillCurrentProces();
+        }
+    }
+
+    private bool WaitForConnection(NamedPipeServerStream pipeStream)
+    {
+        Action aWaitConnection = pipeStream.WaitForConnection;
+        IAsyncResult aResult = aWaitConnection.BeginInvoke(null, null);
+        do
+        { // loop instead if complex condition for clarity
+            if (!IsRunning())
+            {
+                aResult.AsyncWaitHandle.Dispose();
+                return false;
+            }
+        }
+        while (!aResult.AsyncWaitHandle.WaitOne(100));
+        aResult.AsyncWaitHandle.Dispose();
+
+        return true;
+    }
+
+    private void Connect()
+    {
+        try
+        {
+            NamedPipeServerStream pipeStream = new NamedPipeServerStream(PipeName, PipeDirection.InOut, 254);
+            try
+            {
+                if (WaitForConnection(pipeStream) == false)
+                    return;
+            }
+            catch (System.Threading.ThreadInterruptedException)
+            {
+                if (System.Diagnostics.Debugger.IsAttached)
+                    System.Diagnostics.Trace.WriteLine("***INTERRUPT*** " + PipeName + " (ConnectionsList.Connect)"); 
+                return;
+            }
+            AutoResetEvent are = new AutoResetEvent(false);
+
+            Thread thread = new Thread(delegate ()
+            {
+                Process(are, pipeStream);
+            });
+            workerThreads.Add(thread);
+            workerHandles.Add(are);
+
+            thread.IsBackground = true;
+            thread.Name = string.Format("AbstractBaseConnection.Connect-{0}", workerThreads.Count - 1);
+            thread.Start();
+        }
+        catch
+        {
+        }
+    }
+
+    internal int ReadChunk(Stream stream_, byte[] buffer_, int offset_, int count_)
+    {
+        int localTimeout = Math.Min(100, Timeout);
+        try
+        {
+            int read = 0;
+            IAsyncResult aResult = stream_.BeginRead(buffer_, offset_, count_, null, null);
+            while (!aResult.AsyncWaitHandle.WaitOne(localTimeout))
+            {
+                if (IsRunning() == false)
+                {
+                    aResult.AsyncWaitHandle.Dispose();
+                    return 0;
+                }
+            }
+            read = stream_.EndRead(aResult);
+            aResult.AsyncWaitHandle.Dispose();
+            return read;
+        }
+        catch
+        {
+            return 0;
+        }
+    }
+
+    internal int ReadExactly(Stream stream_, byte[] buffer_, int offset_, int count_)
+    {
+        int read = 0;
+        while (read < count_)
+        {
+            int readPartial = ReadChunk(stream_, buffer_, read, count_ - read);
+            if (readPartial == 0)
+                return read;
+            read += readPartial;
+        }
+        return read;
+    }
+
+    public void Dispose()
+    {
+        bool lockWasTaken = false;
+        try
+        {
+            System.Threading.Monitor.Enter(lockThis, ref lockWasTaken);
+            if (isDisposed)
+                return;
+
+            isDisposed = true;
+
+            this.Stop();
+        }
+        finally
+        {
+            if (lockWasTaken)
+                System.Threading.Monitor.Exit(lockThis);
+        }
+    }
+
+    private void CheckKillCurrentProces()
+    {            
+        bool lockWasTaken = false;
+        try
+        {
+            System.Threading.Monitor.Enter(lockThis, ref lockWasTaken);
+
+            Dispose();
+
+            System.Diagnostics.Process theProcess = System.Diagnostics.Process.GetCurrentProcess();
+            bool attemptLeave = false;
+
+            // polite try
+            try
+            {
+                System.Threading.Thread.CurrentThread.IsBackground = true;
+                attemptLeave = theProcess.CloseMainWindow();
+            }
+            catch
+            {
+                // nothing to do, will kill
+            }
+            try
+            {
+                if (attemptLeave)
+                {
+                    System.Threading.Thread.Sleep(500);
+                }
+                theProcess.Close();
+                theProcess.Kill();
+            }
+            catch
+            {
+            }
+        }
+        finally
+        {
+            if (lockWasTaken)
+                System.Threading.Monitor.Exit(lockThis);
+        }
+    }
+}
+
+internal abstract class BinaryPipeServer : PipeServer
+{
+    internal abstract object HandleCommand(short packetType_, object bundleIn_);
+    internal abstract void OnShutdownRequested();
+
+    internal BinaryPipeServer(string pipeName_, bool startConnectFirstly_ = true, bool s_bClosePageAndWaitForDisconnectFromClient_ = false, int iTimeout_ = 500)
+        : base(pipeName_, startConnectFirstly_, s_bClosePageAndWaitForDisconnectFromClient_, iTimeout_)
+    {
+    }
+
+    internal override void DoProcess(NamedPipeServerStream pipeStream)
+    {
+        PipeSession pipeSession = new PipeSession(this, pipeStream);
+        pipeSession.ServeRequests();
+    }
+
+    internal sealed class PipeSession : IDisposable
+    {
+        private readonly BinaryPipeServer f_oServerStream;
+        readonly NamedPipeServerStream pipeStream;
+        BinaryWriter bw;
+        private readonly System.Lazy<IFormatter> formatter;
+        internal PipeSession(BinaryPipeServer oMyConnection_, NamedPipeServerStream pipeStream_)
+        {
+            f_oServerStream = oMyConnection_;
+            pipeStream = pipeStream_;
+            bw = new BinaryWriter(pipeStream_);
+            formatter = new System.Lazy<IFormatter>(() => new BinaryFormatter());
+        }
+
+        internal void ServeRequests()
+        {
+            while (pipeStream.IsConnected)
+            {
+                MessageHeader oUnionHeader = new MessageHeader();
+                byte[] headerData = new byte[16];
+                int read_ = f_oServerStream.ReadExactly(pipeStream, headerData, 0, 16);
+                if (read_ == 0)
+                    return;
+                if (read_ != 16)
+                    throw new System.IO.InvalidDataException();
+
+                oUnionHeader.ParseHeader(headerData);
+
+                if (oUnionHeader.Command == -1)
+                    f_oServerStream.OnShutdownRequested();
+
+                oUnionHeader.Payload = new byte[oUnionHeader.PayloadLength];
+                read_ = f_oServerStream.ReadExactly(pipeStream, oUnionHeader.Payload, 0, oUnionHeader.PayloadLength);
+                if (read_ != oUnionHeader.PayloadLength)
+                    throw new System.IO.InvalidDataException();
+                if (oUnionHeader.Flags != 0)
+                    throw new System.IO.InvalidDataException();
+
+                object rawBundleIn_;
+                using (MemoryStream mStrRead = new MemoryStream(oUnionHeader.Payload))
+                {
+                    rawBundleIn_ = formatter.Value.Deserialize(mStrRead);
+                }
+
+                var oBundleOut = f_oServerStream.HandleCommand(oUnionHeader.Command, rawBundleIn_);
+                if (oBundleOut == null) { oBundleOut = SerializedReturnState.Null; }
+
+                byte[] responseData;
+                using (MemoryStream mStrWrite = new MemoryStream())
+                {
+                    try
+                    {
+                        formatter.Value.Serialize(mStrWrite, oBundleOut);
+                    }
+                    catch
+                    {
+                        mStrWrite.SetLength(0);
+                        formatter.Value.Serialize(mStrWrite, SerializedReturnState.ErrorWhileSerializingReturnValue);
+                    }
+                    responseData = mStrWrite.ToArray();
+                }
+                if (responseData.LongLength > int.MaxValue)
+                    throw new System.NotSupportedException("PRGDT_UNION return data too big. Chunking to be supported.");
+
+                MessageHeader outObject = new MessageHeader()
+                {
+                    Sequence = oUnionHeader.Sequence,
+                    PayloadLength = responseData.Length,
+                    Flags = 0,
+                    Command = oUnionHeader.Command,
+                    Payload = responseData,
+                };
+                outObject.Id = 1;
+                outObject.Write(bw);
+                bw.Flush();
+                pipeStream.Flush();
+            }
+        }
+
+        public void Dispose()
+        {
+            if (bw != null)
+            {
+                bw.Dispose();
+                bw = null;
+            }
+        }
+    }
+}
