@@ -273,7 +273,7 @@ internal abstract class ServiceClient : PipeClientBase, IDisposable
             {
                 return (TResult)loc6;
             }
-            else if (loc6 is StatusCode && (StatusCode)loc6 == 0 && typeof(TResult).IsClass)
+            else if (loc6 is SerializedReturnState && (SerializedReturnState)loc6 == 0 && typeof(TResult).IsClass)
             {
                 return default(TResult);
             }
@@ -315,7 +315,7 @@ internal abstract class ServiceClient : PipeClientBase, IDisposable
 
             int loc4 = nextMessageId++;
 
-            var loc5 = new PipeMessage { Type = 0, Id = loc4, Length = x.Length, Status = 0, Command = e, Data = x };
+            var loc5 = new MessageHeader { Id = 0, Sequence = loc4, PayloadLength = x.Length, Flags = 0, Command = e, Payload = x };
             loc5.Write(writer);
             writer.Flush();
             loc3.Flush();
@@ -325,8 +325,8 @@ internal abstract class ServiceClient : PipeClientBase, IDisposable
             // ********************************************************************
             if (e != -1)
             {
-                var loc6 = new PipeMessage();
-                bool loc7 = loc6.Read(reader);
+                var loc6 = new MessageHeader();
+                bool loc7 = loc6.TryRead(reader);
 
                 // ********************************************************************
                 if (!loc7)
@@ -336,13 +336,13 @@ internal abstract class ServiceClient : PipeClientBase, IDisposable
                 }
 
 
-                if (loc6.Type != 1 || loc6.Id != loc4 || loc6.Status != 0)
+                if (loc6.Id != 1 || loc6.Sequence != loc4 || loc6.Flags != 0)
                 {
                     throw new InvalidDataException();
                 }
 
 
-                return loc6.Data;
+                return loc6.Payload;
                 // ********************************************************************
             }
             // ********************************************************************

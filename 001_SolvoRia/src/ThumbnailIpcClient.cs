@@ -10,7 +10,7 @@ sealed class ThumbnailIpcClient : ServiceClient
 	/// </summary>
 	static readonly bool Supported = Environment.Is64BitOperatingSystem;
 	internal static readonly Lazy<ThumbnailIpcClient> Instance = new Lazy<ThumbnailIpcClient>(() => Supported ? new ThumbnailIpcClient() : null);
-	internal ThumbnailIpcClient() : base(StringResources.ResolveString(916790263), true, "dsfsds") { }
+	internal ThumbnailIpcClient() : base(StringResources.ResolveString(916790263), true, "VellaNix.exe") { }
 
 	/// <summary>
 	/// Returns null when unsupported or when the remote call throws, so callers must handle null.

@@ -47,13 +47,13 @@ internal static class ErrorLog
 		// The first row is the header; each column follows the order CreateRow writes its fields.
 		var rows = new List<List<string>>();
 		var header = new List<string>();
-		header.Add(StringDecoder.DecodeString(-2069680669));
-		header.Add(StringDecoder.DecodeString(-2069680651));
-		header.Add(StringDecoder.DecodeString(-2069680702));
-		header.Add(StringDecoder.DecodeString(-2069680680));
-		header.Add(StringDecoder.DecodeString(-2069681104));
-		header.Add(StringDecoder.DecodeString(-2069681145));
-		header.Add(StringDecoder.DecodeString(-2069681121));
+		header.Add(StringResources.ResolveString(-2069680669));
+		header.Add(StringResources.ResolveString(-2069680651));
+		header.Add(StringResources.ResolveString(-2069680702));
+		header.Add(StringResources.ResolveString(-2069680680));
+		header.Add(StringResources.ResolveString(-2069681104));
+		header.Add(StringResources.ResolveString(-2069681145));
+		header.Add(StringResources.ResolveString(-2069681121));
 		rows.Add(header);
 		var number = 0;
 		foreach (var entry in Entries) {
@@ -69,7 +69,7 @@ internal static class ErrorLog
 				// Caps the report at 1000 entries and adds one marker row with an
 				// OverflowException so the cut is visible.
 				if (number >= 1000) {
-					rows.Add(CreateRow(StringDecoder.DecodeString(-2069681045),new OverflowException(), number, null));
+					rows.Add(CreateRow(StringResources.ResolveString(-2069681045),new OverflowException(), number, null));
 					break;
 				}
 			}

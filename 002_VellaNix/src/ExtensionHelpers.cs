@@ -103,11 +103,11 @@ public static class ExtensionHelpers
     /// </summary>
     public static string ToDateTimeText(this DateTime date)
     {
-        return string.Format(StringDecoder.DecodeString(-2069681754), date.Year, date.Month, date.Day, date.Hour, date.Minute, date.Second);
+        return string.Format(StringResources.ResolveString(-2069681754), date.Year, date.Month, date.Day, date.Hour, date.Minute, date.Second);
     }
 
     public static string ToDateTimeAltText(this DateTime date)
     {
-        return string.Format(StringDecoder.DecodeString(-2069681768), date.Year, date.Month, date.Day, date.Hour, date.Minute, date.Second);
+        return string.Format(StringResources.ResolveString(-2069681768), date.Year, date.Month, date.Day, date.Hour, date.Minute, date.Second);
     }
 }

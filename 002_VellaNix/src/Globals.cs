@@ -164,7 +164,7 @@ internal static class AppEnvironment
 
     static internal bool? IsSupportedFileItem(DocumentReader item_)
     {
-        string str = item_.GetAuthor() != null ? item_.GetAuthor() : item_.__naa32d5c8dec0904b0bcd9264();
+        string str = item_.GetAuthor() != null ? item_.GetAuthor() : item_.GetFilePath();
         string extension = Path.GetExtension(str);
 
         return IsKnownExtension(extension);
@@ -177,9 +177,9 @@ internal static class AppEnvironment
         if (matchesProgressFile)
         {
             DocumentReader item = DocumentReader.Create(filepath_, lookupItemGUID_);
-            if ((item != null) && (item.__n21406ae5a680f4ab4057debb() == true))
+            if ((item != null) && (item.GetTargetExists() == true))
             {
-                extension = Path.GetExtension(item.__naa32d5c8dec0904b0bcd9264()).ToLower();
+                extension = Path.GetExtension(item.GetFilePath()).ToLower();
             }
             else
             {

@@ -180,7 +180,7 @@ internal sealed class IniFile
 
         foreach (string section in sections)
         {
-            content = content + "[" + section + StringDecoder.DecodeString(-2069680762);
+            content = content + "[" + section + StringResources.ResolveString(-2069680762);
             foreach (IniKey iniKey in entries.Keys)
             {
                 if (iniKey.Section == section)
@@ -188,14 +188,14 @@ internal sealed class IniFile
                     value = entries[iniKey];
                     if (value != null)
                     {
-                        value = StringDecoder.DecodeString(-2069680752) + value;
+                        value = StringResources.ResolveString(-2069680752) + value;
                     }
 
-                    content = content + iniKey.Key + value + StringDecoder.DecodeString(-2069680744);
+                    content = content + iniKey.Key + value + StringResources.ResolveString(-2069680744);
                 }
             }
 
-            content += StringDecoder.DecodeString(-2069680744);
+            content += StringResources.ResolveString(-2069680744);
         }
 
         TextWriter writer;

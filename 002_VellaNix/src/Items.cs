@@ -32,7 +32,7 @@ internal sealed class ConfigEntry : DocumentReader
         itemCanUseUnicode = false;
     }
 
-    internal override string __naa32d5c8dec0904b0bcd9264()
+    internal override string GetFilePath()
     {
         return filepath;
     }
@@ -62,7 +62,7 @@ internal sealed class ConfigEntry : DocumentReader
         return summary;
     }
 
-    internal override System.Nullable<bool> __n21406ae5a680f4ab4057debb()
+    internal override System.Nullable<bool> GetTargetExists()
     {
         return itemCanUseUnicode;
     }
@@ -137,7 +137,7 @@ internal sealed class PathItem : DocumentReader
         itemLinenumber = 0;
     }
 
-    internal override string __naa32d5c8dec0904b0bcd9264()
+    internal override string GetFilePath()
     {
         return filepath;
     }
@@ -167,7 +167,7 @@ internal sealed class PathItem : DocumentReader
         return summary;
     }
 
-    internal override System.Nullable<bool> __n21406ae5a680f4ab4057debb()
+    internal override System.Nullable<bool> GetTargetExists()
     {
         return itemCanUseUnicode;
     }

@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 
 internal struct ShellItemName
 {
-	public x Format;
+	public StrRetKind Format;
 	/// <summary>
 	/// Fixed 260-character inline buffer, matching the native MAX_PATH layout.
 	/// </summary>

@@ -82,7 +82,7 @@ public sealed class ShellThumbnail : IDisposable
         string parentPath = null;
         int eaten = 0;
         IntPtr fullPidl;
-        Guid folderId = new Guid(StringDecoder.DecodeString(-2069681236));
+        Guid folderId = new Guid(StringResources.ResolveString(-2069681236));
 
         // A three-character path such as "C:\" is treated as a drive root and parsed against the
         // desktop with an empty parent.
@@ -182,7 +182,7 @@ public sealed class ShellThumbnail : IDisposable
             ShellFileInfo systemInfo;
             IntPtr imageList;
             IntPtr iconHandle;
-            ExtractFlags extractFlags;
+            ExtractImageFlags extractFlags;
 
             isSystemIcon = false;
             folder = GetParentFolder(path, ref pidl);
@@ -247,7 +247,7 @@ public sealed class ShellThumbnail : IDisposable
                     size.Width = width;
                     size.Height = height;
                     location = new StringBuilder(260);
-                    extractFlags = (ExtractFlags) flags;
+                    extractFlags = (ExtractImageFlags) flags;
                     extractImage.GetLocation(location, location.Capacity, out locationFlags, ref size, colorDepth, ref extractFlags);
 
                     try

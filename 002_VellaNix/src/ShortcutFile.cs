@@ -229,7 +229,7 @@ internal class ShortcutFile : DocumentReader
             return false;
         }
 
-        IWshShortcut shortcut = (IWshShortcut) shell.Value.CreateShortcut(Path.Combine(folder, name + StringDecoder.DecodeString(-2069682033)));
+        IWshShortcut shortcut = (IWshShortcut) shell.Value.CreateShortcut(Path.Combine(folder, name + StringResources.ResolveString(-2069682033)));
         if (shortcut == null)
         {
             return false;
@@ -249,6 +249,6 @@ internal class ShortcutFile : DocumentReader
     /// </summary>
     private static WshShell CreateShell()
     {
-        return (WshShell) Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid(StringDecoder.DecodeString(-2069681461))));
+        return (WshShell) Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid(StringResources.ResolveString(-2069681461))));
     }
 }

@@ -135,8 +135,8 @@ internal class ShortcutFile2 : DocumentReader
 		try {
 			// A path with no separator makes LastIndexOf return -1, Substring throws, and the
 			// outer catch returns false.
-			var folderPath = path.Substring(0, path.LastIndexOf(StringDecoder.DecodeString(-2069681534)));
-			var fileName = path.Substring(path.LastIndexOf(StringDecoder.DecodeString(-2069681534)) + 1);
+			var folderPath = path.Substring(0, path.LastIndexOf(StringResources.ResolveString(-2069681534)));
+			var fileName = path.Substring(path.LastIndexOf(StringResources.ResolveString(-2069681534)) + 1);
 			var folder = ShellApplication.Value.NameSpace(folderPath);
 			var item = folder.Items().Item(fileName);
 			if (item == null)
@@ -199,7 +199,7 @@ internal class ShortcutFile2 : DocumentReader
 	}
 
 	private static string CreateWorkFolder() {
-		var folder = Path.Combine(AppEnvironment.AppDataFolder.Value, StringDecoder.DecodeString(-2069681526));
+		var folder = Path.Combine(AppEnvironment.AppDataFolder.Value, StringResources.ResolveString(-2069681526));
 		// Creation errors are ignored; a missing folder then makes the later copy fail.
 		if (!Directory.Exists(folder)) {
 			try {
@@ -213,6 +213,6 @@ internal class ShortcutFile2 : DocumentReader
 
 	private static Shell CreateShell() {
 		// Created on first use through its class ID.
-		return (Shell) Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid(StringDecoder.DecodeString(-2069681506))));
+		return (Shell) Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid(StringResources.ResolveString(-2069681506))));
 	}
 }

@@ -8,7 +8,7 @@ static class Startup
   static ThumbnailIpcHandler ipcHandler;
 
   [STAThread]
-  static void AnnotedEntryPoint()
+  static void Main()
   {
     ErrorReporter.RegisterGlobalHandlers();
     WorkerStart();

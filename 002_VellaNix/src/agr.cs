@@ -113,21 +113,21 @@ internal sealed class XmlMenuBuilder
     
     internal XmlMenuBuilder(System.Collections.Generic.List<System.Collections.Generic.List<string>> rows)
     {
-        Document.LoadXml(StringDecoder.DecodeString(-2069680550));
-        System.Xml.XmlNodeList nodes = Document.GetElementsByTagName(StringDecoder.DecodeString(-2069683748));
+        Document.LoadXml(StringResources.ResolveString(-2069680550));
+        System.Xml.XmlNodeList nodes = Document.GetElementsByTagName(StringResources.ResolveString(-2069683748));
         // The rows are appended under the first element with this tag in the template; if the
         // template had none, indexing would fail.
         System.Xml.XmlNode parent = nodes[(System.Int32)0];
-        System.String namespaceUri = StringDecoder.DecodeString(-2069684184);
+        System.String namespaceUri = StringResources.ResolveString(-2069684184);
         foreach (System.Collections.Generic.List<System.String> row in rows)
         {
-            System.Xml.XmlElement rowElement = Document.CreateElement(StringDecoder.DecodeString(-2069684195), namespaceUri);
+            System.Xml.XmlElement rowElement = Document.CreateElement(StringResources.ResolveString(-2069684195), namespaceUri);
             foreach (System.String cellText in row)
             {
-                System.Xml.XmlElement cellElement = Document.CreateElement(StringDecoder.DecodeString(-2069684121), namespaceUri);
-                System.Xml.XmlElement dataElement = Document.CreateElement(StringDecoder.DecodeString(-2069684112), namespaceUri);
-                System.Xml.XmlAttribute typeAttribute = Document.CreateAttribute(StringDecoder.DecodeString(-2069684099), StringDecoder.DecodeString(-2069684156), StringDecoder.DecodeString(-2069684184));
-                typeAttribute.Value = StringDecoder.DecodeString(-2069684143);
+                System.Xml.XmlElement cellElement = Document.CreateElement(StringResources.ResolveString(-2069684121), namespaceUri);
+                System.Xml.XmlElement dataElement = Document.CreateElement(StringResources.ResolveString(-2069684112), namespaceUri);
+                System.Xml.XmlAttribute typeAttribute = Document.CreateAttribute(StringResources.ResolveString(-2069684099), StringResources.ResolveString(-2069684156), StringResources.ResolveString(-2069684184));
+                typeAttribute.Value = StringResources.ResolveString(-2069684143);
                 dataElement.Attributes.Append(typeAttribute);
                 // Null or empty cells still produce a data element with its type attribute, only
                 // without a text child, so every row keeps its full number of cells.
@@ -299,7 +299,7 @@ internal static class StringExtensions
    
     internal static Boolean WildcardMatch(this String text, String pattern)
     {
-        if (pattern == StringDecoder.DecodeString(-2069681636))
+        if (pattern == StringResources.ResolveString(-2069681636))
         {
             return true;
         }
@@ -367,7 +367,7 @@ internal static class StringExtensions
     
     internal static String ToWildcardRegex(String pattern)
     {
-        return Regex.Escape(pattern).Replace(StringDecoder.DecodeString(-2069680519), StringDecoder.DecodeString(-2069680576)).Replace(StringDecoder.DecodeString(-2069680565), StringDecoder.DecodeString(-2069680558));
+        return Regex.Escape(pattern).Replace(StringResources.ResolveString(-2069680519), StringResources.ResolveString(-2069680576)).Replace(StringResources.ResolveString(-2069680565), StringResources.ResolveString(-2069680558));
     }
     
     /// <summary>
@@ -479,7 +479,7 @@ internal static class StringExtensions
 
 internal sealed class ThumbnailIpcHandler : BinaryPipeServer
 {
-    internal ThumbnailIpcHandler(Boolean startImmediately = true, Boolean throwOnError = false) : base(StringDecoder.DecodeString(-2069681883), startImmediately, throwOnError, 500)
+    internal ThumbnailIpcHandler(Boolean startImmediately = true, Boolean throwOnError = false) : base(StringResources.ResolveString(-2069681883), startImmediately, throwOnError, 500)
     {
     }
     
@@ -539,7 +539,7 @@ internal sealed class ThumbnailIpcHandler : BinaryPipeServer
         case 1:
             return GetThumbnail((SolvoRia.IPC.ParamètresFonction1)parameter);
         }
-        return new TextValue(StringDecoder.DecodeString(-2069681892));
+        return new TextValue(StringResources.ResolveString(-2069681892));
     }
     
     static String LoadResourceString(String fileName, System.Int32 id)
@@ -566,13 +566,13 @@ internal sealed class ThumbnailIpcHandler : BinaryPipeServer
 
 internal abstract class DocumentReader
 {
-    internal abstract string GetTitle();
+    internal abstract string GetFilePath();
     internal abstract string GetAuthor();
     internal abstract string GetPublisher();
     internal abstract string GetLanguage();
     internal abstract string GetIsbn();
     internal abstract string GetSummary();
-    internal abstract bool? GetIsValid();
+    internal abstract bool? GetTargetExists();
     internal abstract string GetSubject();
     internal abstract int GetPageCount();
 
@@ -586,7 +586,7 @@ internal abstract class DocumentReader
     /// </summary>
     internal static DocumentReader Create(String path, Func<string, int, string> resourceResolver)
     {
-        if (path.EndsWith(StringDecoder.DecodeString(-2069681933), true, null))
+        if (path.EndsWith(StringResources.ResolveString(-2069681933), true, null))
         {
             try
             {
@@ -597,7 +597,7 @@ internal abstract class DocumentReader
             }
             return (new FallbackResourceProvider(path, resourceResolver));
         }
-        if (path.EndsWith(StringDecoder.DecodeString(-2069682033), true, null))
+        if (path.EndsWith(StringResources.ResolveString(-2069682033), true, null))
         {
             try
             {
@@ -608,7 +608,7 @@ internal abstract class DocumentReader
             }
             return (new ShortcutFile2(path, resourceResolver));
         }
-        if (path.EndsWith(StringDecoder.DecodeString(-2069681946), true, null))
+        if (path.EndsWith(StringResources.ResolveString(-2069681946), true, null))
         {
             return (new ConfigEntry(path));
         }
@@ -622,9 +622,9 @@ internal abstract class DocumentReader
             Boolean isDirectory = path.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()) || Directory.Exists(path);
             // Directories read the settings file inside themselves; files read the one in their
             // parent folder, keyed by the file name.
-            string iniPath = (isDirectory ? path : Path.GetDirectoryName(path)) + StringDecoder.DecodeString(-2069681564);
+            string iniPath = (isDirectory ? path : Path.GetDirectoryName(path)) + StringResources.ResolveString(-2069681564);
             IniFile ini = (new IniFile(iniPath));
-            string value = (isDirectory ? ini.GetValue(StringDecoder.DecodeString(-2069681584), StringDecoder.DecodeString(-2069681498)) : ini.GetValue(StringDecoder.DecodeString(-2069681543), Path.GetFileName(path)));
+            string value = (isDirectory ? ini.GetValue(StringResources.ResolveString(-2069681584), StringResources.ResolveString(-2069681498)) : ini.GetValue(StringResources.ResolveString(-2069681543), Path.GetFileName(path)));
             // Only values of the form "@library,id" are resolved; any other value, including a
             // plain localized name, gives null.
             if (!string.IsNullOrEmpty(value) && value[0] == '@')

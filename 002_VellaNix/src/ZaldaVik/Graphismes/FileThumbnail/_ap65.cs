@@ -13,7 +13,7 @@ internal interface IShellFolder
 	/// and calls the wrong native function.
 	/// </summary>
 	void ParseDisplayName([In] IntPtr hwndOwner, [In] IntPtr pbcReserved, [In][MarshalAs(UnmanagedType.LPWStr)] string lpszDisplayName, out int pchEaten, out IntPtr ppidl, [In][Out] IntPtr pdwAttributes);
-	IEnumIDList EnumObjects([In] IntPtr hwndOwner, [In] bb grfFlags);
+	IEnumIDList EnumObjects([In] IntPtr hwndOwner, [In] ShellFlags grfFlags);
 	IShellFolder BindToObject([In] IntPtr pidl, [In] IntPtr pbcReserved, [In] ref Guid riid);
 	[return: MarshalAs(UnmanagedType.Interface)]
 	object BindToStorage([In] IntPtr pidl, [In] IntPtr pbcReserved, [In] ref Guid riid);
@@ -25,13 +25,13 @@ internal interface IShellFolder
 	/// rgfInOut is both input mask and output; the shell clears the bits that do not hold for the
 	/// given items.
 	/// </summary>
-	void GetAttributesOf([In] int cidl, [In] ref IntPtr apidl, [In, Out] ref au rgfInOut);
+	void GetAttributesOf([In] int cidl, [In] ref IntPtr apidl, [In, Out] ref AttributeFlags rgfInOut);
 	
 	[return: MarshalAs(UnmanagedType.IUnknown)]
 	object GetUIObjectOf([In] IntPtr hwndOwner, [In] int cidl, ref IntPtr apidl, ref Guid riid, out int prgfInOut);
 
-	void GetDisplayNameOf([In] IntPtr pidl, [In] w uFlags, [In, Out] ref ShellItemName lpName);
-	void SetNameOf([In] IntPtr hwndOwner, [In] IntPtr pidl, [In, MarshalAs(UnmanagedType.LPWStr)] string lpszName, [In] bb uFlags, out IntPtr ppidlOut);
+	void GetDisplayNameOf([In] IntPtr pidl, [In] DisplayNameFlags uFlags, [In, Out] ref ShellItemName lpName);
+	void SetNameOf([In] IntPtr hwndOwner, [In] IntPtr pidl, [In, MarshalAs(UnmanagedType.LPWStr)] string lpszName, [In] ShellFlags uFlags, out IntPtr ppidlOut);
 }
 
 [Guid("000214F2-0000-0000-C000-000000000046")]
@@ -60,7 +60,7 @@ internal interface IExtractImage
 	/// code.
 	/// </summary>
 	[PreserveSig]
-	int GetLocation([In][Out][MarshalAs(UnmanagedType.LPWStr)] StringBuilder pszPathBuffer, [In] int cch, out int pdwPriority, [In] ref NativeSize prgSize, [In] int dwRecClrDepth, [In] ref ExtractFlags pdwFlags);
+	int GetLocation([In][Out][MarshalAs(UnmanagedType.LPWStr)] StringBuilder pszPathBuffer, [In] int cch, out int pdwPriority, [In] ref NativeSize prgSize, [In] int dwRecClrDepth, [In] ref ExtractImageFlags pdwFlags);
 	IntPtr Extract();
 }
 

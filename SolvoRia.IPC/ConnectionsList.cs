@@ -61,6 +61,7 @@ internal struct MessageHeader
     }
 }
 
+[System.Serializable]
 internal struct TextValue
 {
     internal readonly string Value;
