@@ -31,18 +31,18 @@ static class ImageLoader
 	/// Cache hits are returned as is; a freshly decoded image is stored only when it was flagged
 	/// good quality, so fallback icons are retried next time.
 	/// </summary>
-	internal static CachedImage LoadImage(ImageRequest item, int largeur, int hauteur)
+	internal static IconImage LoadImage(ImageRequest item, int largeur, int hauteur)
 	{
 		if (string.IsNullOrEmpty(item.ShortcutFilePath()))
 			return null;
-		CachedImage ret = null;
+		IconImage ret = null;
 		DiskCache BdCache = _BdCache.Value;
 		if (BdCache != null)
 		{
 			byte[] MonTab;
-			bool trouvé = BdCache.Obtention1(item.ShortcutFilePath(), out MonTab);
+			bool trouvé = BdCache.TryGet(item.ShortcutFilePath(), out MonTab);
 			if (trouvé)
-				return new CachedImage(MonTab);
+				return new IconImage(MonTab);
 		}
 
 		bool bonneQualité = false;
@@ -53,7 +53,7 @@ static class ImageLoader
 
 		//Début Ajout du fichier dans le cache
 		if (bonneQualité && BdCache != null)
-			BdCache.Ajouter(item.ShortcutFilePath(), ret.GetBytes());
+			BdCache.Set(item.ShortcutFilePath(), ret.GetBytes());
 		//Fin Ajout
 		return ret;
 	}
@@ -63,9 +63,9 @@ static class ImageLoader
 	/// for URL and template items, then the target path, then icon location for other items, then
 	/// the alternate path. The first non-null result wins.
 	/// </summary>
-	internal static CachedImage LoadImageFromSource(ImageRequest item, int largeur, int hauteur, out bool bonneQualité)
+	internal static IconImage LoadImageFromSource(ImageRequest item, int largeur, int hauteur, out bool bonneQualité)
 	{
-		CachedImage ret;
+		IconImage ret;
 		bool mauvaiseQualité;
 		if (item is FileImageRequest)
 		{
@@ -98,14 +98,14 @@ static class ImageLoader
 		if (ret != null) { bonneQualité = !mauvaiseQualité; return ret; }
 		// The last resort is never marked good quality, so it is never cached.
 		bonneQualité = false;
-		return ImageDecoder.FromPath(item.ShortcutFilePath());
+		return ImageDecoder.LoadIconHandle(item.ShortcutFilePath());
 	}
 	/// <summary>
 	/// Tries the shell thumbnail, then, if essayerFakeFileXX, a basic icon, then, if reqSolvoRia,
 	/// the helper process. mauvaiseQualité starts true and is cleared only by a shell thumbnail or
 	/// a good helper result.
 	/// </summary>
-	internal static CachedImage DecodeFile(string nomFichierPourExtensions, int largeur, int hauteur, out bool mauvaiseQualité, int aeréMotClé, bool reqSolvoRia, bool essayerFakeFileXX)
+	internal static IconImage DecodeFile(string nomFichierPourExtensions, int largeur, int hauteur, out bool mauvaiseQualité, int aeréMotClé, bool reqSolvoRia, bool essayerFakeFileXX)
 	{
 		mauvaiseQualité = true;
 		// CheckExists returns null for excluded paths; only an explicit false stops here, so null
@@ -114,14 +114,14 @@ static class ImageLoader
 			return null;
 
 		//Lecture miniature normal
-		CachedImage ret = null;
+		IconImage ret = null;
 		try
 		{
-			using (ShellIconLoader IR = new ShellIconLoader(nomFichierPourExtensions, largeur, hauteur, out mauvaiseQualité, aeréMotClé))
+			using (ShellThumbnail IR = new ShellThumbnail(nomFichierPourExtensions, largeur, hauteur, out mauvaiseQualité, aeréMotClé))
 			{
 				if (IR.GetThumbnail() != null)
 				{
-					ret = new CachedImage(IR.GetThumbnail());
+					ret = new IconImage(IR.GetThumbnail());
 					mauvaiseQualité = false;
 				}
 			}
@@ -136,7 +136,7 @@ static class ImageLoader
 				try
 				{
 					// A basic icon always counts as poor quality.
-					ret = CachedImage.FromCbUnitFileOrKnowledge(nomFichierPourExtensions); mauvaiseQualité = true;
+					ret = IconImage.LoadFromPath(nomFichierPourExtensions); mauvaiseQualité = true;
 				}
 				catch { }
 			}
@@ -153,7 +153,7 @@ static class ImageLoader
 					RetourFonction1 RF1 = AP.GetThumbnail(nomFichierPourExtensions, largeur, hauteur);
 						if (RF1.OctetsImage != null)
 						{
-							ret = new CachedImage(RF1.OctetsImage);
+							ret = new IconImage(RF1.OctetsImage);
 							// The helper reports its own quality; its result is kept even when
 							// flagged poor.
 							mauvaiseQualité = !RF1.BonneQualitéParMiniature;
@@ -168,7 +168,7 @@ static class ImageLoader
 	/// Caches by extension, not by path, so all files sharing an extension share one icon. Folders
 	/// use the key "&lt;DOSSIER&gt;".
 	/// </summary>
-	internal static CachedImage LoadFromPath(string nomPourExtensions, int largeur, int hauteur, string nomPourExtensions2)
+	internal static IconImage LoadFromPath(string nomPourExtensions, int largeur, int hauteur, string nomPourExtensions2)
 	{
 		if (string.IsNullOrEmpty(nomPourExtensions))
 			return null;
@@ -188,30 +188,30 @@ static class ImageLoader
 				return null;
 		}
 
-		CachedImage ret = null;
+		IconImage ret = null;
 		bool trouvé = false;
 		DiskCache BdCache2 = _BdCache2.Value;
 		if (BdCache2 != null)
 		{
 			byte[] MonTab;
-			trouvé = BdCache2.Obtention1(ext, out MonTab);
+			trouvé = BdCache2.TryGet(ext, out MonTab);
 			if (trouvé)
-				return new CachedImage(MonTab);
+				return new IconImage(MonTab);
 		}
 
 		// Folders skip the type and path lookups and can only be resolved through
 		// nomPourExtensions2.
 		if (ret == null && !dossier)
 		{
-			ret = ImageDecoder.FromUnknownTypeFile(ext);
+			ret = ImageDecoder.ResolveExtensionIcon(ext);
 		}
 		if (ret == null && !dossier)
 		{
-			ret = ImageDecoder.FromPath(nomPourExtensions);
+			ret = ImageDecoder.LoadIconHandle(nomPourExtensions);
 		}
 		if (ret == null && nomPourExtensions2 != null)
 		{
-			ret = ImageDecoder.FromPath(nomPourExtensions2);
+			ret = ImageDecoder.LoadIconHandle(nomPourExtensions2);
 		}
 
 		if (ret == null)
@@ -219,7 +219,7 @@ static class ImageLoader
 
 		//Début Ajout du fichier dans le cache
 		if (!trouvé && BdCache2 != null)
-			BdCache2.Ajouter(ext, ret.GetBytes());
+			BdCache2.Set(ext, ret.GetBytes());
 		//Fin Ajout
 		return ret;
 	}

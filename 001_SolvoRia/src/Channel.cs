@@ -77,34 +77,34 @@ internal abstract class PipeClientBase : IDisposable
 
 
 
-internal sealed class XmlTableBuilder
+internal sealed class XmlMenuBuilder
 {
-    internal readonly System.Xml.XmlDocument document = new System.Xml.XmlDocument();
+    internal readonly System.Xml.XmlDocument Document = new System.Xml.XmlDocument();
     // ********************************************************************
-    internal XmlTableBuilder(System.Collections.Generic.List<System.Collections.Generic.List<string>> e)
+    internal XmlMenuBuilder(System.Collections.Generic.List<System.Collections.Generic.List<string>> e)
     {
-        document.LoadXml(StringResources.ResolveString(916785418));
+        Document.LoadXml(StringResources.ResolveString(916785418));
 
-        var loc1 = document.GetElementsByTagName(StringResources.ResolveString(916786824));
+        var loc1 = Document.GetElementsByTagName(StringResources.ResolveString(916786824));
         var loc2 = loc1[0];
 
         var loc7 = StringResources.ResolveString(916786932);
         foreach (var loc8 in e)
         {
-            var loc6 = document.CreateElement(StringResources.ResolveString(916786891), loc7);
+            var loc6 = Document.CreateElement(StringResources.ResolveString(916786891), loc7);
             foreach (var loc9 in loc8)
             {
-                var loc10 = document.CreateElement(StringResources.ResolveString(916786993), loc7);
-                var loc11 = document.CreateElement(StringResources.ResolveString(916787004), loc7);
+                var loc10 = Document.CreateElement(StringResources.ResolveString(916786993), loc7);
+                var loc11 = Document.CreateElement(StringResources.ResolveString(916787004), loc7);
 
-                var loc12 = document.CreateAttribute(StringResources.ResolveString(916786987), StringResources.ResolveString(916786960), loc7);
+                var loc12 = Document.CreateAttribute(StringResources.ResolveString(916786987), StringResources.ResolveString(916786960), loc7);
                 loc12.Value = StringResources.ResolveString(916786975);
 
                 loc11.Attributes.Append(loc12);
 
                 if (!string.IsNullOrEmpty(loc9))
                 {
-                    var loc13 = document.CreateTextNode(loc9);
+                    var loc13 = Document.CreateTextNode(loc9);
                     loc11.AppendChild(loc13);
                 }
 

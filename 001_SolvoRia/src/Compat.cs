@@ -271,9 +271,29 @@ internal sealed class FavoriteShortcuts : SolvoRia.RaccourcisFavoris
   }
 }
 
-public static class UnhandledErrorReporter
+internal sealed class FavoritesStore : SolvoRia.RaccourcisFavoris
 {
-  static UnhandledErrorReporter()
+  /// <summary>
+  /// The favourites list's own file, beside the shortcuts' one.
+  /// </summary>
+  private static Lazy<string> storagePath = new Lazy<string>(BuildStoragePath);
+
+  protected override Lazy<string> GetStoragePath()
+  {
+    return storagePath;
+  }
+
+  private static string BuildStoragePath()
+  {
+    if (FileSystemHelper.localAppDataFolder == null)
+      return null;
+    return Path.Combine(FileSystemHelper.localAppDataFolder.Value, "Favoris.xml");
+  }
+}
+
+public static class ErrorReporter
+{
+  static ErrorReporter()
   {
     syncRoot = new object();
     isShowing = false;
@@ -332,7 +352,7 @@ public static class UnhandledErrorReporter
     }
     catch {
     }
-    ReportFatal(report);
+    ShowFatalMessage(report);
   }
   private static string DescribeException(Exception exception, bool isInner, int? index)
   {
@@ -351,7 +371,7 @@ public static class UnhandledErrorReporter
   {
     Report(report, false, false);
   }
-  internal static void ReportFatal(string report)
+  internal static void ShowFatalMessage(string report)
   {
     Report(report, true, true);
   }
@@ -458,10 +478,10 @@ public static class UnhandledErrorReporter
       var element = sender as FrameworkElement;
       if (element != null)
       {
-        var grid = Helpers.FindLogicalAncestor<Grid>(element);
+        var grid = ExtensionHelpers.FindLogicalAncestor<Grid>(element);
         if (grid != null)
         {
-          var reportBox = Helpers.FindChild<TextBox>(grid);
+          var reportBox = ExtensionHelpers.FindChild<TextBox>(grid);
           if (reportBox != null)
           {
             var text = reportBox.Text;
@@ -475,7 +495,7 @@ public static class UnhandledErrorReporter
             if (result == true)
             {
               var fileName = dialog.FileName;
-              Matcher.bbc(text, fileName, Encoding.UTF8);
+              Matcher.TryWriteFile(text, fileName, Encoding.UTF8);
             }
           }
         }

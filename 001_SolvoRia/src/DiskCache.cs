@@ -34,9 +34,9 @@ internal sealed class DiskCache : IDisposable
 
         // Set and TryGet must prepare names the same way, or the same name hashes differently.
         if (caseInsensitive)
-            cased = nom;
-        else
             cased = nom.ToLower();
+        else
+            cased = nom;
 
         byte[] cased_bytes = Encoding.Unicode.GetBytes(cased);
 
@@ -70,9 +70,9 @@ internal sealed class DiskCache : IDisposable
         string cased;
 
         if (caseInsensitive)
-            cased = nom;
-        else
             cased = nom.ToLower();
+        else
+            cased = nom;
 
         data = null;
 

@@ -46,7 +46,7 @@ public static string Localize(string s)  {
             if (emptyctor != null) { // serializable exceptions without parameterless constructors?
                 var message = constructorMessages.Value.GetOrCreate(emptyctor);
                 if (message != null) {
-                    var message_en_US = localizedConstructorMessages.Value.GetOrCreate(emptyctor, current);
+                    var message_en_US = localizedConstructorMessages.Value.Get(emptyctor, current);
                     if (message_en_US != null) {
                         // If the exception still carries its default text in either culture, the
                         // en-US default is returned on its own, with no prefix.
@@ -61,7 +61,7 @@ public static string Localize(string s)  {
 
         // Looks up the current message among the assembly's own resources for the current culture
         // and maps it to the en-US entry with the same key.
-        var resourced_message = resourceMessages.Value.GetOrCreate(_this.GetType().Assembly, current, _this.Message);
+        var resourced_message = resourceMessages.Value.Get(_this.GetType().Assembly, current, _this.Message);
         var en_US = resourced_message != null;
         return "ORIGINAL " + _this.GetType().FullName + " MESSAGE:"
             + (msg_en_US != null ? " \"" + msg_en_US + "\"" : string.Empty)

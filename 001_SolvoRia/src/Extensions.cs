@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
-public static class Helpers
+public static class ExtensionHelpers
 {
     public static bool BytesEqual(byte[] e, byte[] x)
     {
@@ -218,7 +218,7 @@ public static class Helpers
 
 
     // ********************************************************************
-    public static string ToLogStamp(this DateTime e)
+    public static string ToDateTimeText(this DateTime e)
     {
         return string.Format(StringResources.ResolveString(916790493), e.Year, e.Month, e.Day, e.Hour, e.Minute, e.Second);
     }

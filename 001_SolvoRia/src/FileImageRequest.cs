@@ -23,13 +23,13 @@ internal sealed class FileImageRequest : ImageRequest
         // and a missing index becomes 0. A non-numeric index makes int.Parse throw
         // FormatException. Location and license are always null and IsReadOnly is always false for
         // this request type.
-        IniReader ini = new IniReader(path);
-        title = ini.Read(StringResources.ResolveString(916788644), StringResources.ResolveString(916788639));
-        string value = ini.Read(StringResources.ResolveString(916788644), StringResources.ResolveString(916788613));
+        IniFile ini = new IniFile(path);
+        title = ini.GetValue(StringResources.ResolveString(916788644), StringResources.ResolveString(916788639));
+        string value = ini.GetValue(StringResources.ResolveString(916788644), StringResources.ResolveString(916788613));
         version = string.IsNullOrEmpty(value) ? null : value;
-        value = ini.Read(StringResources.ResolveString(916788644), StringResources.ResolveString(916788724));
+        value = ini.GetValue(StringResources.ResolveString(916788644), StringResources.ResolveString(916788724));
         index = string.IsNullOrEmpty(value) ? 0 : int.Parse(value);
-        value = ini.Read(StringResources.ResolveString(916788644), StringResources.ResolveString(916788708));
+        value = ini.GetValue(StringResources.ResolveString(916788644), StringResources.ResolveString(916788708));
         author = string.IsNullOrEmpty(value) ? null : value;
         filePath = path;
         location = null;
@@ -39,48 +39,48 @@ internal sealed class FileImageRequest : ImageRequest
         isReadOnly = false;
     }
 
-    internal override string FilePath
+    internal override string ShortcutFilePath()
     {
-        get { return filePath; }
+        return filePath;
     }
 
-    internal override string Location
+    internal override string AlternatePath()
     {
-        get { return location; }
+        return location;
     }
 
-    internal override string FileName
+    internal override string IconPath()
     {
-        get { return fileName; }
+        return fileName;
     }
 
-    internal override string DisplayName
+    internal override string Description()
     {
-        get { return displayName; }
+        return displayName;
     }
 
-    internal override string Author
+    internal override string WorkingDirectory()
     {
-        get { return author; }
+        return author;
     }
 
-    internal override string License
+    internal override string Arguments()
     {
-        get { return license; }
+        return license;
     }
 
-    internal override bool? IsReadOnly
+    internal override bool? TargetExists()
     {
-        get { return isReadOnly; }
+        return isReadOnly;
     }
 
-    internal override string Version
+    internal override string IconLocation()
     {
-        get { return version; }
+        return version;
     }
 
-    internal override int Index
+    internal override int IconIndex()
     {
-        get { return index; }
+        return index;
     }
 }

@@ -50,7 +50,7 @@ sealed internal class GuidStore:IDisposable
   public bool MarkDeleted(Guid id)
   {
     byte[] key=id.ToByteArray();
-    int hash=(int)ByteConverter.Shared.Hash(key);
+    int hash=(int)ByteConverter.Shared.ComputeHash(key);
     System.IO.MemoryStream stream=new System.IO.MemoryStream();
     stream.Write(ByteConverter.GetBytesInt32(key.Length,false),0,4);
     stream.Write(key,0,key.Length);
@@ -84,7 +84,7 @@ sealed internal class GuidStore:IDisposable
   public int SetBytes(Guid id,byte[] value)
   {
     byte[] key=id.ToByteArray();
-    int hash=(int)ByteConverter.Shared.Hash(key);
+    int hash=(int)ByteConverter.Shared.ComputeHash(key);
     MemoryStream stream=new MemoryStream();
     stream.Write(ByteConverter.GetBytesInt32(key.Length,false),0,4);
     stream.Write(key,0,key.Length);
@@ -112,7 +112,7 @@ sealed internal class GuidStore:IDisposable
   {
     value=null;
     byte[] key=id.ToByteArray();
-    int hash=(int)ByteConverter.Shared.Hash(key);
+    int hash=(int)ByteConverter.Shared.ComputeHash(key);
     if (index.TryGetBytes(hash,out value))
     {
       byte[] storedKey=null;

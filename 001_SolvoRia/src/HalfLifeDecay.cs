@@ -25,8 +25,9 @@ public sealed class HalfLifeDecay
 		// score grow.
 		double elapsed = (double)now.Ticks - (double)snapshot.Timestamp;
 		// The score halves once per HalfLifeTicks of elapsed time and is written back into the
-		// snapshot.
+		// snapshot, stamped with the time it was decayed to.
 		snapshot.Score = snapshot.Score / Math.Pow(2d, elapsed / HalfLifeTicks);
+		snapshot.Timestamp = now.Ticks;
 		return snapshot.Score;
 	}
 

@@ -4,7 +4,6 @@ using System.Reflection;
 
 /// <typeparam name="T0">Clé de la table.</typeparam>
 /// <typeparam name="T1">Valeur de la table.</typeparam>
-[DefaultMember("Item")]
 internal interface IDictionaryStore<T0, T1> : IEnumerable
 {
 	/// <summary>
@@ -20,7 +19,7 @@ internal interface IDictionaryStore<T0, T1> : IEnumerable
 
 	bool TryGetValue(T0 key, out T1 value);
 
-	T1 GetValue(T0 key);
+	T1 this[T0 key] { get; }
 
 	bool ContainsEntry(KeyValuePair<T0, T1> entry);
 

@@ -12,7 +12,7 @@ internal interface ITreeNode
 	void SetSelected(bool value);
 
 	/// <summary>
-	/// Lien Précédent
+	/// Retire un lien Suivant
 	/// </summary>
-	void SetPrevious(ITreeNode value);
+	void RemoveNext(ITreeNode value);
 }

@@ -52,12 +52,12 @@ internal static class ImageDecoder
         }
     }
 
-    internal static CachedImage LoadIconHandle(string FileName)
+    internal static IconImage LoadIconHandle(string FileName)
     {
         try
         {
             Icon icon = Icon.ExtractAssociatedIcon(FileName);
-            CachedImage Image = new CachedImage(icon);
+            IconImage Image = new IconImage(icon);
             return Image;
         }
         catch
@@ -83,7 +83,7 @@ internal static class ImageDecoder
                 Bitmap bmp = icon.ToBitmap();
                 if (bmp != null)
                 {
-                    return CachedImage.jv(bmp);
+                    return IconImage.jv(bmp);
                 }
             }
         }
@@ -98,7 +98,7 @@ internal static class ImageDecoder
     /// Accepts the extension with or without its leading dot. An empty string fails at ext[0], and
     /// like every other failure here it yields null.
     /// </summary>
-    internal static CachedImage ResolveExtensionIcon(string ext)
+    internal static IconImage ResolveExtensionIcon(string ext)
     {
         try
         {

@@ -83,7 +83,7 @@ internal class LaunchEntry : INotifyPropertyChanged, IDisplayItem
             if (RequiresElevation) R = R + " [alt]";
             if (GetInfo().Description() != null) R = R + "\n" + GetInfo().Description();
             if (GetInfo() is BlankShortcutInfo) R = R + "\n" + GetInfo().ShortcutFilePath();
-            if ((GetInfo() is LinkInfo) || (GetInfo() is ShortcutFile)) if (GetInfo().__neefec8d51eca9a08cb565a77() != null) R = R + "\n" + GetInfo().__neefec8d51eca9a08cb565a77();
+            if ((GetInfo() is LinkInfo) || (GetInfo() is ShortcutFile)) if (GetInfo().AlternatePath() != null) R = R + "\n" + GetInfo().AlternatePath();
             return R;
         }
     }
@@ -197,7 +197,7 @@ internal class LaunchEntry : INotifyPropertyChanged, IDisplayItem
 
     private ImageSource IconeDéterminée()
     {
-        CachedImage Temp = ImageLoader.LoadImage(_elem.Value, 32, 32);
+        IconImage Temp = ImageLoader.LoadImage(_elem.Value, 32, 32);
         // When no image loads, the current icon is kept rather than cleared.
         if (Temp == null) if (_iconeAfficheeMem.Value != null) return _iconeAfficheeMem.Value; else return null;
         return Temp.jo();
@@ -205,8 +205,8 @@ internal class LaunchEntry : INotifyPropertyChanged, IDisplayItem
 
     private ImageSource IconeDéterminée3()
     {
-        CachedImage Temp = null;
-        if (GetInfo() != null) Temp = ImageLoader.LoadFromPath(GetInfo().__neefec8d51eca9a08cb565a77(), 32, 32, Path);
+        IconImage Temp = null;
+        if (GetInfo() != null) Temp = ImageLoader.LoadFromPath(GetInfo().AlternatePath(), 32, 32, Path);
         if (Temp == null) if (_iconeAfficheeMem.Value != null) return _iconeAfficheeMem.Value; else return null;
         return Temp.jo();
     }
@@ -226,7 +226,7 @@ internal class LaunchEntry : INotifyPropertyChanged, IDisplayItem
         /// </summary>
         public ImageRequest CreateInfo()
         {
-            ImageRequest Temp = ImageRequest.yu(Path, new Func<string, int, string>(ResourceText.ReadText));
+            ImageRequest Temp = ImageRequest.FromPath(Path, new Func<string, int, string>(ResourceText.ReadText));
             Owner.Texte = Temp.IconPath();
             return Temp;
         }

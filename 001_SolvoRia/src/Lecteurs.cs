@@ -158,6 +158,6 @@ internal static class ResourceText
         catch
         {
         }
-        return ThumbnailIpcClient.Instance.Value.GetText(pFichier, pId);
+        return ThumbnailIpcClient.Instance.Value?.GetText(pFichier, pId);
     }
 }

@@ -46,7 +46,7 @@ class LookupCache<T0, T1>
 			if (fichier == null)
 				throw new ArgumentNullException();
 			string cheminComplet = Path.GetFullPath(fichier);
-			if (!Matcher.AreEqual(cheminComplet, fichier))
+			if (!Matcher.EqualsIgnoreCase(cheminComplet, fichier))
 				chemin = new Lazy<string>(() => Path.Combine(FileSystemHelper.localAppDataFolder.Value, fichier));
 			else
 				chemin = new Lazy<string>(() => fichier);

@@ -301,9 +301,9 @@ internal class ObservableValue<T0> : System.ComponentModel.INotifyPropertyChange
                 object loc2 = this.callback(this.value, e);
                 var loc3 = this.value;
                 bool loc4;
-                if (loc2 is NumericValue)
+                if (loc2 is ChangeMode)
                 {
-                    loc4 = ((NumericValue)loc2) == (NumericValue)0;
+                    loc4 = ((ChangeMode)loc2) == (ChangeMode)0;
                 }
                 else if (loc2 is T0 || (loc2 is null && !isValueType))
                 {

@@ -247,3 +247,13 @@ internal sealed class ObservableValue3<T> : INotifyPropertyChanged, IDisposable,
         }
     }
 }
+
+/// <summary>
+/// What a recomputing callback may return instead of a value: Notify (0) notifies with the current
+/// value, Keep leaves the value and notifications untouched.
+/// </summary>
+internal enum ChangeMode
+{
+    Notify = 0,
+    Keep = 1
+}

@@ -31,12 +31,12 @@ internal static class ProgramFilter
         // ********************************************************************
         if (!loc4)
         {
-            if (Matcher.MatchesText(e, loc3))
+            if (Matcher.ContainsIgnoreCase(e, loc3))
             {
                 return true;
             }
         }
-        else if (Matcher.MatchesPattern(e, loc3))
+        else if (Matcher.MatchesWildcard(e, loc3))
         {
             return true;
         }

@@ -29,3 +29,34 @@ internal sealed class Int16Serializer<T> : IByteCodec<short>
 		return ByteConverter.ReadInt16(bytes, offset);
 	}
 }
+
+internal sealed class UInt32Serializer<T> : IByteCodec<uint>
+{
+	public byte[] Serialize(uint value)
+	{
+		return ByteConverter.GetBytesInt32((int)value, false);
+	}
+
+	/// <summary>
+	/// count is ignored; four bytes are always read starting at offset.
+	/// </summary>
+	public uint Deserialize(byte[] bytes, int offset, int count)
+	{
+		return (uint)ByteConverter.ReadInt32(bytes, offset);
+	}
+}
+
+internal sealed class StringSerializer<T> : IByteCodec<string>
+{
+	public byte[] Serialize(string value)
+	{
+		return value.ToUtf8Bytes();
+	}
+
+	public string Deserialize(byte[] bytes, int offset, int count)
+	{
+		byte[] text = new byte[count];
+		System.Buffer.BlockCopy(bytes, offset, text, 0, count);
+		return text.ToUtf8String();
+	}
+}

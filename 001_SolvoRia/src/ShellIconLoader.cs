@@ -10,7 +10,7 @@ using ZaldaVik.Graphismes.FileThumbnail;
 /// Loads a bitmap for a file through the shell: a thumbnail extractor first, then the item's icon,
 /// then the system icon list. All loads share one lock.
 /// </summary>
-public sealed class ShellIconLoader : IDisposable
+public sealed class ShellThumbnail : IDisposable
 {
 	private static Lazy<IShellFolder> desktopFolder;
 	private static object syncRoot;
@@ -37,7 +37,7 @@ public sealed class ShellIconLoader : IDisposable
 	/// iconIndex seeds the index passed to GetIconLocation; usedSystemIcon is true only when
 	/// neither extractor was available.
 	/// </summary>
-	public ShellIconLoader(string path, int width, int height, out bool usedSystemIcon, int iconIndex)
+	public ShellThumbnail(string path, int width, int height, out bool usedSystemIcon, int iconIndex)
 	{
 		if (string.IsNullOrEmpty(path))
 			throw new ArgumentNullException(StringResources.ResolveString(916789132));
@@ -49,7 +49,7 @@ public sealed class ShellIconLoader : IDisposable
 		thumbnail = LoadThumbnail(path, width, height, out usedSystemIcon, iconIndex);
 	}
 
-	static ShellIconLoader()
+	static ShellThumbnail()
 	{
 		desktopFolder = new Lazy<IShellFolder>(GetDesktopFolder);
 		syncRoot = new object();

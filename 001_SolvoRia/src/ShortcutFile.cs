@@ -70,9 +70,9 @@ internal class ShortcutFile : ImageRequest
 		{
 			workingDirectory = directory;
 			// WorkingDirectory reads the field set just above.
-			if (!Directory.Exists(WorkingDirectory))
+			if (!Directory.Exists(WorkingDirectory()))
 			{
-				string swappedDirectory = FileSystemHelper.TrySwapSeparators(WorkingDirectory);
+				string swappedDirectory = FileSystemHelper.TrySwapSeparators(WorkingDirectory());
 				if (!string.IsNullOrEmpty(swappedDirectory))
 				{
 					workingDirectory = swappedDirectory;
@@ -122,15 +122,15 @@ internal class ShortcutFile : ImageRequest
 		shell = new Lazy<IWshRuntimeLibrary.WshShell>(CreateShell);
 	}
 
-	internal override string ShortcutFilePath => shortcutFilePath;
-	internal override string TargetPath => targetPath;
-	internal override string IconPath => iconPath;
-	internal override string Description => description;
-	internal override string WorkingDirectory => workingDirectory;
-	internal override string Arguments => arguments;
-	internal override bool? TargetExists => targetExists;
-	internal override string IconLocation => iconLocation;
-	internal override int IconIndex => iconIndex;
+	internal override string ShortcutFilePath() => shortcutFilePath;
+	internal override string AlternatePath() => targetPath;
+	internal override string IconPath() => iconPath;
+	internal override string Description() => description;
+	internal override string WorkingDirectory() => workingDirectory;
+	internal override string Arguments() => arguments;
+	internal override bool? TargetExists() => targetExists;
+	internal override string IconLocation() => iconLocation;
+	internal override int IconIndex() => iconIndex;
 
 	/// <summary>
 	/// Splits "file,index" on a trailing run of digits and minus signs after a comma; "a.dll,-3"
@@ -224,13 +224,13 @@ internal sealed class BlankShortcutInfo : ImageRequest
 		iconIndex = 0;
 	}
 
-	internal override string ShortcutFilePath => shortcutFilePath;
-	internal override string TargetPath => targetPath;
-	internal override string IconPath => iconPath;
-	internal override string Description => description;
-	internal override string WorkingDirectory => workingDirectory;
-	internal override string Arguments => arguments;
-	internal override bool? TargetExists => targetExists;
-	internal override string IconLocation => iconLocation;
-	internal override int IconIndex => iconIndex;
+	internal override string ShortcutFilePath() => shortcutFilePath;
+	internal override string AlternatePath() => targetPath;
+	internal override string IconPath() => iconPath;
+	internal override string Description() => description;
+	internal override string WorkingDirectory() => workingDirectory;
+	internal override string Arguments() => arguments;
+	internal override bool? TargetExists() => targetExists;
+	internal override string IconLocation() => iconLocation;
+	internal override int IconIndex() => iconIndex;
 }

@@ -26,7 +26,7 @@ public static partial class Updater
         }
         catch (Exception ex)
         {
-            ErrorLogger.LogError(ex, StringResources.ResolveString(916790732), true);
+            ErrorLog.LogErrorWithMessage(ex, StringResources.ResolveString(916790732), true);
             return UpdateResult.NoDeployment;
         }
 
@@ -36,25 +36,25 @@ public static partial class Updater
         }
         catch (DeploymentDownloadException dde)
         {
-            ErrorLogger.LogError(dde, StringResources.ResolveString(916787879), true);
+            ErrorLog.LogErrorWithMessage(dde, StringResources.ResolveString(916787879), true);
 
             return UpdateResult.Failed;
         }
         catch (InvalidDeploymentException ide)
         {
-            ErrorLogger.LogError(ide, StringResources.ResolveString(916788015), true);
+            ErrorLog.LogErrorWithMessage(ide, StringResources.ResolveString(916788015), true);
 
             return UpdateResult.Unreachable;
         }
         catch (InvalidOperationException ioe)
         {
-            ErrorLogger.LogError(ioe, StringResources.ResolveString(916788120), true);
+            ErrorLog.LogErrorWithMessage(ioe, StringResources.ResolveString(916788120), true);
 
             return UpdateResult.NotNetDeployed;
         }
         catch (Exception ex)
         {
-            ErrorLogger.LogError(ex, StringResources.ResolveString(916788172), true);
+            ErrorLog.LogErrorWithMessage(ex, StringResources.ResolveString(916788172), true);
 
             return UpdateResult.CheckFailed;
         }
@@ -112,7 +112,7 @@ public static partial class Updater
                 }
                 catch (DeploymentDownloadException dde)
                 {
-                    ErrorLogger.LogError(dde, StringResources.ResolveString(916787614), true);
+                    ErrorLog.LogErrorWithMessage(dde, StringResources.ResolveString(916787614), true);
 
                     return UpdateResult.Failed;
                 }
@@ -140,7 +140,7 @@ public static partial class Updater
         }
         catch (Exception ex)
         {
-            ErrorLogger.Log(ex, null);
+            ErrorLog.LogError(ex, null);
             return string.Empty;
         }
     }

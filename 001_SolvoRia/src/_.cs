@@ -20,11 +20,14 @@ sealed class Optional<T0>
 sealed class StructKeyedPair<T0, T1> : StructKeyedBase<T0, T1> where T0 : struct
 {
 	internal StructKeyedPair(
-		  StructKeyedBase<T0, T1>.Item_Local_Provider GLR
+		  StructKeyedBase<T0, T1>.ValueFactory GLR
 		) : base(GLR)
 	{
 	}
 }
 sealed class FdList : List<ITreeNode>
+{
+}
+sealed class BindingList : List<ITreeContainer>
 {
 }

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-internal sealed class IconImage : IDisposable
+internal sealed partial class IconImage : IDisposable
 {
     private System.Drawing.Icon icon;
     private System.Drawing.Bitmap pngBits;

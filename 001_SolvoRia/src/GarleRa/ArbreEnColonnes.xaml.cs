@@ -110,7 +110,7 @@ namespace GarleRa
             Colonne.itemsList.ItemsSource = Nouvel_élément.GetChildren();
             // The sort applies to the view of the list, not to the node's own collection.
             Colonne.itemsList.Items.SortDescriptions.Add(new SortDescription(StringResources.ResolveString(916789926), ListSortDirection.Ascending));
-            int Index = columnPanel.GetColumns().Add(Colonne);
+            int Index = columnPanel.GetColumns().AddReturningIndex(Colonne);
             // Subscribed after the column is added, so the column index lookup can find this list
             // when the event fires.
             Colonne.itemsList.SelectionChanged += ListBox_Arbre_SelectionChanged;

@@ -17,7 +17,7 @@ namespace GarleRa
         public StackPanelObservable()
         {
             Children_observable = new(Children);
-            Children_observable.AddContentChangedHandler(new EventHandler(_modification));
+            Children_observable.AddChanged(new EventHandler(_modification));
         }
 
         public ColumnCollection GetColumns()

@@ -74,7 +74,7 @@ namespace SolvoRia {
                 if (databasePath.Value != null) {
                     RecentAppsData dbf = new RecentAppsData();
                     foreach (RecentApp app in this) {
-                        dbf.Add(app.FullPath, app.Statistics);
+                        dbf.Add(app.Path, app.Statistics);
                     }
                     {
                         // FileMode.Create truncates any existing file, so the file always holds
@@ -104,15 +104,15 @@ namespace SolvoRia {
             // Every entry is notified, not just the launched one, since a launch can change values
             // shown for all entries.
             foreach (RecentApp app in this) {
-                app.OnPropertyChanged(StringResources.ResolveString(916789775));
+                app.RaisePropertyChanged(StringResources.ResolveString(916789775));
             }
         }
 
         private RecentApp FindApp(string path) {
             for (int i = 0; i < this.Count; i++) {
-                // Matches by Matcher.AreEqual rather than ==, so the comparison rule lives in one
+                // Matches by Matcher.EqualsIgnoreCase rather than ==, so the comparison rule lives in one
                 // place.
-                if (Matcher.AreEqual(this[i].FullPath, path)) {
+                if (Matcher.EqualsIgnoreCase(this[i].Path, path)) {
                     return this[i];
                 }
             }

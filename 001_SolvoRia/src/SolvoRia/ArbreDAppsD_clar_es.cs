@@ -27,12 +27,12 @@ namespace SolvoRia
             var items = new LaunchEntry(StringResources.ResolveString(916789941), string.Empty, null, false, false);
             items.SetChildren(new ThreadSafeObservableList<IDisplayItem>());
             items.GetChildren().Clear();
-            items.FullPath = dossierMenu;
+            items.Path = dossierMenu;
             LoadFolder(ref items, false);
             if(includeCommon) {
                 // The same root is reused with a new path, so common entries are appended beside
                 // the user's entries, not nested under them.
-                items.FullPath = communDossierMenu;
+                items.Path = communDossierMenu;
                 LoadFolder(ref items, true);
             }
             var watcher = new FileSystemWatcher();
@@ -60,7 +60,7 @@ namespace SolvoRia
                 // Folder entries are looked up only among folders and files only among files,
                 // using whether the new path is a directory.
                 LaunchEntry app = FindItem(e.OldFullPath, ok);
-                app.FullPath = e.FullPath;
+                app.Path = e.FullPath;
                 if(ok) {
                     app.Texte = Path.GetFileName(e.FullPath);
                 }
@@ -99,7 +99,7 @@ namespace SolvoRia
 
         static void LoadFolder(ref LaunchEntry app, bool depuisCommun) {
             try {
-                var d = new DirectoryInfo(app.FullPath);
+                var d = new DirectoryInfo(app.Path);
                 if(d == null) {
                     return;
                 }
@@ -146,8 +146,8 @@ namespace SolvoRia
             items.SetParent(app);
             // The expanded flag marks an entry as a folder; lookups rely on it.
             items.SetIsExpanded(isFolder);
-            items.FullPath = path;
-            items.FromCommon = fromCommon;
+            items.Path = path;
+            items.RequiresElevation = fromCommon;
             app.AddChild(items);
             items.PropertyChanged += new PropertyChangedEventHandler(OnEntryPropertyChanged);
             return items;

@@ -25,7 +25,7 @@ namespace SolvoRia
 		            // A null isFolder matches any entry; true matches only folders, false only
 		            // files.
 		            var depuisCommun = isFolder == null || (isFolder.Value ? item.GetIsExpanded() : !item.GetIsExpanded());
-                    var ok = depuisCommun && Matcher.AreEqual(item.FullPath, path);
+                    var ok = depuisCommun && Matcher.EqualsIgnoreCase(item.Path, path);
                     // Folders are searched depth first; a file match returns at once.
                     if(item.GetIsExpanded()) {
                         if(ok) {

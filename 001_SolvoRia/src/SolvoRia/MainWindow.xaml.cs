@@ -35,7 +35,7 @@ namespace SolvoRia
         {
             InitializeComponent();
 
-            UnhandledErrorReporter.Register();
+            ErrorReporter.Register();
 
             ChargerOptionsEtLicence();
 
@@ -127,15 +127,15 @@ namespace SolvoRia
             // when the panel is visible and 0 when it is hidden, and visibility is read back as
             // width > 0, so either control drives the other.
             colonnePanneauGauche.Initialise(new DeferredValue<GridLength>(() => new GridLength(isPanelVisible.Valeur.Value ? 200 : 0)), new BindingList { isPanelVisible }, true);
-            colonnePanneauGauche.awu(leftColumn, ColumnDefinition.WidthProperty, true);
+            colonnePanneauGauche.Apply(leftColumn, ColumnDefinition.WidthProperty, true);
             isPanelVisible.Initialise(new DeferredValue<bool?>(() =>
             {
                 return (colonnePanneauGauche.Valeur.Value > 0);
             }), new BindingList { colonnePanneauGauche }, true
             );
-            isPanelVisible.awu(toggleButton, ToggleButton.IsCheckedProperty, true);
+            isPanelVisible.Apply(toggleButton, ToggleButton.IsCheckedProperty, true);
             searchText.Initialise(null, null, false);
-            searchText.awu(searchBox, TextBox.TextProperty, true);
+            searchText.Apply(searchBox, TextBox.TextProperty, true);
         }
 
         void ChargerOptionsEtLicence()
@@ -290,7 +290,7 @@ namespace SolvoRia
         /// </summary>
         void Initialisation()
         {
-            UiDispatcher.ayv(new Action(() =>
+            UiDispatcher.RunOnUiWithPriority(new Action(() =>
             {
                 declaredAppsTree.LoadDeclaredApps(true);
             }), System.Windows.Threading.DispatcherPriority.Background);
@@ -298,12 +298,12 @@ namespace SolvoRia
             arbreApplicationsHistorique = new AppRécentes();
             RefreshRecentApps();
 
-            UiDispatcher.ayv(new Action(() =>
+            UiDispatcher.RunOnUiWithPriority(new Action(() =>
             {
                 recentAppsListBox.ItemsSource = arbreApplicationsHistorique;
             }), System.Windows.Threading.DispatcherPriority.Background);
 
-            UiDispatcher.ayv(new Action(RemplirRaccourcis), System.Windows.Threading.DispatcherPriority.Background);
+            UiDispatcher.RunOnUiWithPriority(new Action(RemplirRaccourcis), System.Windows.Threading.DispatcherPriority.Background);
 
             Thread remplirBibliothèque = new Thread(RemplirAffichageBibliothèque);
             remplirBibliothèque.Start();
@@ -325,7 +325,7 @@ namespace SolvoRia
         /// </summary>
         public void RefreshRecentApps()
         {
-            UiDispatcher.ayv(new Action(
+            UiDispatcher.RunOnUiWithPriority(new Action(
                 () =>
                 {
                     recentAppsListBox.Items.SortDescriptions.Clear();
@@ -463,15 +463,15 @@ namespace SolvoRia
                 Process process = new Process();
                 if (process != null)
                 {
-                    String s = fichierProgrammeSélectionné.aiz;
+                    String s = fichierProgrammeSélectionné.Path;
                     process.StartInfo.FileName = s;
 
-                    if (fichierProgrammeSélectionné.ajj() == null)
-                        process.StartInfo.WorkingDirectory = Path.GetDirectoryName(fichierProgrammeSélectionné.aiz);
+                    if (fichierProgrammeSélectionné.GetInfo() == null)
+                        process.StartInfo.WorkingDirectory = Path.GetDirectoryName(fichierProgrammeSélectionné.Path);
                     else
                     {
-                        process.StartInfo.Arguments = fichierProgrammeSélectionné.ajj().Arguments();
-                        process.StartInfo.WorkingDirectory = fichierProgrammeSélectionné.ajj().WorkingDirectory();
+                        process.StartInfo.Arguments = fichierProgrammeSélectionné.GetInfo().Arguments();
+                        process.StartInfo.WorkingDirectory = fichierProgrammeSélectionné.GetInfo().WorkingDirectory();
                     }
                     process.StartInfo.UseShellExecute = true;
                     process.StartInfo.Verb = StringResources.ResolveString(916789728);
@@ -480,11 +480,11 @@ namespace SolvoRia
                         // On a system other than XP this first direct start is always attempted.
                         // On XP it runs only when the target exists, and the second branch below
                         // handles the case where it does not.
-                        if (isWindowsXP == false || fichierProgrammeSélectionné.ajj().TargetExists() == true)
+                        if (isWindowsXP == false || fichierProgrammeSélectionné.GetInfo().TargetExists() == true)
                         {
                             try
                             {
-                                if (fichierProgrammeSélectionné.ajj().TargetExists() == true)
+                                if (fichierProgrammeSélectionné.GetInfo().TargetExists() == true)
                                 {
                                     processDémarré = process.Start();
                                     // A process name counts as success even if Start returned
@@ -498,7 +498,7 @@ namespace SolvoRia
                         // This is the fallback through the expanded system path with the file name
                         // in quotes. It runs only if the direct start did not succeed, and on XP
                         // only when the target is missing.
-                        if (isWindowsXP == false || fichierProgrammeSélectionné.ajj().TargetExists() != true)
+                        if (isWindowsXP == false || fichierProgrammeSélectionné.GetInfo().TargetExists() != true)
                         {
                             if (processDémarré == false)
                             {
@@ -506,9 +506,9 @@ namespace SolvoRia
                                 {
                                     // On XP the shortcut file is passed rather than its target,
                                     // because the target was not found.
-                                    if (isWindowsXP == true && fichierProgrammeSélectionné.ajj() != null)
+                                    if (isWindowsXP == true && fichierProgrammeSélectionné.GetInfo() != null)
                                     {
-                                        process.StartInfo.FileName = fichierProgrammeSélectionné.ajj().ShortcutFilePath();
+                                        process.StartInfo.FileName = fichierProgrammeSélectionné.GetInfo().ShortcutFilePath();
                                     }
                                     String cheminSystemRoot = Environment.ExpandEnvironmentVariables(StringResources.ResolveString(916789743));
                                     process.StartInfo.Arguments = (StringResources.ResolveString(916789707) + process.StartInfo.FileName + StringResources.ResolveString(916789707));
@@ -522,15 +522,15 @@ namespace SolvoRia
                         // The launch is recorded only after a successful start, and only for an
                         // entry that has a shortcut path. Image files go to the recent list, and
                         // everything else goes to the library, which is sorted again afterwards.
-                        if (processDémarré == true && fichierProgrammeSélectionné.ajj() != null && fichierProgrammeSélectionné.ajj().ShortcutFilePath() != null)
+                        if (processDémarré == true && fichierProgrammeSélectionné.GetInfo() != null && fichierProgrammeSélectionné.GetInfo().ShortcutFilePath() != null)
                         {
-                            bool? estImage = FileSystemHelper.IsImageFile(fichierProgrammeSélectionné.ajj());
+                            bool? estImage = FileSystemHelper.IsImageFile(fichierProgrammeSélectionné.GetInfo());
                             if (estImage == true)
                             {
                                 // ajouter à la liste récente
                                 if (arbreApplicationsHistorique != null)
                                 {
-                                    arbreApplicationsHistorique.RecordLaunch(fichierProgrammeSélectionné.aiz);
+                                    arbreApplicationsHistorique.RecordLaunch(fichierProgrammeSélectionné.Path);
                                     RefreshRecentApps();
                                 }
                             }
@@ -538,7 +538,7 @@ namespace SolvoRia
                             {
                                 if (bibliothèque != null)
                                 {
-                                    bibliothèque.azo(fichierProgrammeSélectionné.aiz, fichierProgrammeSélectionné.ajj().ShortcutFilePath());
+                                    bibliothèque.SaveToFolder(fichierProgrammeSélectionné.Path, fichierProgrammeSélectionné.GetInfo().ShortcutFilePath());
                                     SortLibraryAscending();
                                 }
                             }
@@ -591,11 +591,11 @@ namespace SolvoRia
                 return null;
             }
             string path = null;
-            if (item.ajj() != null && !string.IsNullOrEmpty(item.ajj().ShortcutFilePath()))
-                path = item.ajj().ShortcutFilePath();
+            if (item.GetInfo() != null && !string.IsNullOrEmpty(item.GetInfo().ShortcutFilePath()))
+                path = item.GetInfo().ShortcutFilePath();
             if (path == null)
             {
-                path = item.aiz;
+                path = item.Path;
             }
             if (string.IsNullOrEmpty(path))
             {
@@ -619,7 +619,7 @@ namespace SolvoRia
             // are set through the dispatcher or bound afterwards.
             bibliothèque = new LibraryStore();
             SortLibraryAscending();
-            UiDispatcher.ayv(new Action(() =>
+            UiDispatcher.RunOnUiWithPriority(new Action(() =>
             {
                 libraryListBox.ItemsSource = bibliothèque;
             }),
@@ -738,9 +738,9 @@ namespace SolvoRia
 
         private void buttonRapportErreur_Click(object sender, RoutedEventArgs e)
         {
-            XmlDocument journal = ErrorLogger.abe();
+            XmlDocument journal = ErrorLog.BuildReport();
             string texte = FileSystemHelper.ToXmlString(journal);
-            UnhandledErrorReporter.ReportError(texte);
+            ErrorReporter.ReportError(texte);
         }
 
         private void MenuItem6_Click(object sender, RoutedEventArgs e)
@@ -858,7 +858,7 @@ namespace SolvoRia
                 {
                     return;
                 }
-                int index = Helpers.GetItemIndexAt(myListBox, e.GetPosition(myListBox));
+                int index = ExtensionHelpers.GetItemIndexAt(myListBox, e.GetPosition(myListBox));
                 if (e.Data.GetDataPresent(typeof(LaunchEntry)))
                 {
                     System.Windows.Controls.ListBox prioritiListBox = e.Data.GetData(typeof(System.Windows.Controls.ListBox)) as System.Windows.Controls.ListBox;
@@ -877,7 +877,7 @@ namespace SolvoRia
                         if (selected >= 0 && index >= 0 && selected != index)
                         {
                             casting.RemoveAt(selected);
-                            casting.akf(index, selectedItem);
+                            casting.InsertIfMissing(index, selectedItem);
                         }
                     }
                     else
@@ -886,13 +886,13 @@ namespace SolvoRia
                         {
                             // An entry from another list is copied under its path and text only.
                             // The source list is never changed.
-                            LaunchEntry target = new LaunchEntry(selectedItem.aiz, selectedItem.Texte, null, false, false);
+                            LaunchEntry target = new LaunchEntry(selectedItem.Path, selectedItem.Texte, null, false, false);
                             // A negative index means the drop landed below the last item, so the
                             // entry is appended.
                             if (index < 0)
-                                casting.ake(target);
+                                casting.AddIfMissing(target);
                             else
-                                casting.akf(index, target);
+                                casting.InsertIfMissing(index, target);
                         }
                     }
                     return;
@@ -910,9 +910,9 @@ namespace SolvoRia
                             {
                                 LaunchEntry target = new LaunchEntry(apl, null, null, false, false);
                                 if (index < 0)
-                                    casting.ake(target);
+                                    casting.AddIfMissing(target);
                                 else
-                                    casting.akf(index, target);
+                                    casting.InsertIfMissing(index, target);
                                 return;
                             }
                         }

@@ -59,7 +59,7 @@ namespace SolvoRia
                         // Only the full name is stored on disk, so every other field of the entry
                         // is rebuilt with null or false on load.
                         LaunchEntry nouveau = new LaunchEntry(Nom_Complet, null, null, false, false);
-                        AddShortcut(nouveau);
+                        AddIfMissing(nouveau);
                     }
                 }
             }
@@ -98,7 +98,7 @@ namespace SolvoRia
                     ListeRaccourcisFavoris Liste_sauvegardée = new ListeRaccourcisFavoris();
                     foreach (LaunchEntry RaccourciCourant in this)
                     {
-                        Liste_sauvegardée.Add(RaccourciCourant.Nom_complet);
+                        Liste_sauvegardée.Add(RaccourciCourant.Path);
                     }
 
                     // FileMode.Create truncates any existing file before the new list is written.
