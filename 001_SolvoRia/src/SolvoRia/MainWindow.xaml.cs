@@ -618,7 +618,7 @@ namespace SolvoRia
             // The library store is created on this worker thread. The sort and the items source
             // are set through the dispatcher or bound afterwards.
             bibliothèque = new LibraryStore();
-            SortLibraryAscending();
+            UiDispatcher.RunOnUiWithPriority(new Action(SortLibraryAscending), System.Windows.Threading.DispatcherPriority.Background);
             UiDispatcher.RunOnUiWithPriority(new Action(() =>
             {
                 libraryListBox.ItemsSource = bibliothèque;
