@@ -110,8 +110,9 @@ internal class LinkInfo : ImageRequest
 			}
 			try
 			{
-				if (!string.IsNullOrEmpty(link.Description))
-					description = link.Description;
+				string text = link.Description;
+				if (!string.IsNullOrEmpty(text))
+					description = text;
 			}
 			catch
 			{
@@ -136,8 +137,9 @@ internal class LinkInfo : ImageRequest
 			}
 			try
 			{
-				if (!string.IsNullOrEmpty(link.Arguments))
-					arguments = link.Arguments;
+				string text = link.Arguments;
+				if (!string.IsNullOrEmpty(text))
+					arguments = text;
 			}
 			catch
 			{
