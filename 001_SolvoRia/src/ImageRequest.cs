@@ -63,8 +63,8 @@ internal abstract class ImageRequest
 		try
 		{
 			bool isDirectory = path.EndsWith(Path.DirectorySeparatorChar.ToString()) || Directory.Exists(path);
-			IniFile ini = new IniFile(Path.Combine(isDirectory ? path : Path.GetDirectoryName(path), "desktop.ini"));
-			string value = isDirectory ? ini.GetValue(".ShellClassInfo", "LocalizedResourceName") : ini.GetValue("LocalizedFileNames", Path.GetFileName(path));
+			IniFile ini = new IniFile((isDirectory ? path : Path.GetDirectoryName(path)) + StringResources.ResolveString(-2069681564));
+			string value = isDirectory ? ini.GetValue(StringResources.ResolveString(-2069681584), StringResources.ResolveString(-2069681498)) : ini.GetValue(StringResources.ResolveString(-2069681543), Path.GetFileName(path));
 			if (!string.IsNullOrEmpty(value) && value[0] == '@')
 			{
 				int comma = value.IndexOf(',');

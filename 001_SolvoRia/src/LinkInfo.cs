@@ -164,7 +164,7 @@ internal class LinkInfo : ImageRequest
 
 	private static string CreateWorkFolder()
 	{
-		string folder = Path.Combine(FileSystemHelper.localAppDataFolder.Value, "Shortcuts");
+		string folder = Path.Combine(FileSystemHelper.localAppDataFolder.Value, StringResources.ResolveString(-2069681526));
 		try
 		{
 			Directory.CreateDirectory(folder);
@@ -177,7 +177,7 @@ internal class LinkInfo : ImageRequest
 
 	private static Shell CreateShell()
 	{
-		return (Shell)Activator.CreateInstance(Type.GetTypeFromProgID("Shell.Application"));
+		return (Shell)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid(StringResources.ResolveString(-2069681506))));
 	}
 }
 

@@ -14,7 +14,7 @@ internal sealed class ShellMenu
 	private const uint TPM_RETURNCMD = 0x100;
 	private const int SW_SHOWNORMAL = 1;
 	private const int FirstCommand = 1;
-	private static Guid IID_IShellFolder = new Guid("000214E6-0000-0000-C000-000000000046");
+	private static Guid IID_IShellFolder = new Guid(StringResources.ResolveString(916789203));
 	private static Guid IID_IContextMenu = new Guid("000214E4-0000-0000-C000-000000000046");
 
 	[DllImport("shell32.dll")]

@@ -1,17 +1,17 @@
 /// <summary>
-/// Plain strings the helper names: the system folder whose files a 32-bit process on a 64-bit
-/// Windows sees redirected, the long-path prefix taken off the executable's path, and the section
-/// and keys of an Internet shortcut (.url) file that ConfigEntry reads.
+/// The strings the helper names, hidden as their twins in the launcher hide them: the system
+/// folder and its variable (FileSystemHelper), the prefix taken off the executable's path, and
+/// the section and keys that ConfigEntry reads (FileImageRequest).
 /// </summary>
 internal static class Constants
 {
-    internal const string DataPathPrefix = "windir";
-    internal const string ProfileDataDirectory = "System32";
-    internal const string SlashString = @"\\?\";
+    internal static readonly string DataPathPrefix = StringResources.ResolveString(916788832);
+    internal static readonly string ProfileDataDirectory = StringResources.ResolveString(916788845);
+    internal static readonly string SlashString = StringResources.ResolveString(916788828);
 
-    internal const string ItemsAfterRead = "InternetShortcut";
-    internal const string rgcItemGUIDString = "URL";
-    internal const string rgcTagsItemsString = "IconFile";
-    internal const string itemLinenumberString = "IconIndex";
-    internal const string rgcFilenameString = "WorkingDirectory";
+    internal static readonly string ItemsAfterRead = StringResources.ResolveString(916788644);
+    internal static readonly string rgcItemGUIDString = StringResources.ResolveString(916788639);
+    internal static readonly string rgcTagsItemsString = StringResources.ResolveString(916788613);
+    internal static readonly string itemLinenumberString = StringResources.ResolveString(916788724);
+    internal static readonly string rgcFilenameString = StringResources.ResolveString(916788708);
 }
