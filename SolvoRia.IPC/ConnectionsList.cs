@@ -28,7 +28,8 @@ internal struct MessageHeader
         bw.Write(PayloadLength);
         bw.Write(Flags);
         bw.Write(Command);
-        bw.Write(Payload);
+        if (PayloadLength > 0)
+            bw.Write(Payload);
     }
 
     internal bool TryRead(System.IO.BinaryReader br)

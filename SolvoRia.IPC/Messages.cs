@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace SolvoRia.IPC
 {
@@ -25,5 +26,17 @@ namespace SolvoRia.IPC
     {
         public byte[] OctetsImage;
         public bool BonneQualitéParMiniature;
+    }
+
+    /// <summary>Lets the formatters at both ends of the pipe build only the types of this assembly.</summary>
+    public sealed class MessageBinder : SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            var assembly = typeof(MessageBinder).Assembly;
+            if (assemblyName != assembly.FullName)
+                throw new SerializationException(typeName);
+            return assembly.GetType(typeName, true);
+        }
     }
 }

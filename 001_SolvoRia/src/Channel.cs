@@ -378,6 +378,6 @@ internal abstract class ServiceClient : PipeClientBase, IDisposable
     // ********************************************************************
     private static IFormatter CreateFormatter()
     {
-        return new BinaryFormatter();
+        return new BinaryFormatter { Binder = new SolvoRia.IPC.MessageBinder() };
     }
 }

@@ -427,12 +427,11 @@ public static class ErrorReporter
             + ExceptionMessages.LocalizeText(StringResources.ResolveString(916786013))
             + StringResources.ResolveString(916788971);
           header.FontSize = 20d;
-          // The header row and the button row take their height once from the header and the Close
-          // button, through a OneTime binding. The middle row, holding the report, gets the
-          // remaining space.
+          // The header row and the button row follow the height of the header and the Close button,
+          // known only after layout. The middle row, holding the report, gets the remaining space.
           var headerHeight = new Binding(StringResources.ResolveString(916786105));
           headerHeight.Source = header;
-          headerHeight.Mode = BindingMode.OneTime;
+          headerHeight.Mode = BindingMode.OneWay;
           headerRow.SetBinding(RowDefinition.HeightProperty, headerHeight);
           grid.Children.Add(header);
         }
@@ -454,7 +453,7 @@ public static class ErrorReporter
         closeButton.Click += OnCloseClick;
         var buttonHeight = new Binding(StringResources.ResolveString(916786105));
         buttonHeight.Source = closeButton;
-        buttonHeight.Mode = BindingMode.OneTime;
+        buttonHeight.Mode = BindingMode.OneWay;
         buttonRow.SetBinding(RowDefinition.HeightProperty, buttonHeight);
         buttonPanel.Children.Add(closeButton);
         var saveButton = new Button();
@@ -523,7 +522,7 @@ public static class ErrorReporter
   }
   private static string BuildTitle()
   {
-    var name = Assembly.GetEntryAssembly().GetName();
+    var name = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName();
     return name.Name + StringResources.ResolveString(916785471) + name.Version.ToString();
   }
   private static object syncRoot;
@@ -642,13 +641,19 @@ public class ThreadSafeObservableList<T>: IList<T>, System.Collections.Specializ
   private void SetCapacityCore(int capacity)
   {
     rwLock.AcquireWriterLock(maximumLock);
-    // A capacity below the current Count makes List<T> throw, and the writer lock is then never
-    // released.
-    storage.Capacity = capacity;
-    if (collectionChanged != null)
-      collectionChanged(this, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(
-        System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
-    rwLock.ReleaseWriterLock();
+    // A capacity below the current Count makes List<T> throw; the writer lock is released all the
+    // same.
+    try
+    {
+      storage.Capacity = capacity;
+      if (collectionChanged != null)
+        collectionChanged(this, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(
+          System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
+    }
+    finally
+    {
+      rwLock.ReleaseWriterLock();
+    }
   }
   public void Add(T item)
   {
@@ -791,11 +796,17 @@ public class ThreadSafeObservableList<T>: IList<T>, System.Collections.Specializ
   private void InsertCore(int index, T item)
   {
     rwLock.AcquireWriterLock(maximumLock);
-    items.Insert(index, item);
-    if (collectionChanged != null)
-      collectionChanged(this, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(
-        System.Collections.Specialized.NotifyCollectionChangedAction.Add, item, index));
-    rwLock.ReleaseWriterLock();
+    try
+    {
+      items.Insert(index, item);
+      if (collectionChanged != null)
+        collectionChanged(this, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(
+          System.Collections.Specialized.NotifyCollectionChangedAction.Add, item, index));
+    }
+    finally
+    {
+      rwLock.ReleaseWriterLock();
+    }
   }
   public void RemoveAt(int index)
   {
@@ -813,7 +824,7 @@ public class ThreadSafeObservableList<T>: IList<T>, System.Collections.Specializ
   {
     rwLock.AcquireWriterLock(maximumLock);
     // An index past the end is silently ignored rather than throwing. The indexer setter does the
-    // same, and it also raises no change event.
+    // same.
     if (items.Count == 0 || items.Count <= index)
     {
       rwLock.ReleaseWriterLock();
@@ -829,19 +840,37 @@ public class ThreadSafeObservableList<T>: IList<T>, System.Collections.Specializ
     get
     {
       rwLock.AcquireReaderLock(maximumLock);
-      var item = items[index];
-      rwLock.ReleaseReaderLock();
-      return item;
+      try
+      {
+        var item = items[index];
+        return item;
+      }
+      finally
+      {
+        rwLock.ReleaseReaderLock();
+      }
     }
     set
     {
+      if (Thread.CurrentThread != dispatcher.Thread)
+      {
+        dispatcher.Invoke(new Action(delegate
+        {
+          this[index] = value;
+        }));
+        return;
+      }
       rwLock.AcquireWriterLock(maximumLock);
       if (items.Count == 0 || items.Count <= index)
       {
         rwLock.ReleaseWriterLock();
         return;
       }
+      var replaced = items[index];
       items[index] = value;
+      if (collectionChanged != null)
+        collectionChanged(this, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(
+          System.Collections.Specialized.NotifyCollectionChangedAction.Replace, value, replaced, index));
       rwLock.ReleaseWriterLock();
     }
   }
@@ -956,6 +985,8 @@ public sealed class RaceValue<T>: IDisposable
         Source = sources[i]
       };
       workers[i].Priority = priority;
+      // Background threads do not keep the process alive after the application exits.
+      workers[i].IsBackground = true;
       workers[i].Start(args);
     }
   }

@@ -77,7 +77,7 @@ public struct MemoTripleKey<ElementTypeT1, ElementTypeT2, ElementTypeT3> : Syste
 
     public override string ToString()
     {
-        return "(" + First.ToString() + " ; " + Second.ToString() + Third.ToString() + ")";
+        return "(" + First.ToString() + " ; " + Second.ToString() + " ; " + Third.ToString() + ")";
     }
 
     public object GetItem(int _Index)
@@ -199,15 +199,18 @@ internal sealed class DiskIndex<T0> where T0 : IComparable<T0>
     {
         // pValeur is -1 when the key is absent.
         pValeur = (-1);
-        Point2 Position;
-        IndexPage<T0> Page = TrouvePage(pEntree, out Position);
-        IndexPair Paire;
-        bool Trouve = Page.aba.ato(pEntree, out Paire);
-        if (Trouve)
+        lock (_verrou)
         {
-            pValeur = Paire.First;
+            Point2 Position;
+            IndexPage<T0> Page = TrouvePage(pEntree, out Position);
+            IndexPair Paire;
+            bool Trouve = Page.aba.ato(pEntree, out Paire);
+            if (Trouve)
+            {
+                pValeur = Paire.First;
+            }
+            return Trouve;
         }
-        return Trouve;
     }
 
     /// <summary>
@@ -271,16 +274,19 @@ internal sealed class DiskIndex<T0> where T0 : IComparable<T0>
 
     public IEnumerable<int> GetPositions(T0 pEntree)
     {
-        Point2 Position;
-        IndexPage<T0> Page = TrouvePage(pEntree, out Position);
-        IndexPair Paire;
-        bool Trouve = Page.aba.ato(pEntree, out Paire);
-        // A Second of -1 means no history was recorded, and the result is an empty list.
-        if (Trouve && Paire.Second != -1)
+        lock (_verrou)
         {
-            return _fichier.ll(Paire.Second);
+            Point2 Position;
+            IndexPage<T0> Page = TrouvePage(pEntree, out Position);
+            IndexPair Paire;
+            bool Trouve = Page.aba.ato(pEntree, out Paire);
+            // A Second of -1 means no history was recorded, and the result is an empty list.
+            if (Trouve && Paire.Second != -1)
+            {
+                return _fichier.ll(Paire.Second);
+            }
+            return new List<int>();
         }
-        return new List<int>();
     }
 
     public void DeleteAt(int pPosition)
@@ -290,17 +296,20 @@ internal sealed class DiskIndex<T0> where T0 : IComparable<T0>
 
     public bool Delete(T0 pEntree)
     {
-        Point2 Position;
-        IndexPage<T0> Page = TrouvePage(pEntree, out Position);
-        bool Supprime = Page.aba.atw(pEntree);
-        if (Supprime)
+        lock (_verrou)
         {
-            Position.Y = Position.Y - 1;
+            Point2 Position;
+            IndexPage<T0> Page = TrouvePage(pEntree, out Position);
+            bool Supprime = Page.aba.atw(pEntree);
+            if (Supprime)
+            {
+                Position.Y = Position.Y - 1;
+            }
+            // The page is marked for Flush even when nothing was removed. The root entry stays
+            // unchanged.
+            Page.aaz = true;
+            return Supprime;
         }
-        // The page is marked for Flush even when nothing was removed. The root entry stays
-        // unchanged.
-        Page.aaz = true;
-        return Supprime;
     }
 
     public ValueRange GetStats()
@@ -378,11 +387,12 @@ internal sealed class DiskIndex<T0> where T0 : IComparable<T0>
 
     private void Historise(T0 pEntree, ref IndexPair pPaire)
     {
+        // The first value is recorded when the history starts; Put records each later one.
         if (pPaire.Second == -1)
         {
             pPaire.Second = _fichier.lk();
+            _fichier.lj(pPaire.Second, pPaire.First);
         }
-        _fichier.lj(pPaire.Second, pPaire.First);
     }
 
     /// <summary>

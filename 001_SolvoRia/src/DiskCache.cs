@@ -120,7 +120,7 @@ internal sealed class DiskCache : IDisposable
     /// </summary>
     public bool Remove(string nom)
     {
-        byte[] cased_bytes = Encoding.Unicode.GetBytes(nom);
+        byte[] cased_bytes = Encoding.Unicode.GetBytes(caseInsensitive ? nom.ToLower() : nom);
 
         int hash = (int)ByteConverter.Shared.ComputeHash(cased_bytes);
 
@@ -139,7 +139,7 @@ internal sealed class DiskCache : IDisposable
 
     public void Flush()
     {
-        _FILE.Close();
+        _FILE.Flush();
     }
 
     public void Dispose()

@@ -13,7 +13,7 @@ using System.Windows.Markup;
 /// <summary>
 /// Dynamic wrapper that forwards member access by reflection to a gradient brush.
 /// </summary>
-[ContentProperty("brosse")]
+[ContentProperty("Brush")]
 public sealed class DynamicBrushWrapper : DynamicObject
 {
 	LinearGradientBrushWithOptionalTransparency brosse = new LinearGradientBrushWithOptionalTransparency();
@@ -32,6 +32,11 @@ public sealed class DynamicBrushWrapper : DynamicObject
 	{
 		brosse = value;
 	}
+
+	/// <summary>
+	/// The content property that markup sets.
+	/// </summary>
+	public LinearGradientBrushWithOptionalTransparency Brush { get { return GetBrush(); } set { SetBrush(value); } }
 
 	/// <summary>
 	/// Reads check CurrentBrush first and fall back to the wrapper brush, so a name present on both

@@ -26,9 +26,8 @@ public static string Localize(string s)  {
     internal static string GetLocalizedMessage(this System.Exception _this) {
 
         var current = System.Threading.Thread.CurrentThread.CurrentUICulture;
-        // Reference comparison; it works because CultureInfo.GetCultureInfo hands back a cached
-        // read-only instance for the same name.
-        if (current == NeutralCulture.Value) return _this.Message;
+        // Compared by value: the UI culture is seldom the cached instance that GetCultureInfo hands back.
+        if (current.Equals(NeutralCulture.Value)) return _this.Message;
 
         var ans = new ExceptionProbe(_this);
         // Message is read on a separate thread whose UI culture is en-US, so resource-based

@@ -170,6 +170,7 @@ public static class ExtensionHelpers
                 }
 
                 e.Save(loc1, ImageFormat.Png);
+                loc1.Position = 0;
 
 
                 // ********************************************************************

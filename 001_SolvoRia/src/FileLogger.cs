@@ -57,12 +57,16 @@ internal sealed class FileLogger
 
 	public void Close()
 	{
+		this.timer.Stop();
 		this.FlushQueue();
-		if (this.writer != null)
+		lock (this.queue)
 		{
-			this.writer.Flush();
-			this.writer.Close();
-			this.writer = null;
+			if (this.writer != null)
+			{
+				this.writer.Flush();
+				this.writer.Close();
+				this.writer = null;
+			}
 		}
 	}
 

@@ -209,7 +209,7 @@ static class FileSystemHelper
 			System.Environment.SetEnvironmentVariable(StringResources.ResolveString(916788925), valeur1.Replace(StringResources.ResolveString(916788977), StringResources.ResolveString(916788885)));
 
 		string valeur2 = System.Environment.GetEnvironmentVariable(StringResources.ResolveString(916788814));
-		if (valeur1.Contains(StringResources.ResolveString(916788885)))
+		if (valeur2.Contains(StringResources.ResolveString(916788885)))
 			System.Environment.SetEnvironmentVariable(StringResources.ResolveString(916788814), valeur2.Replace(StringResources.ResolveString(916788885), StringResources.ResolveString(916788977)));
 	}
 	#endregion Fix32BitEnvironment

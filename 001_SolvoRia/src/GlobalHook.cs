@@ -65,11 +65,8 @@ public sealed class GlobalHook
 
 	protected void RaiseHookEvent(WindowMessageEventArgs e)
 	{
-		// The field is read twice; a removal between the check and the call can leave it null.
-		if (hookHandlers != null)
-		{
-			hookHandlers(this, e);
-		}
+		// The field is read once, so a removal during the call cannot leave it null.
+		hookHandlers?.Invoke(this, e);
 	}
 
 	protected int HookCallback(int code, IntPtr wParam, IntPtr lParam)

@@ -147,9 +147,7 @@ public sealed class GlobalHotKey : IDisposable
 
 	private void OnPressed()
 	{
-		// A handler removed between the null check and the call can still run once, since the
-		// field is read twice.
-		if (pressed != null)
-			pressed(this);
+		// A handler removed during the call can still run once, since the field is read once.
+		pressed?.Invoke(this);
 	}
 }

@@ -38,8 +38,8 @@ internal static class ImageDecoder
     {
         try
         {
-            Icon icon = Icon.ExtractAssociatedIcon(FileName);
-            Bitmap bmp = icon.ToBitmap();
+            using (Icon icon = Icon.ExtractAssociatedIcon(FileName))
+            using (Bitmap bmp = icon.ToBitmap())
             using (MemoryStream Flux = new MemoryStream())
             {
                 bmp.Save(Flux, ImageFormat.Png);
@@ -83,7 +83,9 @@ internal static class ImageDecoder
                 Bitmap bmp = icon.ToBitmap();
                 if (bmp != null)
                 {
-                    return IconImage.jv(bmp);
+                    using (icon)
+                    using (bmp)
+                        return IconImage.jv(bmp);
                 }
             }
         }

@@ -42,16 +42,16 @@ where T0 : IComparable<T0>
   /// </summary>
   public void Flush()
   {
-    if (null==index)
-    {
-      return;
-    }
-
     bool lockTaken=false;
     object lockObject = flushLock;
     try
     {
       Monitor.Enter(lockObject,ref lockTaken);
+      if (null==index)
+      {
+        return;
+      }
+
       logger.RaiseChanged(StringResources.ResolveString(916783732),new object[0]);
       index.Flush();
       deletedBits.Flush();
@@ -166,7 +166,7 @@ where T0 : IComparable<T0>
   public void Close()
   {
     bool lockTaken=false;
-    object lockObject = closeLock;
+    object lockObject = flushLock;
     try
     {
       Monitor.Enter(lockObject,ref lockTaken);
@@ -196,6 +196,7 @@ where T0 : IComparable<T0>
         dataFile.Close();
       }
 
+      flushTimer.Dispose();
       // Nulling the fields makes later Flush and Close calls return at once.
       index=null;
       dataFile=null;
@@ -321,5 +322,4 @@ where T0 : IComparable<T0>
   Timer flushTimer;
   object flushLock=new object();
   BitmapFile deletedBits;
-  object closeLock=new object();
 }

@@ -99,7 +99,7 @@ internal class LaunchEntry : INotifyPropertyChanged, IDisplayItem
 
     public string GetStateLabel()
     {
-        if (!GetIsExpanded()) return "#FFbffdffffffff";
+        if (!GetIsExpanded()) return "#FFbffdff";
         return "#FFa5cdb6";
     }
 

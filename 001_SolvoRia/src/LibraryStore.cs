@@ -155,9 +155,10 @@ internal sealed class LibraryStore:ObservableCollection<LaunchEntry>,IDisposable
           this[index].PropertyChanged-=OnEntryPropertyChanged;
           if (null==removal)
           {
+            LaunchEntry entry=this[index];
             removal=()=>
             {
-              RemoveAt(index);
+              Remove(entry);
             }
 
             ;

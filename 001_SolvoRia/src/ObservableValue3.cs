@@ -121,7 +121,7 @@ internal sealed class ObservableValue3<T> : INotifyPropertyChanged, IDisposable,
         }
         else
         {
-            differentStuff = oldValue != null || value != null;
+            differentStuff = (force ?? false) || oldValue != null || value != null;
             differentPresent = differentStuff;
         }
 
@@ -131,8 +131,14 @@ internal sealed class ObservableValue3<T> : INotifyPropertyChanged, IDisposable,
         if (differentStuff)
         {
             if (raiseNotify)
-                foreach (ITreeNode x in this.dependents)
+            {
+                // A copy taken under the lock, so a dependent may register or leave meanwhile.
+                ITreeNode[] dependentsNow;
+                lock (this.dependents)
+                    dependentsNow = this.dependents.ToArray();
+                foreach (ITreeNode x in dependentsNow)
                     x.SetSelected(true);
+            }
         }
 
         if (differentPresent)

@@ -27,9 +27,11 @@ public sealed class ShellThumbnail : IDisposable
 	[DllImport("shell32.dll", EntryPoint = "#16", CharSet = CharSet.Unicode)]
 	private static extern IntPtr ILFindLastID(IntPtr pidl);
 	[DllImport("shell32.dll", EntryPoint = "SHGetFileInfoW", CharSet = CharSet.Unicode)]
-	private static extern int SHGetFileInfo(string path, int attributes, ref NativeFileData info, int size, ShellFileInfoFlags flags);
+	private static extern IntPtr SHGetFileInfo(string path, int attributes, ref NativeFileData info, int size, ShellFileInfoFlags flags);
 	[DllImport("gdi32.dll", EntryPoint = "DeleteObject")]
 	private static extern bool DeleteObject(IntPtr handle);
+	[DllImport("user32.dll", EntryPoint = "DestroyIcon")]
+	private static extern bool DestroyIcon(IntPtr handle);
 	[DllImport("comctl32.dll", EntryPoint = "ImageList_GetIcon", SetLastError = true)]
 	public static extern IntPtr ImageList_GetIcon(IntPtr imageList, int index, int flags);
 
@@ -182,7 +184,7 @@ public sealed class ShellThumbnail : IDisposable
 						NativeFileData indexInfo = default(NativeFileData);
 						// With SysIconIndex, SHGetFileInfo returns the system image list handle
 						// and writes the icon index into the struct.
-						IntPtr imageList = new IntPtr(SHGetFileInfo(path, 0, ref indexInfo, Marshal.SizeOf(indexInfo), ShellFileInfoFlags.SysIconIndex));
+						IntPtr imageList = SHGetFileInfo(path, 0, ref indexInfo, Marshal.SizeOf(indexInfo), ShellFileInfoFlags.SysIconIndex);
 						IntPtr iconHandle;
 						if (imageList != IntPtr.Zero)
 						{
@@ -197,6 +199,8 @@ public sealed class ShellThumbnail : IDisposable
 						if (iconHandle != IntPtr.Zero)
 						{
 							bitmap = Icon.FromHandle(iconHandle).ToBitmap();
+							if (imageList != IntPtr.Zero)
+								DestroyIcon(iconHandle);
 						}
 					}
 				}
@@ -261,23 +265,30 @@ public sealed class ShellThumbnail : IDisposable
 			}
 			finally
 			{
-				// Frees the cloned child pidl even when a shell call throws.
+				// Frees the cloned child pidl, the handles and the COM objects even when a shell
+				// call throws or returns early.
 				ILFree(pidl);
-			}
 
-			// MakeTransparent runs before the native handles are deleted.
-			if (bitmap != null)
-				bitmap.MakeTransparent();
-			if (largeHandle != IntPtr.Zero)
-				DeleteObject(largeHandle);
-			if (smallHandle != IntPtr.Zero)
-				DeleteObject(smallHandle);
-			if (folder != null)
-				Marshal.ReleaseComObject(folder);
-			if (extractImage != null)
-				Marshal.ReleaseComObject(extractImage);
-			if (extractIcon != null)
-				Marshal.ReleaseComObject(extractIcon);
+				// MakeTransparent runs before the native handles are deleted.
+				if (bitmap != null)
+					bitmap.MakeTransparent();
+				// Only the image extractor hands back a bitmap; the icon extractor and the file
+				// info lookup hand back icons.
+				if (largeHandle != IntPtr.Zero && extractIcon != null)
+					DestroyIcon(largeHandle);
+				else if (largeHandle != IntPtr.Zero)
+					DeleteObject(largeHandle);
+				if (smallHandle != IntPtr.Zero)
+					DestroyIcon(smallHandle);
+				if (fileInfo.Handle != IntPtr.Zero)
+					DestroyIcon(fileInfo.Handle);
+				if (folder != null)
+					Marshal.ReleaseComObject(folder);
+				if (extractImage != null)
+					Marshal.ReleaseComObject(extractImage);
+				if (extractIcon != null)
+					Marshal.ReleaseComObject(extractIcon);
+			}
 
 			return bitmap;
 		}

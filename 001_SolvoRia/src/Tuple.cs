@@ -30,7 +30,7 @@ using System.Runtime.CompilerServices;
             return !(left == right);
         }
 
-        public override bool Equals(object other) => this == (ObjectList)other;
+        public override bool Equals(object other) => other is ObjectList list && this == list;
         bool IEquatable<ObjectList>.Equals(ObjectList other) => this == other;
         bool System.Collections.Generic.IEqualityComparer<ObjectList>.Equals(ObjectList left, ObjectList right) => !(left != right);
         public override int GetHashCode() {
@@ -88,7 +88,7 @@ public struct Pair<T0, T1> : IEquatable<Pair<T0, T1>>, System.Collections.Generi
             return !left.First.Equals(right.First) || !left.Second.Equals(right.Second);
         }
 
-        public override bool Equals(object other) => this == (Pair<T0, T1>)other;
+        public override bool Equals(object other) => other is Pair<T0, T1> pair && this == pair;
         bool IEquatable<Pair<T0, T1>>.Equals(Pair<T0, T1> other) => this == other;
         bool System.Collections.Generic.IEqualityComparer<Pair<T0, T1>>.Equals(Pair<T0, T1> left, Pair<T0, T1> right) => left.First.Equals(right.First) && left.Second.Equals(right.Second);
         public override int GetHashCode() {

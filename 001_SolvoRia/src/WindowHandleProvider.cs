@@ -46,7 +46,11 @@ public sealed class WindowHandleProvider
         help = new WindowInteropHelper(wnd);
 
         if (help != null)
+        {
             whs.Add(wnd, help);
+            // A closed window's helper is dropped, so neither stays referenced from here.
+            wnd.Closed += (sender, e) => whs.Remove(wnd);
+        }
 
         return help;
     }

@@ -156,11 +156,10 @@ public static class ErrorReporter
           sorryText.Text = PassthroughExtensions.Self(ManagementExtensions_VisualBasic.Properties.Resources.Sorry_an_error_occured) + Environment.NewLine + 
                            PassthroughExtensions.Self(ManagementExtensions_VisualBasic.Properties.Resources.CorrectDemand) + ManagementExtensions_VisualBasic.Properties.Resources.Sorry;
           sorryText.FontSize = 20;
-          // OneTime binding copies the rendered height of the text once, so the top row fits the
-          // heading without tracking later size changes.
+          // The top row follows the rendered height of the text, which is known only after layout.
           var sorryRowBinding = new Binding("ActualHeight");
           sorryRowBinding.Source = sorryText;
-          sorryRowBinding.Mode = BindingMode.OneTime;
+          sorryRowBinding.Mode = BindingMode.OneWay;
           upperRow.SetBinding(RowDefinition.HeightProperty, sorryRowBinding);
           grid.Children.Add(sorryText);
         }
@@ -185,7 +184,7 @@ public static class ErrorReporter
         exitButton.Click += ExitButton_Click;
         var exitButtonRowBinding = new Binding("ActualHeight");
         exitButtonRowBinding.Source = exitButton;
-        exitButtonRowBinding.Mode = BindingMode.OneTime;
+        exitButtonRowBinding.Mode = BindingMode.OneWay;
         // The bottom row takes the close button's height; the save button shares that row in the
         // horizontal panel.
         lowerRow.SetBinding(RowDefinition.HeightProperty, exitButtonRowBinding);
@@ -267,9 +266,9 @@ public static class ErrorReporter
 
   static string GetCaption()
   {
-    // GetEntryAssembly can be null when the process has no managed entry point; the caption is
-    // built lazily on first use.
-    var assName = System.Reflection.Assembly.GetEntryAssembly().GetName();
+    // GetEntryAssembly is null when the process has no managed entry point; this assembly names
+    // the caption then. The caption is built lazily on first use.
+    var assName = (System.Reflection.Assembly.GetEntryAssembly() ?? System.Reflection.Assembly.GetExecutingAssembly()).GetName();
     return assName.Name + ManagementExtensions_VisualBasic.Properties.Resources.Of + assName.Version.ToString();
   }
 }

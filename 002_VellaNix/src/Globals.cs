@@ -10,7 +10,7 @@ internal static class AppEnvironment
     static Func<string> initDataPath = new Func<string>(ObtainProfileDataPath);
     public static Lazy<string> AppDataFolder = new Lazy<string>(initDataPath);
     public static string ProgramFiles = Environment.Is64BitOperatingSystem ? Environment.GetEnvironmentVariable("ProgramFiles") : Environment.GetEnvironmentVariable("ProgramW6432");
-    public static string ProgramFilesX86 = Environment.Is64BitOperatingSystem ? Environment.GetEnvironmentVariable("ProgramW6432").Replace(" (x86)", string.Empty) : Environment.GetEnvironmentVariable("ProgramW6432");
+    public static string ProgramFilesX86 = Environment.Is64BitOperatingSystem ? Environment.GetEnvironmentVariable("ProgramW6432") + " (x86)" : Environment.GetEnvironmentVariable("ProgramW6432");
     static AppEnvironment()
     {
         Normalize64BitEnvironment();
@@ -133,11 +133,11 @@ internal static class AppEnvironment
             string pf = Environment.GetEnvironmentVariable("ProgramFiles");
             if (!pf.Contains(" (x86)"))
             {
-                Environment.SetEnvironmentVariable("ProgramFiles", pf.Replace(string.Empty, " (x86)"));
+                Environment.SetEnvironmentVariable("ProgramFiles", pf + " (x86)");
             }
 
             string pf64 = Environment.GetEnvironmentVariable("ProgramW6432");
-            if (pf.Contains(" (x86)"))
+            if (pf64.Contains(" (x86)"))
             {
                 Environment.SetEnvironmentVariable("ProgramW6432", pf64.Replace(" (x86)", string.Empty));
             }
@@ -148,13 +148,13 @@ internal static class AppEnvironment
     {
         if (path_.Contains(@"\\?\UNC"))
         {
-            string pathConv = path_.Replace(@"\\?\UNC", @"\\");
+            string pathConv = path_.Replace(@"\\?\UNC\", @"\\");
             if (File.Exists(pathConv) || Directory.Exists(pathConv))
                 return pathConv;
         }
         else if (path_.Contains(@"\\"))
         {
-            string pathConv = path_.Replace(@"\\", @"\\?\UNC");
+            string pathConv = path_.Replace(@"\\", @"\\?\UNC\");
             if (File.Exists(pathConv) || Directory.Exists(pathConv))
                 return pathConv;
         }

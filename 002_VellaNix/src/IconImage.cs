@@ -88,15 +88,16 @@ internal sealed partial class IconImage : IDisposable
 
     internal static System.Drawing.Bitmap LoadBitmap(Stream stream_)
     {
-        var image_ = System.Drawing.Image.FromStream(stream_);
-        return new System.Drawing.Bitmap(image_);
+        using (var image_ = System.Drawing.Image.FromStream(stream_))
+            return new System.Drawing.Bitmap(image_);
     }
 
     internal static System.Drawing.Image LoadImageFromBytes(byte[] pngBytes)
     {
         using (var stream_ = new MemoryStream(pngBytes))
         {
-            var image_ = LoadImage(stream_);
+            // A copy, since an image read from a stream needs that stream for its whole life.
+            var image_ = LoadBitmap(stream_);
             return image_;
         }
     }
@@ -111,6 +112,9 @@ internal sealed partial class IconImage : IDisposable
     }
     #endregion
     #region win32
+    [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "DestroyIcon")]
+    private static extern bool DestroyIcon(IntPtr handle);
+
     internal static System.Drawing.Image ExtractBitmap(string fileName_, int ipIcon_, int x_, int y_)
     {
         try
@@ -134,16 +138,20 @@ internal sealed partial class IconImage : IDisposable
 
     internal static System.Drawing.Image ExtractIconImage(string fileName_)
     {
-        System.Drawing.Icon icon_ = System.Drawing.Icon.ExtractAssociatedIcon(fileName_);
-        System.Drawing.Bitmap bitmap = icon_.ToBitmap();
-        return bitmap;
+        using (System.Drawing.Icon icon_ = System.Drawing.Icon.ExtractAssociatedIcon(fileName_))
+        {
+            System.Drawing.Bitmap bitmap = icon_.ToBitmap();
+            return bitmap;
+        }
     }
 
     internal static System.Drawing.Icon ToTransparentIcon(System.Drawing.Bitmap image)
     {
         image.MakeTransparent(System.Drawing.Color.White);
         IntPtr hIcon = image.GetHicon();
-        System.Drawing.Icon icon = System.Drawing.Icon.FromHandle(hIcon);
+        // FromHandle does not own the handle; the clone owns a copy, and the handle is destroyed.
+        System.Drawing.Icon icon = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(hIcon).Clone();
+        DestroyIcon(hIcon);
         return icon;
     }
     #endregion

@@ -153,7 +153,14 @@ internal abstract class PipeServer : IDisposable
     private void Process(AutoResetEvent handle, NamedPipeServerStream pipeStream)
     {
         Interlocked.Increment(ref iConnectionThreadsCount);
-        DoProcess(pipeStream);
+        try
+        {
+            DoProcess(pipeStream);
+        }
+        catch
+        {
+            // A malformed or refused request ends its own session, not the server.
+        }
 
         pipeStream.Close();
         pipeStream.Dispose();
@@ -192,10 +199,14 @@ internal abstract class PipeServer : IDisposable
             try
             {
                 if (WaitForConnection(pipeStream) == false)
+                {
+                    pipeStream.Dispose();
                     return;
+                }
             }
             catch (System.Threading.ThreadInterruptedException)
             {
+                pipeStream.Dispose();
                 if (System.Diagnostics.Debugger.IsAttached)
                     System.Diagnostics.Trace.WriteLine("***INTERRUPT*** " + PipeName + " (ConnectionsList.Connect)"); 
                 return;
@@ -206,6 +217,16 @@ internal abstract class PipeServer : IDisposable
             {
                 Process(are, pipeStream);
             });
+            // Ended sessions are dropped, so the lists hold only the live ones.
+            for (int i_ = workerThreads.Count - 1; i_ >= 0; i_--)
+            {
+                if (!workerThreads[i_].IsAlive)
+                {
+                    workerHandles[i_].Close();
+                    workerThreads.RemoveAt(i_);
+                    workerHandles.RemoveAt(i_);
+                }
+            }
             workerThreads.Add(thread);
             workerHandles.Add(are);
 
@@ -248,7 +269,7 @@ internal abstract class PipeServer : IDisposable
         int read = 0;
         while (read < count_)
         {
-            int readPartial = ReadChunk(stream_, buffer_, read, count_ - read);
+            int readPartial = ReadChunk(stream_, buffer_, offset_ + read, count_ - read);
             if (readPartial == 0)
                 return read;
             read += readPartial;
@@ -304,8 +325,8 @@ internal abstract class PipeServer : IDisposable
                 {
                     System.Threading.Thread.Sleep(500);
                 }
-                theProcess.Close();
                 theProcess.Kill();
+                theProcess.Close();
             }
             catch
             {
@@ -341,12 +362,14 @@ internal abstract class BinaryPipeServer : PipeServer
         readonly NamedPipeServerStream pipeStream;
         BinaryWriter bw;
         private readonly System.Lazy<IFormatter> formatter;
+        // A request holds a file name and a few numbers; a longer payload is refused unread.
+        private const int MaxRequestLength = 1 << 20;
         internal PipeSession(BinaryPipeServer oMyConnection_, NamedPipeServerStream pipeStream_)
         {
             f_oServerStream = oMyConnection_;
             pipeStream = pipeStream_;
             bw = new BinaryWriter(pipeStream_);
-            formatter = new System.Lazy<IFormatter>(() => new BinaryFormatter());
+            formatter = new System.Lazy<IFormatter>(() => new BinaryFormatter { Binder = new SolvoRia.IPC.MessageBinder() });
         }
 
         internal void ServeRequests()
@@ -366,6 +389,8 @@ internal abstract class BinaryPipeServer : PipeServer
                 if (oUnionHeader.Command == -1)
                     f_oServerStream.OnShutdownRequested();
 
+                if (oUnionHeader.PayloadLength < 0 || oUnionHeader.PayloadLength > MaxRequestLength)
+                    throw new System.IO.InvalidDataException();
                 oUnionHeader.Payload = new byte[oUnionHeader.PayloadLength];
                 read_ = f_oServerStream.ReadExactly(pipeStream, oUnionHeader.Payload, 0, oUnionHeader.PayloadLength);
                 if (read_ != oUnionHeader.PayloadLength)

@@ -35,10 +35,13 @@ public sealed class ShellThumbnail : IDisposable
     private static extern IntPtr ILFindLastID(IntPtr pidl);
 
     [DllImport("shell32.dll", EntryPoint = "SHGetFileInfoW", CharSet = CharSet.Unicode)]
-    private static extern int SHGetFileInfo(string path, int fileAttributes, ref ShellFileInfo info, int infoSize, ShellFileInfoFlags flags);
+    private static extern IntPtr SHGetFileInfo(string path, int fileAttributes, ref ShellFileInfo info, int infoSize, ShellFileInfoFlags flags);
 
     [DllImport("gdi32.dll", EntryPoint = "DeleteObject")]
     private static extern bool DeleteObject(IntPtr handle);
+
+    [DllImport("user32.dll", EntryPoint = "DestroyIcon")]
+    private static extern bool DestroyIcon(IntPtr handle);
 
     [DllImport("comctl32.dll", EntryPoint = "ImageList_GetIcon", SetLastError = true)]
     public static extern IntPtr ImageList_GetIcon(IntPtr imageList, int index, int flags);
@@ -224,7 +227,7 @@ public sealed class ShellThumbnail : IDisposable
                         systemInfo = new ShellFileInfo();
                         // With SysIconIndex the return value is the system image list handle, and
                         // the icon index comes back in systemInfo.
-                        imageList = new IntPtr(SHGetFileInfo(path, 0, ref systemInfo, Marshal.SizeOf(systemInfo), ShellFileInfoFlags.SysIconIndex));
+                        imageList = SHGetFileInfo(path, 0, ref systemInfo, Marshal.SizeOf(systemInfo), ShellFileInfoFlags.SysIconIndex);
                         iconHandle = default(IntPtr);
                         if (imageList != IntPtr.Zero)
                         {
@@ -239,6 +242,10 @@ public sealed class ShellThumbnail : IDisposable
                         if (iconHandle != IntPtr.Zero)
                         {
                             bitmap = System.Drawing.Icon.FromHandle(iconHandle).ToBitmap();
+                            if (imageList != IntPtr.Zero)
+                            {
+                                DestroyIcon(iconHandle);
+                            }
                         }
                     }
                 }
@@ -276,8 +283,7 @@ public sealed class ShellThumbnail : IDisposable
                             if (largeIcon == IntPtr.Zero)
                             {
                                 // In a 64-bit process an .exe or .cpl with no extracted icon
-                                // returns null; this early return skips the release of handles and
-                                // COM objects below.
+                                // returns null.
                                 if (Environment.Is64BitProcess)
                                 {
                                     if (path.EndsWith(".exe", true, (CultureInfo) null) || path.EndsWith(".cpl", true, (CultureInfo) null))
@@ -314,40 +320,51 @@ public sealed class ShellThumbnail : IDisposable
             }
             finally
             {
-                // The child id from GetParentFolder is freed even when extraction throws.
+                // The child id from GetParentFolder, the handles and the COM objects are freed even
+                // when extraction throws or returns early.
                 ILFree(pidl);
-            }
 
-            if (bitmap != null)
-            {
-                // MakeTransparent clears the colour of the bottom-left pixel throughout the
-                // bitmap.
-                bitmap.MakeTransparent();
-            }
+                if (bitmap != null)
+                {
+                    // MakeTransparent clears the colour of the bottom-left pixel throughout the
+                    // bitmap.
+                    bitmap.MakeTransparent();
+                }
 
-            if (largeIcon != IntPtr.Zero)
-            {
-                DeleteObject(largeIcon);
-            }
+                // Only the image extractor hands back a bitmap; the icon extractor and the file
+                // info lookup hand back icons.
+                if (largeIcon != IntPtr.Zero)
+                {
+                    if (extractIcon != null)
+                        DestroyIcon(largeIcon);
+                    else
+                        DeleteObject(largeIcon);
+                }
 
-            if (smallIcon != IntPtr.Zero)
-            {
-                DeleteObject(smallIcon);
-            }
+                if (smallIcon != IntPtr.Zero)
+                {
+                    DestroyIcon(smallIcon);
+                }
 
-            if (folder != null)
-            {
-                Marshal.ReleaseComObject(folder);
-            }
+                if (info.IconHandle != IntPtr.Zero)
+                {
+                    DestroyIcon(info.IconHandle);
+                }
 
-            if (extractImage != null)
-            {
-                Marshal.ReleaseComObject(extractImage);
-            }
+                if (folder != null)
+                {
+                    Marshal.ReleaseComObject(folder);
+                }
 
-            if (extractIcon != null)
-            {
-                Marshal.ReleaseComObject(extractIcon);
+                if (extractImage != null)
+                {
+                    Marshal.ReleaseComObject(extractImage);
+                }
+
+                if (extractIcon != null)
+                {
+                    Marshal.ReleaseComObject(extractIcon);
+                }
             }
 
             return bitmap;

@@ -17,7 +17,7 @@ internal sealed class NativeStringResource : IDisposable
         LoadLibraryAsImageResource = 0x20
     }
 
-    [DllImport("kernel32.dll", EntryPoint = "LoadLibraryEx", CharSet = CharSet.Unicode)]
+    [DllImport("kernel32.dll", EntryPoint = "LoadLibraryEx", CharSet = CharSet.Unicode, SetLastError = true)]
     private static extern IntPtr LoadLibraryEx(string fileName, IntPtr reserved, LoadLibraryFlags flags);
 
     [DllImport("kernel32", EntryPoint = "FreeLibrary", CharSet = CharSet.Auto)]
@@ -511,6 +511,7 @@ internal sealed class ThumbnailIpcHandler : BinaryPipeServer
             if (image != null)
             {
                 System.Byte[] imageBytes = (IconImage.ToPngBytes(image));
+                image.Dispose();
                 result.OctetsImage = imageBytes;
                 return result;
             }

@@ -46,6 +46,8 @@ public class DiskStorageTests : IDisposable
         index.Put(5, 1);
         index.Put(5, 2);
         Assert.Equal(new[] { 1, 2 }, index.GetPositions(5));
+        index.Put(5, 3);
+        Assert.Equal(new[] { 1, 2, 3 }, index.GetPositions(5));
         Assert.Empty(index.GetPositions(6));
     }
 

@@ -34,6 +34,12 @@ public class PipeTests
         internal Client(string name) : base(name, false, null) { }
     }
 
+    [Serializable]
+    struct NotAMessage
+    {
+        public int Value;
+    }
+
     [Fact]
     public void ClientAndHelperExchangeCallsOverANamedPipe()
     {
@@ -47,6 +53,12 @@ public class PipeTests
             Assert.True(thumbnail.BonneQualitéParMiniature);
             Assert.Equal(6, thumbnail.OctetsImage.Length);
 
+            Assert.Null(client.Call<ParamètresFonction0, string>(0, new ParamètresFonction0 { NomFichier = "a" }, null));
+
+            // A type that is not a message is refused; that ends the session, and the helper goes on.
+            Assert.ThrowsAny<Exception>(() => client.Call<NotAMessage, string>(0, new NotAMessage { Value = 1 }, null));
+            client = new Client(name);
+            Assert.True(client.Connect2(5000));
             Assert.Null(client.Call<ParamètresFonction0, string>(0, new ParamètresFonction0 { NomFichier = "a" }, null));
 
             client.Send(-1, new byte[0], null);
@@ -68,5 +80,10 @@ public class PipeTests
         Assert.Equal(new byte[] { 4, 5 }, read.Payload);
 
         Assert.False(new MessageHeader().TryRead(new BinaryReader(new MemoryStream(frame, 0, 10))));
+
+        stream = new MemoryStream();
+        new MessageHeader { Id = 1, Sequence = 8, Command = -1 }.Write(new BinaryWriter(stream));
+        Assert.True(read.TryRead(new BinaryReader(new MemoryStream(stream.ToArray()))));
+        Assert.Equal((short)-1, read.Command);
     }
 }

@@ -479,12 +479,13 @@ namespace SolvoRia
                     {
                         // On a system other than XP this first direct start is always attempted.
                         // On XP it runs only when the target exists, and the second branch below
-                        // handles the case where it does not.
-                        if (isWindowsXP == false || fichierProgrammeSélectionné.GetInfo().TargetExists() == true)
+                        // handles the case where it does not. An entry without shortcut data is
+                        // its own target, which the check above found.
+                        if (isWindowsXP == false || fichierProgrammeSélectionné.GetInfo() == null || fichierProgrammeSélectionné.GetInfo().TargetExists() == true)
                         {
                             try
                             {
-                                if (fichierProgrammeSélectionné.GetInfo().TargetExists() == true)
+                                if (fichierProgrammeSélectionné.GetInfo() == null || fichierProgrammeSélectionné.GetInfo().TargetExists() == true)
                                 {
                                     processDémarré = process.Start();
                                     // A process name counts as success even if Start returned
@@ -498,7 +499,7 @@ namespace SolvoRia
                         // This is the fallback through the expanded system path with the file name
                         // in quotes. It runs only if the direct start did not succeed, and on XP
                         // only when the target is missing.
-                        if (isWindowsXP == false || fichierProgrammeSélectionné.GetInfo().TargetExists() != true)
+                        if (isWindowsXP == false || fichierProgrammeSélectionné.GetInfo() != null && fichierProgrammeSélectionné.GetInfo().TargetExists() != true)
                         {
                             if (processDémarré == false)
                             {

@@ -15,7 +15,7 @@ namespace ZaldaVik.Graphismes.FileThumbnail
 		/// <param name="pceltFetched">Reçoit le nombre d'éléments récupérés de rgelt. Ce paramètre peut être NULL si celt vaut 1.</param>
 		/// <returns>Retourne S_OK si d'autres éléments sont disponibles (si la boucle n'intervient pas) ou, sinon, retourne S_FALSE.</returns>
 		[PreserveSig]
-		int Next([In] int celt, [In][Out] ref int rgelt, [In][Out] ref int pceltFetched);
+		int Next([In] int celt, [In][Out] ref IntPtr rgelt, [In][Out] ref int pceltFetched);
 
 		/// <summary>
 		/// Member order must match the COM vtable; reordering breaks every call.

@@ -26,7 +26,8 @@ namespace ZaldaVik.Graphismes.FileThumbnail
 		[return: MarshalAs(UnmanagedType.Interface)]
 		object BindToStorage([In] nint pidl, [In] nint pbcReserved, [In] ref Guid riid);
 
-		void CompareIDs([In] nint lParam, [In] nint pidl1, [In] nint pidl2);
+		[PreserveSig]
+		int CompareIDs([In] nint lParam, [In] nint pidl1, [In] nint pidl2);
 
 		[return: MarshalAs(UnmanagedType.IUnknown)]
 		object CreateViewObject([In] nint hwndOwner, [In] ref Guid riid);

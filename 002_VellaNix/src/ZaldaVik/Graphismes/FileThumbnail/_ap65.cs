@@ -17,7 +17,8 @@ internal interface IShellFolder
 	IShellFolder BindToObject([In] IntPtr pidl, [In] IntPtr pbcReserved, [In] ref Guid riid);
 	[return: MarshalAs(UnmanagedType.Interface)]
 	object BindToStorage([In] IntPtr pidl, [In] IntPtr pbcReserved, [In] ref Guid riid);
-	void CompareIDs([In] IntPtr lParam, [In] IntPtr pidl1, [In] IntPtr pidl2);
+	[PreserveSig]
+	int CompareIDs([In] IntPtr lParam, [In] IntPtr pidl1, [In] IntPtr pidl2);
 	[return: MarshalAs(UnmanagedType.IUnknown)]
 	object CreateViewObject([In] IntPtr hwndOwner, [In] ref Guid riid);
 	
@@ -43,7 +44,7 @@ internal interface IEnumIDList
 	/// PreserveSig returns the HRESULT so the end of the list is not turned into an exception.
 	/// </summary>
 	[PreserveSig]
-	int Next([In] int celt, [In][Out] ref int rgelt, [In][Out] ref int pceltFetched);
+	int Next([In] int celt, [In][Out] ref IntPtr rgelt, [In][Out] ref int pceltFetched);
 	void Skip([In] int celt);
 	void Reset();
 	[return: MarshalAs(UnmanagedType.Interface)]
