@@ -18,12 +18,12 @@ where T0 : IComparable<T0>
   }
 
   /// <summary>
-  /// Defaults.RefreshSeconds is passed as the requested key size. GetKeySize uses it only for
+  /// Defaults.KeySize is passed as the requested key size. GetKeySize uses it only for
   /// string keys.
   /// </summary>
   public IndexBase(string path,bool flag)
   {
-    Initialize(path,Defaults.RefreshSeconds,flag);
+    Initialize(path,Defaults.KeySize,flag);
   }
 
   public static IndexBase<T0> Open(string path,bool flag)
@@ -220,7 +220,7 @@ where T0 : IComparable<T0>
 
   void TrimIndex()
   {
-    index.DeleteAt(dataFile.GetCount());
+    index.SetLastIndex(dataFile.GetCount());
   }
 
   /// <summary>
@@ -237,7 +237,7 @@ where T0 : IComparable<T0>
     string dataPath=folder+Path.DirectorySeparatorChar+baseName+dataExtension;
     string logPath=folder+Path.DirectorySeparatorChar+baseName+StringResources.ResolveString(916785349);
     LogFactory.Configure(logPath,500,false);
-    index=new DiskIndex<T0>(folder,baseName+indexExtension,keySize,Defaults.TimeoutMilliseconds,flag);
+    index=new DiskIndex<T0>(folder,baseName+indexExtension,keySize,Defaults.PageSize,flag);
     dataFile=new DataFile<T0>(dataPath);
     deletedBits=new BitmapFile(folder,StringResources.ResolveString(916783787));
     dataFile.AutoFlush=true;
@@ -246,8 +246,7 @@ where T0 : IComparable<T0>
     logger.RaiseChanged(StringResources.ResolveString(916783871),new object[0]);
     flushTimer=new Timer();
     flushTimer.Elapsed+=(sender,args) => Flush();
-    // The interval is in milliseconds, so a value of 5 gives 5000 ms.
-    flushTimer.Interval=Defaults.DelayMilliseconds*1000;
+    flushTimer.Interval=Defaults.FlushSeconds*1000;
     flushTimer.AutoReset=true;
     flushTimer.Start();
   }

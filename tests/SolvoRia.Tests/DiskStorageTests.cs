@@ -21,9 +21,9 @@ public class DiskStorageTests : IDisposable
     [Fact]
     public void IndexFindsEveryKeyThroughItsPageSplitsAndWalksThemInOrder()
     {
-        // More keys than one page holds (Defaults.TimeoutMilliseconds), so pages split.
-        int count = Defaults.TimeoutMilliseconds * 2 + 500;
-        var index = new DiskIndex<int>(folder, "index", 4, Defaults.TimeoutMilliseconds, false);
+        // More keys than one page holds (Defaults.PageSize), so pages split.
+        int count = Defaults.PageSize * 2 + 500;
+        var index = new DiskIndex<int>(folder, "index", 4, Defaults.PageSize, false);
         foreach (int key in Enumerable.Range(1, count).Reverse())
             index.Put(key, key * 2);
 
@@ -42,7 +42,7 @@ public class DiskStorageTests : IDisposable
     [Fact]
     public void IndexKeepsTheHistoryOfAKeysValues()
     {
-        var index = new DiskIndex<int>(folder, "index", 4, Defaults.TimeoutMilliseconds, true);
+        var index = new DiskIndex<int>(folder, "index", 4, Defaults.PageSize, true);
         index.Put(5, 1);
         index.Put(5, 2);
         Assert.Equal(new[] { 1, 2 }, index.GetPositions(5));
@@ -55,34 +55,34 @@ public class DiskStorageTests : IDisposable
     public void PagesRootsAndHistoriesComeBackAfterReopening()
     {
         string path = Path.Combine(folder, "pages");
-        var file = new DataFile2<int>(path, 4, 8);
+        var file = new PageFile<int>(path, 4, 8);
         var roots = new SynchronizedSortedList<int, Point2>();
-        file.lu(new List<int>(), roots, out int last);
+        file.Load(new List<int>(), roots, out int last);
         Assert.Equal(0, last);
-        var page = new IndexPage<int> { aay = 3, aaw = file.lq() };
-        int slot = file.lk();
-        page.aba.atu(3, new IndexPair(30, slot));
-        page.aba.atu(7, new IndexPair(70));
-        file.lj(slot, 31);
-        roots.Add(3, new Point2(page.aaw, 2, 0));
-        file.lw(page);
-        file.ma(5);
-        file.ly(roots, new List<int>());
-        file.lt();
+        var page = new IndexPage<int> { LowestKey = 3, Number = file.NewPage() };
+        int slot = file.NewHistory();
+        page.Entries.Add(3, new IndexPair(30, slot));
+        page.Entries.Add(7, new IndexPair(70));
+        file.AddToHistory(slot, 31);
+        roots.Add(3, new Point2(page.Number, 2, 0));
+        file.WritePage(page);
+        file.SetLastIndex(5);
+        file.Save(roots, new List<int>());
+        file.Close();
 
-        var reopened = new DataFile2<int>(path, 4, 8);
+        var reopened = new PageFile<int>(path, 4, 8);
         var reopenedRoots = new SynchronizedSortedList<int, Point2>();
-        reopened.lu(new List<int>(), reopenedRoots, out last);
+        reopened.Load(new List<int>(), reopenedRoots, out last);
         Assert.Equal(5, last);
         Assert.Equal(3, reopenedRoots.KeyAt(0));
-        IndexPage<int> read = reopened.lx(reopenedRoots.ValueAt(0).X);
-        Assert.Equal(3, read.aay);
-        Assert.Equal(-1, read.aax);
-        Assert.Equal(30, read.aba.atp(3).First);
-        Assert.Equal(70, read.aba.atp(7).First);
-        Assert.Equal(new[] { 31 }, reopened.ll(read.aba.atp(3).Second));
-        Assert.NotEqual(page.aaw, reopened.lq());
-        reopened.lt();
+        IndexPage<int> read = reopened.ReadPage(reopenedRoots.ValueAt(0).X);
+        Assert.Equal(3, read.LowestKey);
+        Assert.Equal(-1, read.NextPage);
+        Assert.Equal(30, read.Entries.Get(3).First);
+        Assert.Equal(70, read.Entries.Get(7).First);
+        Assert.Equal(new[] { 31 }, reopened.GetHistory(read.Entries.Get(3).Second));
+        Assert.NotEqual(page.Number, reopened.NewPage());
+        reopened.Close();
     }
 
     [Fact]

@@ -120,13 +120,13 @@ public struct MemoTripleKey<ElementTypeT1, ElementTypeT2, ElementTypeT3> : Syste
 
 /// <summary>
 /// Sorted index spread over pages. _racines maps each page's lowest key to a Point2 whose X is the
-/// page number. Pages load on demand into _pages, and Flush writes back those with aaz set.
+/// page number. Pages load on demand into _pages, and Flush writes back those with Dirty set.
 /// </summary>
 internal sealed class DiskIndex<T0> where T0 : IComparable<T0>
 {
-    private DataFile2<T0> _fichier;
+    private PageFile<T0> _fichier;
     private int _derniereValeur;
-    private int _niemeBitPaire;
+    private int _taillePage;
     private double _dureeDivisions;
     private IMemberInvoker _journal = LogFactory.GetLogger(typeof(DiskIndex<T0>));
     private SynchronizedSortedList<T0, Point2> _racines = new SynchronizedSortedList<T0, Point2>();
@@ -135,22 +135,22 @@ internal sealed class DiskIndex<T0> where T0 : IComparable<T0>
     private bool _historique = true;
     private object _verrou = new object();
 
-    public DiskIndex(string pFolderName, string pModel, byte pNiemeBitImpaire, ushort pNiemeBitPaire, bool pMaj)
+    public DiskIndex(string pFolderName, string pModel, byte pTailleCle, ushort pTaillePage, bool pMaj)
     {
         _historique = pMaj;
-        _fichier = new DataFile2<T0>(pFolderName + System.IO.Path.DirectorySeparatorChar + pModel, pNiemeBitImpaire, pNiemeBitPaire);
-        _niemeBitPaire = pNiemeBitPaire;
-        _fichier.lu(_libres, _racines, out _derniereValeur);
+        _fichier = new PageFile<T0>(pFolderName + System.IO.Path.DirectorySeparatorChar + pModel, pTailleCle, pTaillePage);
+        _taillePage = pTaillePage;
+        _fichier.Load(_libres, _racines, out _derniereValeur);
         // A new index gets one page keyed by T0's default value, so TrouvePage always has a root
         // to land on.
         if (_racines.Count() == 0)
         {
             IndexPage<T0> Page = new IndexPage<T0>();
-            Page.aay = (T0)SerializerFactory<T0>.GetDefaultValue();
-            Page.aaw = _fichier.lq();
-            Page.aaz = true;
-            _racines.Add(Page.aay, new Point2(Page.aaw, 0, 0));
-            _pages.atu(Page.aaw, Page);
+            Page.LowestKey = (T0)SerializerFactory<T0>.GetDefaultValue();
+            Page.Number = _fichier.NewPage();
+            Page.Dirty = true;
+            _racines.Add(Page.LowestKey, new Point2(Page.Number, 0, 0));
+            _pages.Add(Page.Number, Page);
         }
     }
 
@@ -167,31 +167,31 @@ internal sealed class DiskIndex<T0> where T0 : IComparable<T0>
             Point2 Position;
             IndexPage<T0> Page = TrouvePage(pEntree, out Position);
             IndexPair Paire;
-            if (Page.aba.ato(pEntree, out Paire))
+            if (Page.Entries.TryGetValue(pEntree, out Paire))
             {
                 // Historise runs before First is overwritten, so it still sees the previous value.
                 if (_historique)
                 {
                     Historise(pEntree, ref Paire);
-                    _fichier.lj(Paire.Second, pValeur);
+                    _fichier.AddToHistory(Paire.Second, pValeur);
                 }
                 Paire.First = pValeur;
-                Page.aba.atq(pEntree, Paire);
+                Page.Entries.Set(pEntree, Paire);
             }
             else
             {
                 Paire = new IndexPair(pValeur);
                 Position.Y = Position.Y + 1;
-                Page.aba.atu(pEntree, Paire);
+                Page.Entries.Add(pEntree, Paire);
             }
-            // A page splits once aba.atr() exceeds Defaults.TimeoutMilliseconds.
-            if (Page.aba.atr() > Defaults.TimeoutMilliseconds)
+            // A page splits once it holds more than _taillePage keys.
+            if (Page.Entries.Count() > _taillePage)
             {
                 Divise(Page);
             }
             // GetLastIndex reports the value of the latest Put, not the largest one stored.
             _derniereValeur = pValeur;
-            Page.aaz = true;
+            Page.Dirty = true;
         }
     }
 
@@ -204,7 +204,7 @@ internal sealed class DiskIndex<T0> where T0 : IComparable<T0>
             Point2 Position;
             IndexPage<T0> Page = TrouvePage(pEntree, out Position);
             IndexPair Paire;
-            bool Trouve = Page.aba.ato(pEntree, out Paire);
+            bool Trouve = Page.Entries.TryGetValue(pEntree, out Paire);
             if (Trouve)
             {
                 pValeur = Paire.First;
@@ -214,36 +214,36 @@ internal sealed class DiskIndex<T0> where T0 : IComparable<T0>
     }
 
     /// <summary>
-    /// Only pages with aaz set are written, in ascending page number, and the flag is then cleared.
+    /// Only pages with Dirty set are written, in ascending page number, and the flag is then cleared.
     /// Roots and the free list are written by Save, not here.
     /// </summary>
     public void Flush()
     {
         _journal.RaiseChanged(StringResources.ResolveString(916784126) + _dureeDivisions, new object[0]);
         _journal.RaiseChanged(StringResources.ResolveString(916784088) + _racines.Count(), new object[0]);
-        int[] Numeros = _pages.atv();
+        int[] Numeros = _pages.GetKeys();
         Array.Sort(Numeros);
         foreach (int Numero in Numeros)
         {
-            IndexPage<T0> Page = _pages.atp(Numero);
-            if (Page.aaz)
+            IndexPage<T0> Page = _pages.Get(Numero);
+            if (Page.Dirty)
             {
-                _fichier.lw(Page);
-                Page.aaz = false;
+                _fichier.WritePage(Page);
+                Page.Dirty = false;
             }
         }
-        _fichier.mb();
+        _fichier.Flush();
     }
 
     public void Save()
     {
-        _fichier.ly(_racines, _libres);
-        _fichier.lt();
+        _fichier.Save(_racines, _libres);
+        _fichier.Close();
     }
 
     /// <summary>
     /// Starts at the first key not below pEntree in its page, then takes every key of each
-    /// following page through aax until -1. With page keys {3, 7, 9} and pEntree 5, BinarySearch
+    /// following page through NextPage until -1. With page keys {3, 7, 9} and pEntree 5, BinarySearch
     /// returns ~1, so the walk starts at 7.
     /// </summary>
     public IEnumerable<KeyValuePair<T0, int>> GetEntries(T0 pEntree)
@@ -251,22 +251,22 @@ internal sealed class DiskIndex<T0> where T0 : IComparable<T0>
         List<KeyValuePair<T0, int>> R = new List<KeyValuePair<T0, int>>();
         Point2 Position;
         IndexPage<T0> Page = TrouvePage(pEntree, out Position);
-        T0[] Cles = Page.aba.atv();
+        T0[] Cles = Page.Entries.GetKeys();
         Array.Sort(Cles);
         int Debut = Array.BinarySearch(Cles, pEntree);
         if (Debut < 0) Debut = ~Debut;
         for (int i = Debut; i < Cles.Length; i++)
         {
-            R.Add(new KeyValuePair<T0, int>(Cles[i], Page.aba.atp(Cles[i]).First));
+            R.Add(new KeyValuePair<T0, int>(Cles[i], Page.Entries.Get(Cles[i]).First));
         }
-        while (Page.aax != -1)
+        while (Page.NextPage != -1)
         {
-            Page = LirePage(Page.aax);
-            Cles = Page.aba.atv();
+            Page = LirePage(Page.NextPage);
+            Cles = Page.Entries.GetKeys();
             Array.Sort(Cles);
             foreach (T0 Cle in Cles)
             {
-                R.Add(new KeyValuePair<T0, int>(Cle, Page.aba.atp(Cle).First));
+                R.Add(new KeyValuePair<T0, int>(Cle, Page.Entries.Get(Cle).First));
             }
         }
         return R;
@@ -279,19 +279,19 @@ internal sealed class DiskIndex<T0> where T0 : IComparable<T0>
             Point2 Position;
             IndexPage<T0> Page = TrouvePage(pEntree, out Position);
             IndexPair Paire;
-            bool Trouve = Page.aba.ato(pEntree, out Paire);
+            bool Trouve = Page.Entries.TryGetValue(pEntree, out Paire);
             // A Second of -1 means no history was recorded, and the result is an empty list.
             if (Trouve && Paire.Second != -1)
             {
-                return _fichier.ll(Paire.Second);
+                return _fichier.GetHistory(Paire.Second);
             }
             return new List<int>();
         }
     }
 
-    public void DeleteAt(int pPosition)
+    public void SetLastIndex(int pPosition)
     {
-        _fichier.ma(pPosition);
+        _fichier.SetLastIndex(pPosition);
     }
 
     public bool Delete(T0 pEntree)
@@ -300,14 +300,14 @@ internal sealed class DiskIndex<T0> where T0 : IComparable<T0>
         {
             Point2 Position;
             IndexPage<T0> Page = TrouvePage(pEntree, out Position);
-            bool Supprime = Page.aba.atw(pEntree);
+            bool Supprime = Page.Entries.Remove(pEntree);
             if (Supprime)
             {
                 Position.Y = Position.Y - 1;
             }
             // The page is marked for Flush even when nothing was removed. The root entry stays
             // unchanged.
-            Page.aaz = true;
+            Page.Dirty = true;
             return Supprime;
         }
     }
@@ -328,26 +328,26 @@ internal sealed class DiskIndex<T0> where T0 : IComparable<T0>
     {
         DateTime Debut = LocalClock.LocalNow();
         IndexPage<T0> Nouvelle = new IndexPage<T0>();
-        Nouvelle.aaw = _fichier.lq();
-        Nouvelle.aax = pPage.aax;
-        Nouvelle.aaz = true;
-        pPage.aax = Nouvelle.aaw;
-        T0[] Cles = pPage.aba.atv();
+        Nouvelle.Number = _fichier.NewPage();
+        Nouvelle.NextPage = pPage.NextPage;
+        Nouvelle.Dirty = true;
+        pPage.NextPage = Nouvelle.Number;
+        T0[] Cles = pPage.Entries.GetKeys();
         Array.Sort(Cles);
         for (int i = Cles.Length / 2; i < Cles.Length; i++)
         {
-            Nouvelle.aba.atu(Cles[i], pPage.aba.atp(Cles[i]));
-            pPage.aba.atw(Cles[i]);
+            Nouvelle.Entries.Add(Cles[i], pPage.Entries.Get(Cles[i]));
+            pPage.Entries.Remove(Cles[i]);
         }
-        Nouvelle.aay = Cles[Cles.Length / 2];
+        Nouvelle.LowestKey = Cles[Cles.Length / 2];
         // The old root key and Cles[0] are both removed before the page is re-rooted under its
         // lowest remaining key, so neither key ends up listed twice.
-        _racines.Remove(pPage.aay);
+        _racines.Remove(pPage.LowestKey);
         _racines.Remove(Cles[0]);
-        _racines.Add(Cles[0], new Point2(pPage.aaw, pPage.aba.atr(), 0));
-        pPage.aay = Cles[0];
-        _racines.Add(Nouvelle.aay, new Point2(Nouvelle.aaw, Nouvelle.aba.atr(), 0));
-        _pages.atu(Nouvelle.aaw, Nouvelle);
+        _racines.Add(Cles[0], new Point2(pPage.Number, pPage.Entries.Count(), 0));
+        pPage.LowestKey = Cles[0];
+        _racines.Add(Nouvelle.LowestKey, new Point2(Nouvelle.Number, Nouvelle.Entries.Count(), 0));
+        _pages.Add(Nouvelle.Number, Nouvelle);
         // _dureeDivisions accumulates total split time in seconds and is reported by Flush and
         // GetStats.
         _dureeDivisions += LocalClock.LocalNow().Subtract(Debut).TotalSeconds;
@@ -366,10 +366,10 @@ internal sealed class DiskIndex<T0> where T0 : IComparable<T0>
         pPosition = _racines.ValueAt(Indice);
         Numero = pPosition.X;
         IndexPage<T0> Page;
-        if (!_pages.ato(Numero, out Page))
+        if (!_pages.TryGetValue(Numero, out Page))
         {
-            Page = _fichier.lx(Numero);
-            _pages.atu(Numero, Page);
+            Page = _fichier.ReadPage(Numero);
+            _pages.Add(Numero, Page);
         }
         return Page;
     }
@@ -377,10 +377,10 @@ internal sealed class DiskIndex<T0> where T0 : IComparable<T0>
     private IndexPage<T0> LirePage(int pNumero)
     {
         IndexPage<T0> Page;
-        if (!_pages.ato(pNumero, out Page))
+        if (!_pages.TryGetValue(pNumero, out Page))
         {
-            Page = _fichier.lx(pNumero);
-            _pages.atu(pNumero, Page);
+            Page = _fichier.ReadPage(pNumero);
+            _pages.Add(pNumero, Page);
         }
         return Page;
     }
@@ -390,8 +390,8 @@ internal sealed class DiskIndex<T0> where T0 : IComparable<T0>
         // The first value is recorded when the history starts; Put records each later one.
         if (pPaire.Second == -1)
         {
-            pPaire.Second = _fichier.lk();
-            _fichier.lj(pPaire.Second, pPaire.First);
+            pPaire.Second = _fichier.NewHistory();
+            _fichier.AddToHistory(pPaire.Second, pPaire.First);
         }
     }
 

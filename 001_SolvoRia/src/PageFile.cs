@@ -8,7 +8,7 @@ using System.IO;
 /// mark are saved in path + ".roots"; each history slot's values are appended to path +
 /// ".history" as [slot][value].
 /// </summary>
-internal sealed class DataFile2<T0>
+internal sealed class PageFile<T0>
 {
 	private readonly IByteCodec<T0> codec = SerializerFactory<T0>.CreateSerializer();
 	private readonly byte keySize;
@@ -21,7 +21,7 @@ internal sealed class DataFile2<T0>
 	private int pageCount;
 	private int lastValue;
 
-	public DataFile2(string path, byte keySize, ushort pageSize)
+	public PageFile(string path, byte keySize, ushort pageSize)
 	{
 		this.keySize = keySize;
 		// A page splits once it holds more than pageSize keys, so one more than that is room enough.
@@ -44,9 +44,9 @@ internal sealed class DataFile2<T0>
 	}
 
 	/// <summary>
-	/// Loads what ly saved: the free pages, the roots and the replay mark (0 for a new index).
+	/// Loads what Save saved: the free pages, the roots and the replay mark (0 for a new index).
 	/// </summary>
-	public void lu(List<int> free, SynchronizedSortedList<T0, Point2> roots, out int lastValue)
+	public void Load(List<int> free, SynchronizedSortedList<T0, Point2> roots, out int lastValue)
 	{
 		lastValue = 0;
 		this.free = free;
@@ -73,7 +73,7 @@ internal sealed class DataFile2<T0>
 	/// <summary>
 	/// A new page number, taken from the free pages first.
 	/// </summary>
-	public int lq()
+	public int NewPage()
 	{
 		if (free.Count > 0)
 		{
@@ -84,29 +84,29 @@ internal sealed class DataFile2<T0>
 		return pageCount++;
 	}
 
-	public void lw(IndexPage<T0> page)
+	public void WritePage(IndexPage<T0> page)
 	{
 		MemoryStream buffer = new MemoryStream(slotSize);
 		BinaryWriter writer = new BinaryWriter(buffer);
-		T0[] keys = page.aba.atv();
-		writer.Write(page.aax);
+		T0[] keys = page.Entries.GetKeys();
+		writer.Write(page.NextPage);
 		writer.Write(keys.Length);
-		WriteKey(writer, page.aay);
+		WriteKey(writer, page.LowestKey);
 		foreach (T0 key in keys)
 		{
-			IndexPair pair = page.aba.atp(key);
+			IndexPair pair = page.Entries.Get(key);
 			WriteKey(writer, key);
 			writer.Write(pair.First);
 			writer.Write(pair.Second);
 		}
 		lock (pages)
 		{
-			pages.Seek((long)page.aaw * slotSize, SeekOrigin.Begin);
+			pages.Seek((long)page.Number * slotSize, SeekOrigin.Begin);
 			pages.Write(buffer.GetBuffer(), 0, (int)buffer.Length);
 		}
 	}
 
-	public IndexPage<T0> lx(int number)
+	public IndexPage<T0> ReadPage(int number)
 	{
 		byte[] slot = new byte[slotSize];
 		lock (pages)
@@ -116,14 +116,14 @@ internal sealed class DataFile2<T0>
 		}
 		BinaryReader reader = new BinaryReader(new MemoryStream(slot));
 		IndexPage<T0> page = new IndexPage<T0>();
-		page.aaw = number;
-		page.aax = reader.ReadInt32();
+		page.Number = number;
+		page.NextPage = reader.ReadInt32();
 		int count = reader.ReadInt32();
-		page.aay = ReadKey(reader);
+		page.LowestKey = ReadKey(reader);
 		for (int i = 0; i < count; i++)
 		{
 			T0 key = ReadKey(reader);
-			page.aba.atu(key, new IndexPair(reader.ReadInt32(), reader.ReadInt32()));
+			page.Entries.Add(key, new IndexPair(reader.ReadInt32(), reader.ReadInt32()));
 		}
 		return page;
 	}
@@ -131,7 +131,7 @@ internal sealed class DataFile2<T0>
 	/// <summary>
 	/// A new, empty history slot.
 	/// </summary>
-	public int lk()
+	public int NewHistory()
 	{
 		lock (histories)
 		{
@@ -140,7 +140,7 @@ internal sealed class DataFile2<T0>
 		}
 	}
 
-	public void lj(int slot, int value)
+	public void AddToHistory(int slot, int value)
 	{
 		lock (histories)
 		{
@@ -152,7 +152,7 @@ internal sealed class DataFile2<T0>
 		}
 	}
 
-	public IEnumerable<int> ll(int slot)
+	public IEnumerable<int> GetHistory(int slot)
 	{
 		lock (histories)
 		{
@@ -163,12 +163,12 @@ internal sealed class DataFile2<T0>
 	/// <summary>
 	/// Every record before position is in the index: the next open replays from there.
 	/// </summary>
-	public void ma(int position)
+	public void SetLastIndex(int position)
 	{
 		lastValue = position;
 	}
 
-	public void ly(SynchronizedSortedList<T0, Point2> roots, List<int> free)
+	public void Save(SynchronizedSortedList<T0, Point2> roots, List<int> free)
 	{
 		using (BinaryWriter writer = new BinaryWriter(File.Create(rootsPath)))
 		{
@@ -191,15 +191,15 @@ internal sealed class DataFile2<T0>
 		}
 	}
 
-	public void mb()
+	public void Flush()
 	{
 		pages.Flush();
 		history.Flush();
 	}
 
-	public void lt()
+	public void Close()
 	{
-		mb();
+		Flush();
 		pages.Close();
 		history.Close();
 	}
@@ -221,16 +221,15 @@ internal sealed class DataFile2<T0>
 }
 
 /// <summary>
-/// One page of a DiskIndex: aay its lowest key, aaw its number, aaz set when it must be written,
-/// aax the next page (-1 for none), aba its keys and values.
+/// One page of a DiskIndex. Dirty is set when it must be written; NextPage is -1 for none.
 /// </summary>
 internal sealed class IndexPage<T0>
 {
-	public T0 aay;
-	public int aaw;
-	public bool aaz;
-	public int aax = -1;
-	public PageDictionary<T0, IndexPair> aba = new PageDictionary<T0, IndexPair>();
+	public T0 LowestKey;
+	public int Number;
+	public bool Dirty;
+	public int NextPage = -1;
+	public PageDictionary<T0, IndexPair> Entries = new PageDictionary<T0, IndexPair>();
 }
 
 /// <summary>
@@ -240,37 +239,37 @@ internal sealed class PageDictionary<K, V>
 {
 	private readonly Dictionary<K, V> items = new Dictionary<K, V>();
 
-	public void atu(K key, V value)
+	public void Add(K key, V value)
 	{
 		items.Add(key, value);
 	}
 
-	public void atq(K key, V value)
+	public void Set(K key, V value)
 	{
 		items[key] = value;
 	}
 
-	public bool ato(K key, out V value)
+	public bool TryGetValue(K key, out V value)
 	{
 		return items.TryGetValue(key, out value);
 	}
 
-	public V atp(K key)
+	public V Get(K key)
 	{
 		return items[key];
 	}
 
-	public bool atw(K key)
+	public bool Remove(K key)
 	{
 		return items.Remove(key);
 	}
 
-	public int atr()
+	public int Count()
 	{
 		return items.Count;
 	}
 
-	public K[] atv()
+	public K[] GetKeys()
 	{
 		K[] keys = new K[items.Count];
 		items.Keys.CopyTo(keys, 0);
