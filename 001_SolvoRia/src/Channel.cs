@@ -13,33 +13,30 @@ internal abstract class PipeClientBase : IDisposable
     internal readonly string PipeName;
     private object syncRoot = new object();
 
-
-    internal PipeClientBase(string e, bool x = true)
+    internal PipeClientBase(string pipeName, bool connect = true)
     {
-        this.PipeName = e;
+        this.PipeName = pipeName;
         this.SetPipe(new NamedPipeClientStream(this.PipeName));
-        if (x) this.Connect2();
+        if (connect) this.Connect();
     }
-
 
     internal NamedPipeClientStream GetPipe()
     {
-        return pipe as NamedPipeClientStream;
+        return pipe;
     }
 
-    private void SetPipe(NamedPipeClientStream e)
+    private void SetPipe(NamedPipeClientStream value)
     {
-        pipe = e;
+        pipe = value;
     }
 
-    // ********************************************************************
-    internal virtual bool Connect2(int? e = null)
+    internal virtual bool Connect(int? timeout = null)
     {
         if (!this.GetPipe().IsConnected)
         {
-            if (e.HasValue)
+            if (timeout.HasValue)
             {
-                this.GetPipe().Connect(e.Value);
+                this.GetPipe().Connect(timeout.Value);
             }
             else
             {
@@ -49,71 +46,54 @@ internal abstract class PipeClientBase : IDisposable
 
         return this.GetPipe().IsConnected;
     }
-    // ********************************************************************
-
-
-
 
     public void Dispose()
     {
-        bool loc4 = false;
-        try
+        lock (syncRoot)
         {
-            System.Threading.Monitor.Enter((object)(syncRoot), ref loc4);
-
             if (this.GetPipe() is not null)
             {
                 this.GetPipe().Dispose();
                 this.SetPipe(null);
             }
         }
-        finally
-        {
-            if (loc4) System.Threading.Monitor.Exit((object)(syncRoot));
-        }
     }
 }
-
-
-
 
 internal sealed class XmlMenuBuilder
 {
     internal readonly System.Xml.XmlDocument Document = new System.Xml.XmlDocument();
-    // ********************************************************************
-    internal XmlMenuBuilder(System.Collections.Generic.List<System.Collections.Generic.List<string>> e)
+    internal XmlMenuBuilder(System.Collections.Generic.List<System.Collections.Generic.List<string>> rows)
     {
         Document.LoadXml(StringResources.ResolveString(916785418));
 
-        var loc1 = Document.GetElementsByTagName(StringResources.ResolveString(916786824));
-        var loc2 = loc1[0];
+        var parent = Document.GetElementsByTagName(StringResources.ResolveString(916786824))[0];
 
-        var loc7 = StringResources.ResolveString(916786932);
-        foreach (var loc8 in e)
+        var ns = StringResources.ResolveString(916786932);
+        foreach (var row in rows)
         {
-            var loc6 = Document.CreateElement(StringResources.ResolveString(916786891), loc7);
-            foreach (var loc9 in loc8)
+            var rowElement = Document.CreateElement(StringResources.ResolveString(916786891), ns);
+            foreach (var text in row)
             {
-                var loc10 = Document.CreateElement(StringResources.ResolveString(916786993), loc7);
-                var loc11 = Document.CreateElement(StringResources.ResolveString(916787004), loc7);
+                var cell = Document.CreateElement(StringResources.ResolveString(916786993), ns);
+                var data = Document.CreateElement(StringResources.ResolveString(916787004), ns);
 
-                var loc12 = Document.CreateAttribute(StringResources.ResolveString(916786987), StringResources.ResolveString(916786960), loc7);
-                loc12.Value = StringResources.ResolveString(916786975);
+                var type = Document.CreateAttribute(StringResources.ResolveString(916786987), StringResources.ResolveString(916786960), ns);
+                type.Value = StringResources.ResolveString(916786975);
 
-                loc11.Attributes.Append(loc12);
+                data.Attributes.Append(type);
 
-                if (!string.IsNullOrEmpty(loc9))
+                if (!string.IsNullOrEmpty(text))
                 {
-                    var loc13 = Document.CreateTextNode(loc9);
-                    loc11.AppendChild(loc13);
+                    data.AppendChild(Document.CreateTextNode(text));
                 }
 
-                loc10.AppendChild(loc11);
+                cell.AppendChild(data);
 
-                loc6.AppendChild(loc10);
+                rowElement.AppendChild(cell);
             }
 
-            loc2.AppendChild(loc6);
+            parent.AppendChild(rowElement);
         }
     }
 }
@@ -124,38 +104,27 @@ internal sealed class KeyedCache<T0, T1, T2> where T0 : class
     private readonly ValueFactory valueFactory;
     private readonly KeySelector keySelector;
 
-    internal KeyedCache(ValueFactory e, KeySelector x)
+    internal KeyedCache(ValueFactory valueFactory, KeySelector keySelector)
     {
-        valueFactory = e;
-        keySelector = x;
+        this.valueFactory = valueFactory;
+        this.keySelector = keySelector;
         cache = new System.Collections.Generic.Dictionary<T1, T2>();
     }
 
-    internal T2 GetOrAdd(T0 e)
+    internal T2 GetOrAdd(T0 item)
     {
-        bool x = false;
-        System.Collections.Generic.Dictionary<T1, T2> y = null;
-
-        try
+        lock (cache)
         {
-            System.Threading.Monitor.Enter(y = cache, ref x);
+            var key = keySelector(item);
+            T2 value;
+            if (cache.TryGetValue(key, out value)) return value;
 
-            var z = keySelector(e);
-            T2 c;
-            bool b = cache.TryGetValue(z, out c);
-            if (b) return c;
+            value = valueFactory(item);
+            cache.Add(key, value);
 
-            c = valueFactory(e);
-            cache.Add(z, c);
-
-            return c;
-        }
-        finally
-        {
-            if (x) System.Threading.Monitor.Exit(y);
+            return value;
         }
     }
-
 
     internal delegate T2 ValueFactory(T0 p0);
 
@@ -172,49 +141,45 @@ internal abstract class ServiceClient : PipeClientBase, IDisposable
     private readonly object sendLock = new object();
     private int nextMessageId;
 
-    // ********************************************************************
     [Obsolete("Utiliser le constructeur qui crée le serveur en même temps.")]
-    internal ServiceClient(string e) : this(e, true)
+    internal ServiceClient(string pipeName) : this(pipeName, true)
     {
     }
 
     [Obsolete("Utiliser le constructeur qui crée le serveur en même temps.")]
-    internal ServiceClient(string e, bool x) : this(e, x, null)
+    internal ServiceClient(string pipeName, bool connect) : this(pipeName, connect, null)
     {
     }
 
-    internal ServiceClient(string e, bool x, string y) : base(e, false)
+    internal ServiceClient(string pipeName, bool connect, string serverName) : base(pipeName, false)
     {
-        serverName = y;
-        this.StartServer(x);
+        this.serverName = serverName;
+        this.StartServer(connect);
         formatter = new Lazy<IFormatter>(CreateFormatter);
     }
 
-    // ********************************************************************
-
-    // ********************************************************************
-    private void StartServer(bool e)
+    private void StartServer(bool connect)
     {
         if (serverName is not null)
         {
             this.server = new FileStore(serverName);
-            if (e)
+            if (connect)
             {
                 this.server.Open();
-                this.Connect2();
+                this.Connect();
             }
         }
     }
 
-    internal override bool Connect2(int? e = null)
+    internal override bool Connect(int? timeout = null)
     {
         if (!this.GetPipe().IsConnected)
         {
-            if (e.HasValue)
+            if (timeout.HasValue)
             {
                 try
                 {
-                    this.GetPipe().Connect(e.Value);
+                    this.GetPipe().Connect(timeout.Value);
                 }
                 catch
                 {
@@ -232,132 +197,91 @@ internal abstract class ServiceClient : PipeClientBase, IDisposable
 
         return this.GetPipe().IsConnected;
     }
-    // ********************************************************************
 
-
-    // ********************************************************************
-    internal IAsyncResult BeginCall<TParameters, TResult>(short e, TParameters x, int? y) where TParameters : struct where TResult : struct
+    internal IAsyncResult BeginCall<TParameters, TResult>(short command, TParameters parameters, int? timeout) where TParameters : struct where TResult : struct
     {
-        return new Func<short, TParameters, int?, TResult>(this.Call<TParameters, TResult>).BeginInvoke(e, x, y, null, null);
+        return new Func<short, TParameters, int?, TResult>(this.Call<TParameters, TResult>).BeginInvoke(command, parameters, timeout, null, null);
     }
 
-    internal TResult EndCall<TParameters, TResult>(IAsyncResult e) where TParameters : struct where TResult : struct
+    internal TResult EndCall<TParameters, TResult>(IAsyncResult result) where TParameters : struct where TResult : struct
     {
-        return new Func<short, TParameters, int?, TResult>(this.Call<TParameters, TResult>).EndInvoke(e);
+        return new Func<short, TParameters, int?, TResult>(this.Call<TParameters, TResult>).EndInvoke(result);
     }
 
-    internal TResult Call<TParameters, TResult>(short e, TParameters x, int? y) where TParameters : struct
+    internal TResult Call<TParameters, TResult>(short command, TParameters parameters, int? timeout) where TParameters : struct
     {
-        var loc1 = formatter.Value;
-        var loc3 = new MemoryStream();
-        byte[] loc2, loc4;
+        var formatter = this.formatter.Value;
+        byte[] reply;
 
-        try
+        using (var request = new MemoryStream())
         {
-            loc1.Serialize(loc3, x);
-            loc2 = loc3.ToArray();
-            loc4 = this.Send(e, loc2, y);
-        }
-        finally
-        {
-            loc3.Dispose();
+            formatter.Serialize(request, parameters);
+            reply = this.Send(command, request.ToArray(), timeout);
         }
 
-        // ********************************************************************
-        var loc5 = new MemoryStream(loc4, false);
-        try
+        using (var replyStream = new MemoryStream(reply, false))
         {
-            var loc6 = loc1.Deserialize(loc5);
+            var result = formatter.Deserialize(replyStream);
 
-            if (loc6 is TResult)
+            if (result is TResult)
             {
-                return (TResult)loc6;
+                return (TResult)result;
             }
-            else if (loc6 is SerializedReturnState && (SerializedReturnState)loc6 == 0 && typeof(TResult).IsClass)
+            else if (result is SerializedReturnState && (SerializedReturnState)result == 0 && typeof(TResult).IsClass)
             {
                 return default(TResult);
             }
             else
             {
-                throw new InvalidDataException(loc6.ToString());
+                throw new InvalidDataException(result.ToString());
             }
         }
-        finally
-        {
-            loc5.Dispose();
-        }
-        // ********************************************************************
     }
 
-    internal byte[] Send(short e, byte[] x, int? y)
+    internal byte[] Send(short command, byte[] payload, int? timeout)
     {
-        object loc1 = null;
-        bool loc2 = false;
-
-
-        // ********************************************************************
-        try
+        lock (sendLock)
         {
-            System.Threading.Monitor.Enter(loc1 = sendLock, ref loc2);
-            if (x.LongLength > Int32.MaxValue)
+            if (payload.LongLength > Int32.MaxValue)
             {
                 throw new ArgumentOutOfRangeException();
             }
 
-            var loc3 = this.GetPipe();
+            var pipe = this.GetPipe();
 
-            if (!loc3.IsConnected) return null;
-            // ********************************************************************
+            if (!pipe.IsConnected) return null;
 
+            this.Connect(timeout);
 
-            // ********************************************************************
-            this.Connect2(y);
+            int sequence = nextMessageId++;
 
-            int loc4 = nextMessageId++;
-
-            var loc5 = new MessageHeader { Id = 0, Sequence = loc4, PayloadLength = x.Length, Flags = 0, Command = e, Payload = x };
-            loc5.Write(writer);
+            var request = new MessageHeader { Id = 0, Sequence = sequence, PayloadLength = payload.Length, Flags = 0, Command = command, Payload = payload };
+            request.Write(writer);
             writer.Flush();
-            loc3.Flush();
+            pipe.Flush();
 
-
-
-            // ********************************************************************
-            if (e != -1)
+            if (command != -1)
             {
-                var loc6 = new MessageHeader();
-                bool loc7 = loc6.TryRead(reader);
+                var reply = new MessageHeader();
 
-                // ********************************************************************
-                if (!loc7)
+                if (!reply.TryRead(reader))
                 {
                     this.StartServer(true);
                     return null;
                 }
 
-
-                if (loc6.Id != 1 || loc6.Sequence != loc4 || loc6.Flags != 0)
+                if (reply.Id != 1 || reply.Sequence != sequence || reply.Flags != 0)
                 {
                     throw new InvalidDataException();
                 }
 
-
-                return loc6.Payload;
-                // ********************************************************************
+                return reply.Payload;
             }
-            // ********************************************************************
-        }
-        finally
-        {
-            if (loc2) System.Threading.Monitor.Exit(loc1);
         }
 
         return null;
     }
-    // ********************************************************************
 
-
-    // ********************************************************************
     public new void Dispose()
     {
         if (this.server is not null)
@@ -372,10 +296,7 @@ internal abstract class ServiceClient : PipeClientBase, IDisposable
             server.Dispose();
         }
     }
-    // ********************************************************************
 
-
-    // ********************************************************************
     private static IFormatter CreateFormatter()
     {
         return new BinaryFormatter { Binder = new SolvoRia.IPC.MessageBinder() };

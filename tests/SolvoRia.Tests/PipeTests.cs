@@ -47,7 +47,7 @@ public class PipeTests
         using (var helper = new Helper(name))
         {
             var client = new Client(name);
-            Assert.True(client.Connect2(5000));
+            Assert.True(client.Connect(5000));
 
             var thumbnail = client.Call<ParamètresFonction1, RetourFonction1>(1, new ParamètresFonction1 { NomFichier = "a", Largeur = 2, Hauteur = 3 }, null);
             Assert.True(thumbnail.BonneQualitéParMiniature);
@@ -58,7 +58,7 @@ public class PipeTests
             // A type that is not a message is refused; that ends the session, and the helper goes on.
             Assert.ThrowsAny<Exception>(() => client.Call<NotAMessage, string>(0, new NotAMessage { Value = 1 }, null));
             client = new Client(name);
-            Assert.True(client.Connect2(5000));
+            Assert.True(client.Connect(5000));
             Assert.Null(client.Call<ParamètresFonction0, string>(0, new ParamètresFonction0 { NomFichier = "a" }, null));
 
             client.Send(-1, new byte[0], null);
