@@ -5,7 +5,7 @@ using System.Windows;
 /// <summary>
 /// Accepts untyped target and property and narrows them before passing them to the base class.
 /// </summary>
-sealed internal class DependencyBridge<T0>:ObservableValue2<T0>,IValueHolder<T0>,IItemView<T0,object,object>,INotifyPropertyChanged,ITreeContainer
+sealed internal class DependencyBridge<T0>:BoundValue<T0>,IValueHolder<T0>,IItemView<T0,object,object>,INotifyPropertyChanged,ITreeContainer
 {
   /// <summary>
   /// Both arguments are checked before the base call, so a wrong target is reported before a wrong

@@ -3,7 +3,7 @@ internal interface ITreeContainer
 	/// <summary>
 	/// Attaching and Detaching should be paired so links stay consistent.
 	/// </summary>
-	void Attach2(ITreeContainer item);
+	void Attach(ITreeContainer item);
 
 	void Insert(ITreeContainer item, bool value);
 

@@ -8,12 +8,12 @@ using System.Windows.Media.Imaging;
 /// </summary>
 internal sealed partial class IconImage
 {
-    internal ImageSource jo()
+    internal ImageSource ToImageSource()
     {
         return Decode(GetBytes());
     }
 
-    internal static ImageSource jv(Bitmap bitmap)
+    internal static ImageSource BitmapToImageSource(Bitmap bitmap)
     {
         return Decode(ToPngBytes(bitmap));
     }

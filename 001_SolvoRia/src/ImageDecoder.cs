@@ -85,7 +85,7 @@ internal static class ImageDecoder
                 {
                     using (icon)
                     using (bmp)
-                        return IconImage.jv(bmp);
+                        return IconImage.BitmapToImageSource(bmp);
                 }
             }
         }

@@ -200,7 +200,7 @@ internal class LaunchEntry : INotifyPropertyChanged, IDisplayItem
         IconImage Temp = ImageLoader.LoadImage(_elem.Value, 32, 32);
         // When no image loads, the current icon is kept rather than cleared.
         if (Temp == null) if (_iconeAfficheeMem.Value != null) return _iconeAfficheeMem.Value; else return null;
-        return Temp.jo();
+        return Temp.ToImageSource();
     }
 
     private ImageSource IconeDéterminée3()
@@ -208,7 +208,7 @@ internal class LaunchEntry : INotifyPropertyChanged, IDisplayItem
         IconImage Temp = null;
         if (GetInfo() != null) Temp = ImageLoader.LoadFromPath(GetInfo().AlternatePath(), 32, 32, Path);
         if (Temp == null) if (_iconeAfficheeMem.Value != null) return _iconeAfficheeMem.Value; else return null;
-        return Temp.jo();
+        return Temp.ToImageSource();
     }
 
     private sealed class ItemLoader

@@ -89,7 +89,7 @@ internal class ObservableValue<T0> : System.ComponentModel.INotifyPropertyChange
         {
             foreach (ITreeContainer i in e)
             {
-                i.Attach2(this);
+                i.Attach(this);
             }
 
             this.sources = e;
@@ -225,7 +225,7 @@ internal class ObservableValue<T0> : System.ComponentModel.INotifyPropertyChange
     /// <summary>
     /// Ajout/suppression d'un objet lié à l'objet courant pour propager le 'dirty'.
     /// </summary>
-    void ITreeContainer.Attach2(ITreeContainer e)
+    void ITreeContainer.Attach(ITreeContainer e)
     {
         bool x = false;
 

@@ -29,7 +29,7 @@ internal sealed class ShellMenu
 	/// <summary>
 	/// The files must share one folder, the folder of the first.
 	/// </summary>
-	internal void amy(FileInfo[] files, System.Drawing.Point point)
+	internal void Show(FileInfo[] files, System.Drawing.Point point)
 	{
 		IntPtr window = Process.GetCurrentProcess().MainWindowHandle;
 		IShellFolder desktop;

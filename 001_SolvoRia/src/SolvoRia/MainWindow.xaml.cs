@@ -81,10 +81,10 @@ namespace SolvoRia
 
         Debouncer debouncer = new Debouncer(5d);
 
-        ObservableValue2<System.Windows.GridLength> colonnePanneauGauche;
+        BoundValue<System.Windows.GridLength> colonnePanneauGauche;
 
-        internal ObservableValue2<bool?> isPanelVisible;
-        internal ObservableValue2<string> searchText;
+        internal BoundValue<bool?> isPanelVisible;
+        internal BoundValue<string> searchText;
 
         private OptionsMémorisées options;
         public string VersionDuLogiciel
@@ -120,9 +120,9 @@ namespace SolvoRia
 
         void CréerOptions()
         {
-            colonnePanneauGauche = new ObservableValue2<GridLength>();
-            isPanelVisible = new ObservableValue2<bool?>();
-            searchText = new ObservableValue2<string>();
+            colonnePanneauGauche = new BoundValue<GridLength>();
+            isPanelVisible = new BoundValue<bool?>();
+            searchText = new BoundValue<string>();
             // The column width and the toggle state are derived from each other. The width is 200
             // when the panel is visible and 0 when it is hidden, and visibility is read back as
             // width > 0, so either control drives the other.
@@ -413,7 +413,7 @@ namespace SolvoRia
                     point = arbre.PointToScreen(new Point());
                 }
                 System.Drawing.Point pointDX = new System.Drawing.Point((int)point.X, (int)point.Y);
-                menuShell.amy(selection, pointDX);
+                menuShell.Show(selection, pointDX);
             }
             catch { }
         }

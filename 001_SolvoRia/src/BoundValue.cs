@@ -4,15 +4,15 @@ using System.Windows;
 /// <summary>
 /// Valeur liée à une propriété de dépendance d'un objet WPF.
 /// </summary>
-internal class ObservableValue2<T> : ObservableValue<T>, IValueHolder<T>, IItemView<T, DependencyObject, DependencyProperty>, INotifyPropertyChanged, ITreeContainer
+internal class BoundValue<T> : ObservableValue<T>, IValueHolder<T>, IItemView<T, DependencyObject, DependencyProperty>, INotifyPropertyChanged, ITreeContainer
 {
     private BindingHelper binding;
 
-    internal ObservableValue2()
+    internal BoundValue()
     {
     }
 
-    internal ObservableValue2(T valeur)
+    internal BoundValue(T valeur)
     {
         Valeur = valeur;
     }
@@ -47,7 +47,7 @@ internal class ObservableValue2<T> : ObservableValue<T>, IValueHolder<T>, IItemV
         ApplyWithValue(dolElement, Property, obligatoire, Default);
     }
 
-    public void Refresh2(DependencyObject dolElement, DependencyProperty Property, bool obligatoire)
+    public void Refresh(DependencyObject dolElement, DependencyProperty Property, bool obligatoire)
     {
         Apply(dolElement, Property, obligatoire);
     }

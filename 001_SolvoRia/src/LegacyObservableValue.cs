@@ -7,7 +7,7 @@ using System.Threading;
 /// Encapsule une valeur gérant ses dépendances ainsi que tous les événements requis pour le binding WPF
 /// </summary>
 /// <typeparam name="T">Type de la valeur encapsulée</typeparam>
-internal sealed class ObservableValue3<T> : INotifyPropertyChanged, IDisposable, ITreeNode
+internal sealed class LegacyObservableValue<T> : INotifyPropertyChanged, IDisposable, ITreeNode
 {
     private T present;
     private LegacyValueProvider<T> reCalcul;
@@ -22,10 +22,10 @@ internal sealed class ObservableValue3<T> : INotifyPropertyChanged, IDisposable,
     public event PropertyChangedEventHandler PropertyChanged;
 
     [Obsolete("Utiliser l'équivalent dans l'espace de nom 'ZaldaVik.VariablesDépendantes'")]
-    internal ObservableValue3() { }
+    internal LegacyObservableValue() { }
 
     [Obsolete("Utiliser l'équivalent dans l'espace de nom 'ZaldaVik.VariablesDépendantes'")]
-    internal ObservableValue3(T valeur)
+    internal LegacyObservableValue(T valeur)
     {
         this.present = valeur;
     }
@@ -88,7 +88,7 @@ internal sealed class ObservableValue3<T> : INotifyPropertyChanged, IDisposable,
             foreach (ITreeNode x in dependances)
                 x.RemoveNext(this);
 
-        if (!ObservableValue3<T>.IsValueType)
+        if (!LegacyObservableValue<T>.IsValueType)
             present = default(T);
     }
 
