@@ -68,12 +68,12 @@ public sealed class DefaultLocalizer : IStringFormatter
 /// Memoizes f per argument array, keyed by an ObjectList wrapping that array. Reset drops the
 /// entry, so the next Get with equal arguments calls f again.
 /// </summary>
-internal sealed class KeyedCache2<T0>
+internal sealed class ArgumentsCache<T0>
 {
     private MemoCache<ObjectList, T0> _dict;
     private readonly Func<IList<object>, T0> _fonc;
 
-    internal KeyedCache2(Func<IList<object>, T0> f)
+    internal ArgumentsCache(Func<IList<object>, T0> f)
     {
         _fonc = f;
         _dict = new MemoCache<ObjectList, T0>(k => _fonc(k.Items));
