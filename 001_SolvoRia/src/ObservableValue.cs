@@ -4,7 +4,6 @@ using System.Threading;
 
 internal class ObservableValue<T0> : System.ComponentModel.INotifyPropertyChanged, System.IDisposable, ITreeContainer
 {
-    private System.ComponentModel.PropertyChangedEventHandler propertyChanged;
     private T0 value;
     private DeferredValue<T0> valueFactory;
     private ElementCallback<T0> callback;
@@ -15,98 +14,63 @@ internal class ObservableValue<T0> : System.ComponentModel.INotifyPropertyChange
     {
     }
 
-    internal ObservableValue(T0 e) : this()
+    internal ObservableValue(T0 valeur) : this()
     {
-        this.value = e;
+        this.value = valeur;
     }
 
     private static readonly bool isValueType = !(default(T0) is null);
 
-    // ********************************************************************
     /// <summary>
     /// Événement de notification de changement de propriété.
     /// </summary>
-    public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged
-    {
-        add
-        {
-            var loc1 = this.propertyChanged;
-            System.ComponentModel.PropertyChangedEventHandler loc2;
-            do
-            {
-                loc2 = loc1;
-                System.ComponentModel.PropertyChangedEventHandler loc3 = (System.ComponentModel.PropertyChangedEventHandler) Delegate.Combine(loc2, value);
-                loc1 = System.Threading.Interlocked.CompareExchange(ref this.propertyChanged, loc3, loc2);
-            }
-            while (!ReferenceEquals(loc1, loc2));
-        }
-        remove
-        {
-            var loc1 = this.propertyChanged;
-            System.ComponentModel.PropertyChangedEventHandler loc2;
-            do
-            {
-                loc2 = loc1;
-                System.ComponentModel.PropertyChangedEventHandler loc3 = (System.ComponentModel.PropertyChangedEventHandler) Delegate.Remove(loc2, value);
-                loc1 = System.Threading.Interlocked.CompareExchange(ref this.propertyChanged, loc3, loc2);
-            }
-            while (!ReferenceEquals(loc1, loc2));
-        }
-    }
-    // ********************************************************************
+    public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
-
-    // ********************************************************************
     /// <summary>
     /// Initialiser pour les propriétés calculées
     /// </summary>
-    public void Initialise(DeferredValue<T0> e, ElementCallback<T0> x, BindingList y, bool @as = true)
+    public void Initialise(DeferredValue<T0> methode, ElementCallback<T0> surCalcul, BindingList dependances, bool instantanément = true)
     {
         // Remarque : Cette méthode doit être appelée dans la 
         // dernière partie d'un constructeur.
-        this.callback = x;
-        this.Initialise(e, y, @as);
+        this.callback = surCalcul;
+        this.Initialise(methode, dependances, instantanément);
     }
 
     /// <summary>
     /// Initialiser pour les propriétés "calculées en lecture seule".
     /// Les propiétés ne pouvant pas devenir 'dirties'
     /// </summary>
-    public void Initialise(DeferredValue<T0> e, BindingList x, bool y = true)
+    public void Initialise(DeferredValue<T0> methode, BindingList dependances, bool instantanément = true)
     {
         // Remarque : Cette méthode doit être appelée dans la 
         // dernière partie d'un constructeur.
-        this.valueFactory = e;
-        this._Initialise(x, y);
+        this.valueFactory = methode;
+        this._Initialise(dependances, instantanément);
     }
-    // ********************************************************************
 
-
-    // ********************************************************************
-    private void _Initialise(BindingList e, bool x)
+    private void _Initialise(BindingList dependances, bool recalcul)
     {
-        if (e != null)
+        if (dependances != null)
         {
-            foreach (ITreeContainer i in e)
+            foreach (ITreeContainer i in dependances)
             {
                 i.Attach(this);
             }
 
-            this.sources = e;
+            this.sources = dependances;
         }
 
-        if (x) ((ITreeContainer)this).Insert(this, false);
+        if (recalcul) ((ITreeContainer)this).Insert(this, false);
     }
-    // ********************************************************************
 
-    // ********************************************************************
     public void Dispose()
     {
         if (sources != null)
         {
-            foreach (ITreeContainer loc1 in sources)
+            foreach (ITreeContainer source in sources)
             {
-                loc1.Detach(this);
+                source.Detach(this);
             }
         }
 
@@ -114,13 +78,8 @@ internal class ObservableValue<T0> : System.ComponentModel.INotifyPropertyChange
         {
             value = default(T0);
         }
-
-        return;
     }
-    // ********************************************************************
 
-
-    // ********************************************************************
     public T0 Valeur
     {
         get
@@ -132,10 +91,7 @@ internal class ObservableValue<T0> : System.ComponentModel.INotifyPropertyChange
             SetValue(this.value, value, true, null);
         }
     }
-    // ********************************************************************
 
-
-    // ********************************************************************
     public override string ToString()
     {
         if (value is null)
@@ -147,138 +103,70 @@ internal class ObservableValue<T0> : System.ComponentModel.INotifyPropertyChange
             return value.ToString();
         }
     }
-    // ********************************************************************
 
-
-    // ********************************************************************
-    private void SetValue(T0 e, T0 x, bool y, bool? @as)
+    private void SetValue(T0 ancienne, T0 nouvelle, bool notifier, bool? forcer)
     {
-        bool by;
-        bool @if;
+        bool changed;
+        bool propagate;
 
-        // ********************************************************************
-        if (isValueType)
+        if (isValueType || (ancienne is object && nouvelle is object))
         {
-            by = !e.Equals(x);
-
-            if (by || (@as.GetValueOrDefault() && @as.HasValue))
-            {
-                @if = true;
-            }
-            else
-            {
-                @if = false;
-            }
-        }
-        else if (e is object && x is object)
-        {
-            by = !e.Equals(x);
-
-            if (by || (@as.GetValueOrDefault() && @as.HasValue))
-            {
-                @if = true;
-            }
-            else
-            {
-                @if = false;
-            }
+            changed = !ancienne.Equals(nouvelle);
+            propagate = changed || forcer == true;
         }
         else
         {
-            @if = by = e is object || x is object;
-        }
-        // ********************************************************************
-
-        // ********************************************************************
-        if (by)
-        {
-            this.value = x;
+            propagate = changed = ancienne is object || nouvelle is object;
         }
 
-        if (@if)
+        if (changed)
         {
-            // ********************************************************************
-            if (y)
+            this.value = nouvelle;
+        }
+
+        if (propagate && notifier)
+        {
+            foreach (ITreeContainer objet in this.dependents)
             {
-                foreach (ITreeContainer objet in this.dependents)
-                {
-                    objet.Insert(this, true);
-                }
-            }
-            // ********************************************************************
-        }
-
-        if (by)
-        {
-            if (y && propertyChanged is object)
-            {
-                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(StringResources.ResolveString(916785966)));
+                objet.Insert(this, true);
             }
         }
-        // ********************************************************************
 
-        return;
+        if (changed && notifier)
+        {
+            PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(StringResources.ResolveString(916785966)));
+        }
     }
-    // ********************************************************************
-
 
     /// <summary>
     /// Ajout/suppression d'un objet lié à l'objet courant pour propager le 'dirty'.
     /// </summary>
-    void ITreeContainer.Attach(ITreeContainer e)
+    void ITreeContainer.Attach(ITreeContainer item)
     {
-        bool x = false;
-
-        // ********************************************************************
-        try
+        lock (dependents)
         {
-            System.Threading.Monitor.Enter(dependents, ref x);
-            if (!dependents.Contains(e))
+            if (!dependents.Contains(item))
             {
-                dependents.Add(e);
+                dependents.Add(item);
             }
         }
-        finally
-        {
-            if (x) System.Threading.Monitor.Exit(dependents);
-        }
-        // ********************************************************************
-
-
-        return;
     }
 
-    void ITreeContainer.Detach(ITreeContainer e)
+    void ITreeContainer.Detach(ITreeContainer item)
     {
-        bool x = false;
-
-        // ********************************************************************
-        try
+        lock (dependents)
         {
-            System.Threading.Monitor.Enter(dependents, ref x);
-            int loc1 = dependents.IndexOf(e);
-            if (loc1 >= 0)
-            {
-                dependents.RemoveAt(loc1);
-            }
+            dependents.Remove(item);
         }
-        finally
-        {
-            if (x) System.Threading.Monitor.Exit(dependents);
-        }
-        // ********************************************************************
-
-
-        return;
     }
 
-    void ITreeContainer.Insert(ITreeContainer e, bool x)
+    void ITreeContainer.Insert(ITreeContainer source, bool notifier)
     {
         if (valueFactory is object)
         {
             try
             {
-                this.SetValue(this.value, this.valueFactory(), x, null);
+                this.SetValue(this.value, this.valueFactory(), notifier, null);
             }
             catch
             {
@@ -297,32 +185,30 @@ internal class ObservableValue<T0> : System.ComponentModel.INotifyPropertyChange
         {
             try
             {
-                var loc1 = this.value;
-                object loc2 = this.callback(this.value, e);
-                var loc3 = this.value;
-                bool loc4;
-                if (loc2 is ChangeMode)
+                var ancienne = this.value;
+                object resultat = this.callback(this.value, source);
+                var nouvelle = this.value;
+                bool forcer;
+                if (resultat is ChangeMode)
                 {
-                    loc4 = ((ChangeMode)loc2) == (ChangeMode)0;
+                    forcer = (ChangeMode)resultat == ChangeMode.Notify;
                 }
-                else if (loc2 is T0 || (loc2 is null && !isValueType))
+                else if (resultat is T0 || (resultat is null && !isValueType))
                 {
-                    loc4 = true;
-                    loc3 = (T0)loc2;
+                    forcer = true;
+                    nouvelle = (T0)resultat;
                 }
                 else
                 {
-                    throw new System.FormatException(string.Format(StringResources.ResolveString(916786952), loc2 is null ? StringResources.ResolveString(916787030) : loc2.GetType().Name, typeof(T0).Name));
+                    throw new System.FormatException(string.Format(StringResources.ResolveString(916786952), resultat is null ? StringResources.ResolveString(916787030) : resultat.GetType().Name, typeof(T0).Name));
                 }
                 
-                this.SetValue(loc1, loc3, x, loc4);
+                this.SetValue(ancienne, nouvelle, notifier, forcer);
             }
             catch
             {
                 this.Valeur = default(T0);
             }
         }
-
-        return;
     }
 }
