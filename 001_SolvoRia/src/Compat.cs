@@ -382,19 +382,12 @@ public static class ErrorReporter
   /// </summary>
   private static void Report(string report, bool isFatal, bool keepBlocked)
   {
-    var lockTaken = false;
-    try
+    lock (syncRoot)
     {
-      Monitor.Enter(syncRoot, ref lockTaken);
       if (isShowing)
         return;
       isShowing = true;
       ShowReportWindow(report, isFatal, keepBlocked);
-    }
-    finally
-    {
-      if (lockTaken)
-        Monitor.Exit(syncRoot);
     }
   }
   private static void ShowMessageBox(string report, bool isFatal, bool keepBlocked)
@@ -945,17 +938,10 @@ public sealed class RaceValue<T>: IDisposable
   /// </summary>
   private void EnsureStarted()
   {
-    var lockTaken = false;
-    try
+    lock (sources)
     {
-      Monitor.Enter(sources, ref lockTaken);
       if (workers == null)
         StartWorkers();
-    }
-    finally
-    {
-      if (lockTaken)
-        Monitor.Exit(sources);
     }
   }
   private void StartWorkers()
@@ -997,10 +983,8 @@ public sealed class RaceValue<T>: IDisposable
   /// </summary>
   private void Offer(T candidate, int index)
   {
-    var lockTaken = false;
-    try
+    lock (sources)
     {
-      Monitor.Enter(sources, ref lockTaken);
       if (index < bestIndex)
       {
         bestIndex = index;
@@ -1010,24 +994,12 @@ public sealed class RaceValue<T>: IDisposable
         Value = candidate;
       }
     }
-    finally
-    {
-      if (lockTaken)
-        Monitor.Exit(sources);
-    }
   }
   public void Dispose()
   {
-    var lockTaken = false;
-    try
+    lock (sources)
     {
-      Monitor.Enter(sources, ref lockTaken);
       bestIndex = -1;
-    }
-    finally
-    {
-      if (lockTaken)
-        Monitor.Exit(sources);
     }
   }
 

@@ -42,11 +42,8 @@ where T0 : IComparable<T0>
   /// </summary>
   public void Flush()
   {
-    bool lockTaken=false;
-    object lockObject = flushLock;
-    try
+    lock (flushLock)
     {
-      Monitor.Enter(lockObject,ref lockTaken);
       if (null==index)
       {
         return;
@@ -56,13 +53,6 @@ where T0 : IComparable<T0>
       index.Flush();
       deletedBits.Flush();
       logger.RaiseChanged(StringResources.ResolveString(916783721),new object[0]);
-    }
-    finally
-    {
-      if (lockTaken)
-      {
-        Monitor.Exit(lockObject);
-      }
     }
   }
 
@@ -165,11 +155,8 @@ where T0 : IComparable<T0>
   /// </summary>
   public void Close()
   {
-    bool lockTaken=false;
-    object lockObject = flushLock;
-    try
+    lock (flushLock)
     {
-      Monitor.Enter(lockObject,ref lockTaken);
       if (null!=index)
       {
         logger.RaiseChanged(StringResources.ResolveString(916783711),new object[0]);
@@ -203,13 +190,6 @@ where T0 : IComparable<T0>
       deletedBits=null;
       logger.RaiseChanged(StringResources.ResolveString(916783795),new object[0]);
       LogFactory.Shutdown();
-    }
-    finally
-    {
-      if (lockTaken)
-      {
-        Monitor.Exit(lockObject);
-      }
     }
   }
 

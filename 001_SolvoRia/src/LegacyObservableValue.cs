@@ -155,38 +155,20 @@ internal sealed class LegacyObservableValue<T> : INotifyPropertyChanged, IDispos
     /// </summary>
     void ITreeNode.SetNext(ITreeNode dependent)
     {
-        bool isLockTaken = false;
-        FdList o = this.dependents;
-
-        try
+        lock (this.dependents)
         {
-            Monitor.Enter(o, ref isLockTaken);
             if (!this.dependents.Contains(dependent))
                 this.dependents.Add(dependent);
-        }
-        finally
-        {
-            if (isLockTaken)
-                Monitor.Exit(o);
         }
     }
 
     void ITreeNode.RemoveNext(ITreeNode dependent)
     {
-        bool isLockTaken = false;
-        FdList o = this.dependents;
-
-        try
+        lock (this.dependents)
         {
-            Monitor.Enter(o, ref isLockTaken);
             int indexOfDependant = this.dependents.IndexOf(dependent);
             if (indexOfDependant >= 0)
                 this.dependents.RemoveAt(indexOfDependant);
-        }
-        finally
-        {
-            if (isLockTaken)
-                Monitor.Exit(o);
         }
     }
 
