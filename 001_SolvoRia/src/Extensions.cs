@@ -8,21 +8,21 @@ using System.Windows.Media.Imaging;
 
 public static class ExtensionHelpers
 {
-    public static bool BytesEqual(byte[] e, byte[] x)
+    public static bool BytesEqual(byte[] first, byte[] second)
     {
-        if (e.Equals(x))
+        if (first.Equals(second))
         {
             return true;
         }
 
-        if (System.Convert.ToInt64(e.LongLength) != System.Convert.ToInt64(x.LongLength))
+        if (first.LongLength != second.LongLength)
         {
             return false;
         }
 
-        for (long y = 0L, loopTo = System.Convert.ToInt64(e.LongLength - 1L); y <= loopTo; y++)
+        for (long i = 0L; i < first.LongLength; i++)
         {
-            if (e[y] != x[y])
+            if (first[i] != second[i])
             {
                 return false;
             }
@@ -31,117 +31,87 @@ public static class ExtensionHelpers
         return true;
     }
 
-
-    // ********************************************************************
-    public static int GetItemIndexAt(System.Windows.Controls.ListBox e, System.Windows.Point x)
+    public static int GetItemIndexAt(System.Windows.Controls.ListBox listBox, System.Windows.Point point)
     {
-        // ********************************************************************
-        var loc1 = GetItemAt(e, x);
-        if (loc1 is null)
+        var item = GetItemAt(listBox, point);
+        if (item is null)
         {
             return -1;
         }
         else
         {
-            return e.ItemContainerGenerator.IndexFromContainer(loc1);
+            return listBox.ItemContainerGenerator.IndexFromContainer(item);
         }
-        // ********************************************************************
     }
 
-    public static System.Windows.Controls.ListBoxItem GetItemAt(System.Windows.Controls.ListBox e, System.Windows.Point x)
+    public static System.Windows.Controls.ListBoxItem GetItemAt(System.Windows.Controls.ListBox listBox, System.Windows.Point point)
     {
-        // ********************************************************************
-        var loc1 = System.Windows.Media.VisualTreeHelper.HitTest(e, x);
-        if (loc1 is null)
+        var hit = System.Windows.Media.VisualTreeHelper.HitTest(listBox, point);
+        if (hit is null)
         {
             return null;
         }
-        // ********************************************************************
 
-
-        // ********************************************************************
-        return FindAncestor<System.Windows.Controls.ListBoxItem>(loc1.VisualHit);
-        // ********************************************************************
+        return FindAncestor<System.Windows.Controls.ListBoxItem>(hit.VisualHit);
     }
 
-    // ********************************************************************
-    public static T FindAncestor<T>(System.Windows.DependencyObject e) where T : class
+    public static T FindAncestor<T>(System.Windows.DependencyObject element) where T : class
     {
-        var @object = default(T);
-
-        // ********************************************************************
-        var loc1 = System.Windows.Media.VisualTreeHelper.GetParent(e);
-        if (loc1 is T loc2)
+        var parent = System.Windows.Media.VisualTreeHelper.GetParent(element);
+        if (parent is T ancestor)
         {
-            return loc2;
+            return ancestor;
         }
-        else if (loc1 is object)
+        else if (parent is object)
         {
-            return FindAncestor<T>(loc1);
+            return FindAncestor<T>(parent);
         }
 
-        return @object;
+        return default(T);
     }
-    // ********************************************************************
 
-
-    // ********************************************************************
-    public static T FindLogicalAncestor<T>(this System.Windows.FrameworkElement e) where T : System.Windows.DependencyObject
+    public static T FindLogicalAncestor<T>(this System.Windows.FrameworkElement element) where T : System.Windows.DependencyObject
     {
-        var loc1 = e.Parent;
+        var parent = element.Parent;
 
-        while (loc1 is object)
+        while (parent is object)
         {
-            // ********************************************************************
-            if (loc1 is T loc2)
+            if (parent is T ancestor)
             {
-                return loc2;
+                return ancestor;
             }
-            // ********************************************************************
 
-
-            // ********************************************************************
-            var loc3 = loc1 as FrameworkElement;
-            if (loc3 is null)
+            var frameworkElement = parent as FrameworkElement;
+            if (frameworkElement is null)
             {
                 break;
             }
-            // ********************************************************************
-            loc1 = loc3.Parent;
+            parent = frameworkElement.Parent;
         }
 
         return default(T);
     }
-    // ********************************************************************
 
-    // ********************************************************************
-    public static T FindChild<T>(this System.Windows.Controls.Panel e) where T : System.Windows.UIElement
+    public static T FindChild<T>(this System.Windows.Controls.Panel panel) where T : System.Windows.UIElement
     {
-        // ********************************************************************
-        var loc2 = e.Children;
-        if (loc2 is object)
+        var children = panel.Children;
+        if (children is object)
         {
-            // ********************************************************************
-            foreach (var loc3 in loc2)
+            foreach (var child in children)
             {
-                if (loc3 is T loc4)
+                if (child is T found)
                 {
-                    return loc4;
+                    return found;
                 }
             }
-            // ********************************************************************
         }
-        // ********************************************************************
 
         return default(T);
     }
-    // ********************************************************************
 
-    // ********************************************************************
-    public static System.Windows.Forms.Screen GetScreenOf(System.Windows.Window e)
+    public static System.Windows.Forms.Screen GetScreenOf(System.Windows.Window window)
     {
-        System.Drawing.Point p = new System.Drawing.Point((int)((Double.IsNaN(e.Left) ? 0 : e.Left) + e.Width / 2), (int)((Double.IsNaN(e.Top) ? 0 : e.Top) + e.Height / 2));
-
+        System.Drawing.Point p = new System.Drawing.Point((int)((Double.IsNaN(window.Left) ? 0 : window.Left) + window.Width / 2), (int)((Double.IsNaN(window.Top) ? 0 : window.Top) + window.Height / 2));
 
         foreach (System.Windows.Forms.Screen screen in System.Windows.Forms.Screen.AllScreens)
         {
@@ -151,42 +121,24 @@ public static class ExtensionHelpers
             }
         }
 
-
         return null;
     }
 
-
-    public static ImageSource ToImageSource(System.Drawing.Bitmap e)
+    public static ImageSource ToImageSource(System.Drawing.Bitmap bitmap)
     {
         try
         {
-            var loc1 = new MemoryStream();
-
-            try
+            using (var stream = new MemoryStream())
             {
-                if (loc1 is null)
+                bitmap.Save(stream, ImageFormat.Png);
+                stream.Position = 0;
+
+                var decoder = BitmapDecoder.Create(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+                if (decoder is null)
                 {
                     return null;
                 }
-
-                e.Save(loc1, ImageFormat.Png);
-                loc1.Position = 0;
-
-
-                // ********************************************************************
-                var loc2 = BitmapDecoder.Create(loc1, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
-                if (loc2 is null)
-                {
-                    return null;
-                }
-                var loc3 = loc2.Frames[0];
-                // ********************************************************************
-
-                return loc3;
-            }
-            finally
-            {
-                loc1.Dispose();
+                return decoder.Frames[0];
             }
         }
         catch
@@ -195,47 +147,35 @@ public static class ExtensionHelpers
         }
     }
 
-    public static ImageSource ToImageSource(System.IO.Stream e)
+    public static ImageSource ToImageSource(System.IO.Stream stream)
     {
-        if (e is null)
+        if (stream is null)
         {
             return null;
         }
 
-
-        // ********************************************************************
-        var loc2 = BitmapDecoder.Create(e, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
-        if (loc2 is null)
+        var decoder = BitmapDecoder.Create(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+        if (decoder is null)
         {
             return null;
         }
-        var loc3 = loc2.Frames[0];
-        // ********************************************************************
-
-        return loc3;
-    }
-    // ********************************************************************
-
-
-
-    // ********************************************************************
-    public static string ToDateTimeText(this DateTime e)
-    {
-        return string.Format(StringResources.ResolveString(916790493), e.Year, e.Month, e.Day, e.Hour, e.Minute, e.Second);
+        return decoder.Frames[0];
     }
 
-    public static string ToDisplayStamp(this DateTime e)
+    public static string ToDateTimeText(this DateTime time)
     {
-        return string.Format(StringResources.ResolveString(916790547), e.Year, e.Month, e.Day, e.Hour, e.Minute, e.Second);
+        return string.Format(StringResources.ResolveString(916790493), time.Year, time.Month, time.Day, time.Hour, time.Minute, time.Second);
+    }
+
+    public static string ToDisplayStamp(this DateTime time)
+    {
+        return string.Format(StringResources.ResolveString(916790547), time.Year, time.Month, time.Day, time.Hour, time.Minute, time.Second);
     }
 }
-// ********************************************************************
 
-// ********************************************************************
 internal sealed class TemplateCommand : ShortcutFile
 {
-    internal TemplateCommand(string e, Func<string, int, string> x) : base(e, x)
+    internal TemplateCommand(string path, Func<string, int, string> nameResolver) : base(path, nameResolver)
     {
     }
 }
-// ********************************************************************
