@@ -5,38 +5,31 @@ internal static class ProgramFilter
 {
     private static Lazy<ObservableValue<WildcardPattern>> filter = new Lazy<ObservableValue<WildcardPattern>>(CreateFilter);
 
-
-    // ********************************************************************
-    internal static bool Matches(string e)
+    internal static bool Matches(string name)
     {
-        var loc3 = filter.Value.Valeur.Pattern;
-        var loc4 = filter.Value.Valeur.HasWildcards;
+        var pattern = filter.Value.Valeur.Pattern;
+        var hasWildcards = filter.Value.Valeur.HasWildcards;
 
-
-        // ********************************************************************
-        if (string.IsNullOrEmpty(loc3))
+        if (string.IsNullOrEmpty(pattern))
         {
             return true;
         }
 
-        loc3 = loc3.Trim();
+        pattern = pattern.Trim();
 
-        if (string.IsNullOrEmpty(loc3))
+        if (string.IsNullOrEmpty(pattern))
         {
             return true;
         }
-        // ********************************************************************
 
-
-        // ********************************************************************
-        if (!loc4)
+        if (!hasWildcards)
         {
-            if (Matcher.ContainsIgnoreCase(e, loc3))
+            if (Matcher.ContainsIgnoreCase(name, pattern))
             {
                 return true;
             }
         }
-        else if (Matcher.MatchesWildcard(e, loc3))
+        else if (Matcher.MatchesWildcard(name, pattern))
         {
             return true;
         }
@@ -44,20 +37,13 @@ internal static class ProgramFilter
         return false;
     }
 
-
-
-
-
-    // ********************************************************************
     private static ObservableValue<WildcardPattern> CreateFilter()
     {
-        // ********************************************************************
-        var loc1 = new ObservableValue<WildcardPattern>();
+        var filter = new ObservableValue<WildcardPattern>();
 
-        loc1.Initialise(CreatePattern, new BindingList {SolvoRia.MainWindow.Instance.Value.searchText});
-        // ********************************************************************
+        filter.Initialise(CreatePattern, new BindingList {SolvoRia.MainWindow.Instance.Value.searchText});
 
-        return loc1;
+        return filter;
     }
 
     private static WildcardPattern CreatePattern()
