@@ -15,14 +15,12 @@ public static partial class Updater
             return UpdateResult.Cannot;
         }
 
-
-        // ********************************************************************
-        UpdateCheckInfo loc1 = null;
-        ApplicationDeployment loc2 = null;
+        UpdateCheckInfo info = null;
+        ApplicationDeployment deployment = null;
 
         try
         {
-            loc2 = ApplicationDeployment.CurrentDeployment;
+            deployment = ApplicationDeployment.CurrentDeployment;
         }
         catch (Exception ex)
         {
@@ -32,7 +30,7 @@ public static partial class Updater
 
         try
         {
-            loc1 = loc2.CheckForDetailedUpdate();
+            info = deployment.CheckForDetailedUpdate();
         }
         catch (DeploymentDownloadException dde)
         {
@@ -58,39 +56,34 @@ public static partial class Updater
 
             return UpdateResult.CheckFailed;
         }
-        // ********************************************************************
 
-
-        // ********************************************************************
-        if (loc1.UpdateAvailable)
+        if (info.UpdateAvailable)
         {
-            bool loc3 = true;
+            bool install = true;
 
-            if (!loc1.IsUpdateRequired)
+            if (!info.IsUpdateRequired)
             {
-                MessageBoxResult loc4 = MessageBox.Show(ExceptionMessages.LocalizeText(StringResources.ResolveString(916787236)),
+                MessageBoxResult answer = MessageBox.Show(ExceptionMessages.LocalizeText(StringResources.ResolveString(916787236)),
                     ExceptionMessages.LocalizeText(StringResources.ResolveString(916787280)), MessageBoxButton.YesNo);
-                if (MessageBoxResult.Yes != loc4)
+                if (MessageBoxResult.Yes != answer)
                 {
-                    loc3 = false;
+                    install = false;
                 }
             }
             else
             {
                 MessageBox.Show(ExceptionMessages.FormatArg(StringResources.ResolveString(916787275),
-                                     loc1.MinimumRequiredVersion.ToString()), ExceptionMessages.LocalizeText(StringResources.ResolveString(916787280)), MessageBoxButton.OK, MessageBoxImage.Information);
+                                     info.MinimumRequiredVersion.ToString()), ExceptionMessages.LocalizeText(StringResources.ResolveString(916787280)), MessageBoxButton.OK, MessageBoxImage.Information);
             }
 
-
-            // ********************************************************************
-            if (loc3)
+            if (install)
             {
                 try
                 {
-                    loc2.Update();
-                    string loc5 = GetShortcutPath();
+                    deployment.Update();
+                    string shortcut = GetShortcutPath();
 
-                    if (string.IsNullOrEmpty(loc5) || !File.Exists(loc5))
+                    if (string.IsNullOrEmpty(shortcut) || !File.Exists(shortcut))
                     {
                         MessageBox.Show(ExceptionMessages.LocalizeText(StringResources.ResolveString(916787489)));
                     }
@@ -100,9 +93,7 @@ public static partial class Updater
 
                         Application.Current.Exit += delegate
                         {
-                            System.Diagnostics.Process.Start(loc5);
-
-                            return;
+                            System.Diagnostics.Process.Start(shortcut);
                         };
                     }
 
@@ -121,7 +112,6 @@ public static partial class Updater
             {
                 return UpdateResult.Canceled;
             }
-            // ********************************************************************
         }
         else
         {
@@ -129,7 +119,6 @@ public static partial class Updater
 
             return UpdateResult.Good;
         }
-        // ********************************************************************
     }
 
     public static string GetCurrentVersion()
@@ -153,10 +142,9 @@ public static partial class Updater
             return false;
         }
 
-
         try
         {
-            var loc1 = ApplicationDeployment.CurrentDeployment;
+            var deployment = ApplicationDeployment.CurrentDeployment;
         }
         catch
         {
@@ -168,36 +156,22 @@ public static partial class Updater
 
     public static string GetShortcutPath()
     {
-        string loc1 = string.Empty;
-        string loc2 = string.Empty;
-
-        // ********************************************************************
-        object[] loc4 = System.Reflection.Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyCompanyAttribute), false);
-        if (loc4.Length == 0)
+        object[] attributes = System.Reflection.Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyCompanyAttribute), false);
+        if (attributes.Length == 0)
         {
             return null;
         }
 
-        var loc5 = (AssemblyCompanyAttribute)loc4[0];
-        loc1 = loc5.Company;
-        // ********************************************************************
+        string company = ((AssemblyCompanyAttribute)attributes[0]).Company;
 
-
-        // ********************************************************************
-        loc4 = System.Reflection.Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyProductAttribute), false);
-        if (loc4.Length == 0)
+        attributes = System.Reflection.Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyProductAttribute), false);
+        if (attributes.Length == 0)
         {
             return null;
         }
 
-        var loc6 = (AssemblyProductAttribute)loc4[0];
-        loc2 = loc6.Product;
-        // ********************************************************************
+        string product = ((AssemblyProductAttribute)attributes[0]).Product;
 
-
-        string loc7 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), loc1, loc2, Path.GetFileName(FileSystemHelper.executablePath).Replace(StringResources.ResolveString(916789290), StringResources.ResolveString(916789265)));
-
-
-        return loc7;
+        return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), company, product, Path.GetFileName(FileSystemHelper.executablePath).Replace(StringResources.ResolveString(916789290), StringResources.ResolveString(916789265)));
     }
 }
