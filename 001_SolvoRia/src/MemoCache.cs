@@ -81,19 +81,19 @@ struct BindingHelper {
         lock (this.syncRoot)
         ClearBinding(this.target, this.property);
     }
-    internal static Binding SetBinding(System.Windows.DependencyObject a, System.Windows.DependencyProperty b, bool c, object mixed, string path, BindingMode d, IValueConverter e, UpdateSourceExceptionFilterCallback f) {
-        ClearBinding(a, b);
-        var line = new Binding(path);
-        line.Source = mixed;
-        line.Mode = d;
-        if (e != null) line.Converter = e;
-        if (f != null) line.UpdateSourceExceptionFilter = f;
+    internal static Binding SetBinding(System.Windows.DependencyObject target, System.Windows.DependencyProperty property, bool updateOnChange, object source, string path, BindingMode mode, IValueConverter converter, UpdateSourceExceptionFilterCallback exceptionFilter) {
+        ClearBinding(target, property);
+        var binding = new Binding(path);
+        binding.Source = source;
+        binding.Mode = mode;
+        if (converter != null) binding.Converter = converter;
+        if (exceptionFilter != null) binding.UpdateSourceExceptionFilter = exceptionFilter;
         // Without this flag the binding keeps the property's default update trigger.
-        if (c) line.UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged;
-        BindingOperations.SetBinding(a, b, line);
-        return line;
+        if (updateOnChange) binding.UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged;
+        BindingOperations.SetBinding(target, property, binding);
+        return binding;
     }
-    internal static void ClearBinding(System.Windows.DependencyObject a, System.Windows.DependencyProperty b) {
-        if (a != null && b != null)BindingOperations.ClearBinding(a, b);
+    internal static void ClearBinding(System.Windows.DependencyObject target, System.Windows.DependencyProperty property) {
+        if (target != null && property != null)BindingOperations.ClearBinding(target, property);
     }
 }
