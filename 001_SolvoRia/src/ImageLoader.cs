@@ -15,15 +15,15 @@ static class ImageLoader
 {
 	static readonly Lazy<string> CheminDossier;
 	static readonly Lazy<DiskCache> _BdCache;
-	static readonly Lazy<string> CheminDossierPourAvecProgCreation;
-	static readonly Lazy<DiskCache> _BdCache2;
+	static readonly Lazy<string> CheminDossierIcônesTypes;
+	static readonly Lazy<DiskCache> _BdCacheIcônesTypes;
 
 	static ImageLoader()
 	{
 		CheminDossier = new Lazy<string>(() => FileSystemHelper.localAppDataFolder == null || FileSystemHelper.localAppDataFolder.Value == null ? null : System.IO.Path.Combine(FileSystemHelper.localAppDataFolder.Value, "Cache"));
 		_BdCache = new Lazy<DiskCache>(() => CheminDossier.Value == null ? null : new DiskCache(CheminDossier.Value, false));
-		CheminDossierPourAvecProgCreation = new Lazy<string>(() => FileSystemHelper.localAppDataFolder == null || FileSystemHelper.localAppDataFolder.Value == null ? null : System.IO.Path.Combine(FileSystemHelper.localAppDataFolder.Value, "Aspect Miniature de Fichiers\\Cache"));
-		_BdCache2 = new Lazy<DiskCache>(() => CheminDossierPourAvecProgCreation.Value == null ? null : new DiskCache(CheminDossierPourAvecProgCreation.Value, false));
+		CheminDossierIcônesTypes = new Lazy<string>(() => FileSystemHelper.localAppDataFolder == null || FileSystemHelper.localAppDataFolder.Value == null ? null : System.IO.Path.Combine(FileSystemHelper.localAppDataFolder.Value, "Aspect Miniature de Fichiers\\Cache"));
+		_BdCacheIcônesTypes = new Lazy<DiskCache>(() => CheminDossierIcônesTypes.Value == null ? null : new DiskCache(CheminDossierIcônesTypes.Value, false));
 	}
 
 	#region Charger vignette en ImageSource
@@ -39,10 +39,10 @@ static class ImageLoader
 		DiskCache BdCache = _BdCache.Value;
 		if (BdCache != null)
 		{
-			byte[] MonTab;
-			bool trouvé = BdCache.TryGet(item.ShortcutFilePath(), out MonTab);
+			byte[] octets;
+			bool trouvé = BdCache.TryGet(item.ShortcutFilePath(), out octets);
 			if (trouvé)
-				return new IconImage(MonTab);
+				return new IconImage(octets);
 		}
 
 		bool bonneQualité = false;
@@ -69,43 +69,41 @@ static class ImageLoader
 		bool mauvaiseQualité;
 		if (item is FileImageRequest)
 		{
-			string nomPourMiniature0 = item.IconLocation();
-			if (nomPourMiniature0 != null)
+			string emplacementIcône = item.IconLocation();
+			if (emplacementIcône != null)
 			{
-				ret = DecodeFile(nomPourMiniature0, largeur, hauteur, out mauvaiseQualité, item.IconIndex(), true, true);
+				ret = DecodeFile(emplacementIcône, largeur, hauteur, out mauvaiseQualité, item.IconIndex(), true, true);
 				if (ret != null) { bonneQualité = !mauvaiseQualité; return ret; }
 			}
 		}
 		if (item is UrlImageRequest || item is TemplateCommand)
 		{
-			string nomPourMiniature1 = item.AlternatePath();
-			ret = DecodeFile(nomPourMiniature1, largeur, hauteur, out mauvaiseQualité, 0, true, false);
+			ret = DecodeFile(item.AlternatePath(), largeur, hauteur, out mauvaiseQualité, 0, true, false);
 			if (ret != null) { bonneQualité = !mauvaiseQualité; return ret; }
 		}
 		ret = DecodeFile(item.ShortcutFilePath(), largeur, hauteur, out mauvaiseQualité, 0, true, false);
 		if (ret != null) { bonneQualité = !mauvaiseQualité; return ret; }
 		if (!(item is FileImageRequest))
 		{
-			string nomPourMiniature2 = item.IconLocation();
-			if (nomPourMiniature2 != null)
+			string emplacementIcône = item.IconLocation();
+			if (emplacementIcône != null)
 			{
-				ret = DecodeFile(nomPourMiniature2, largeur, hauteur, out mauvaiseQualité, item.IconIndex(), true, true);
+				ret = DecodeFile(emplacementIcône, largeur, hauteur, out mauvaiseQualité, item.IconIndex(), true, true);
 				if (ret != null) { bonneQualité = !mauvaiseQualité; return ret; }
 			}
 		}
-		string nomPourMiniature = item.AlternatePath();
-		ret = DecodeFile(nomPourMiniature, largeur, hauteur, out mauvaiseQualité, item.IconIndex(), true, true);
+		ret = DecodeFile(item.AlternatePath(), largeur, hauteur, out mauvaiseQualité, item.IconIndex(), true, true);
 		if (ret != null) { bonneQualité = !mauvaiseQualité; return ret; }
 		// The last resort is never marked good quality, so it is never cached.
 		bonneQualité = false;
 		return ImageDecoder.LoadIconHandle(item.ShortcutFilePath());
 	}
 	/// <summary>
-	/// Tries the shell thumbnail, then, if essayerFakeFileXX, a basic icon, then, if reqSolvoRia,
+	/// Tries the shell thumbnail, then, if essayerIcôneBasique, a basic icon, then, if reqSolvoRia,
 	/// the helper process. mauvaiseQualité starts true and is cleared only by a shell thumbnail or
 	/// a good helper result.
 	/// </summary>
-	internal static IconImage DecodeFile(string nomFichierPourExtensions, int largeur, int hauteur, out bool mauvaiseQualité, int aeréMotClé, bool reqSolvoRia, bool essayerFakeFileXX)
+	internal static IconImage DecodeFile(string nomFichierPourExtensions, int largeur, int hauteur, out bool mauvaiseQualité, int indexIcône, bool reqSolvoRia, bool essayerIcôneBasique)
 	{
 		mauvaiseQualité = true;
 		// CheckExists returns null for excluded paths; only an explicit false stops here, so null
@@ -117,11 +115,11 @@ static class ImageLoader
 		IconImage ret = null;
 		try
 		{
-			using (ShellThumbnail IR = new ShellThumbnail(nomFichierPourExtensions, largeur, hauteur, out mauvaiseQualité, aeréMotClé))
+			using (ShellThumbnail miniature = new ShellThumbnail(nomFichierPourExtensions, largeur, hauteur, out mauvaiseQualité, indexIcône))
 			{
-				if (IR.GetThumbnail() != null)
+				if (miniature.GetThumbnail() != null)
 				{
-					ret = new IconImage(IR.GetThumbnail());
+					ret = new IconImage(miniature.GetThumbnail());
 					mauvaiseQualité = false;
 				}
 			}
@@ -131,7 +129,7 @@ static class ImageLoader
 		//Lecture miniature basique
 		if (ret == null)
 		{
-			if (essayerFakeFileXX)
+			if (essayerIcôneBasique)
 			{
 				try
 				{
@@ -147,17 +145,17 @@ static class ImageLoader
 		{
 			if (reqSolvoRia)
 			{
-				ThumbnailIpcClient AP = ThumbnailIpcClient.Instance.Value;
-				if (AP != null)
+				ThumbnailIpcClient client = ThumbnailIpcClient.Instance.Value;
+				if (client != null)
 				{
-					RetourFonction1 RF1 = AP.GetThumbnail(nomFichierPourExtensions, largeur, hauteur);
-						if (RF1.OctetsImage != null)
-						{
-							ret = new IconImage(RF1.OctetsImage);
-							// The helper reports its own quality; its result is kept even when
-							// flagged poor.
-							mauvaiseQualité = !RF1.BonneQualitéParMiniature;
-						}
+					RetourFonction1 retour = client.GetThumbnail(nomFichierPourExtensions, largeur, hauteur);
+					if (retour.OctetsImage != null)
+					{
+						ret = new IconImage(retour.OctetsImage);
+						// The helper reports its own quality; its result is kept even when
+						// flagged poor.
+						mauvaiseQualité = !retour.BonneQualitéParMiniature;
+					}
 				}
 			}
 		}
@@ -190,13 +188,13 @@ static class ImageLoader
 
 		IconImage ret = null;
 		bool trouvé = false;
-		DiskCache BdCache2 = _BdCache2.Value;
-		if (BdCache2 != null)
+		DiskCache BdCacheIcônesTypes = _BdCacheIcônesTypes.Value;
+		if (BdCacheIcônesTypes != null)
 		{
-			byte[] MonTab;
-			trouvé = BdCache2.TryGet(ext, out MonTab);
+			byte[] octets;
+			trouvé = BdCacheIcônesTypes.TryGet(ext, out octets);
 			if (trouvé)
-				return new IconImage(MonTab);
+				return new IconImage(octets);
 		}
 
 		// Folders skip the type and path lookups and can only be resolved through
@@ -218,8 +216,8 @@ static class ImageLoader
 			return null;
 
 		//Début Ajout du fichier dans le cache
-		if (!trouvé && BdCache2 != null)
-			BdCache2.Set(ext, ret.GetBytes());
+		if (!trouvé && BdCacheIcônesTypes != null)
+			BdCacheIcônesTypes.Set(ext, ret.GetBytes());
 		//Fin Ajout
 		return ret;
 	}
