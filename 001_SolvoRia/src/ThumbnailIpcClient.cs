@@ -19,10 +19,10 @@ sealed class ThumbnailIpcClient : ServiceClient
 	{
 		if (!Supported)
 			return null;
-		return Func0(new ParamètresFonction0 { NomFichier = cheminFichier, NuméroDeTexte = numTexte });
+		return RequestText(new ParamètresFonction0 { NomFichier = cheminFichier, NuméroDeTexte = numTexte });
 	}
 
-	string Func0(ParamètresFonction0 param)
+	string RequestText(ParamètresFonction0 param)
 	{
 		if (Supported)
 		{
@@ -45,14 +45,14 @@ sealed class ThumbnailIpcClient : ServiceClient
 		{
 			try
 			{
-				return this.Func1(new ParamètresFonction1 { NomFichier = nomFichier, Largeur = largeur, Hauteur = hauteur });
+				return this.RequestThumbnail(new ParamètresFonction1 { NomFichier = nomFichier, Largeur = largeur, Hauteur = hauteur });
 			}
 			catch { }
 		}
 		return default(RetourFonction1);
 	}
 
-	RetourFonction1 Func1(ParamètresFonction1 param)
+	RetourFonction1 RequestThumbnail(ParamètresFonction1 param)
 	{
 		if (Supported)
 		{
