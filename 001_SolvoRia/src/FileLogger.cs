@@ -76,31 +76,30 @@ internal sealed class FileLogger
 		{
 			return;
 		}
-		Queue obj = this.queue;
-		lock (obj)
+		lock (this.queue)
 		{
 			while (this.queue.Count > 0)
 			{
-				object obj2 = this.queue.Dequeue();
-				if (this.writer != null && obj2 != null)
+				object entry = this.queue.Dequeue();
+				if (this.writer != null && entry != null)
 				{
 					if (this.maxSizeKb > 0)
 					{
 						// Size is counted in characters, not encoded bytes, and the limit is
 						// maxSizeKb × 1000, so 10 means 10000 characters.
-						this.currentSize += string.Concat(obj2).Length;
+						this.currentSize += string.Concat(entry).Length;
 						if (this.currentSize > (long)(this.maxSizeKb * 1000))
 						{
 							this.writer.Flush();
 							this.writer.Close();
 							// Picks the lowest unused number, so existing rotated files are never
 							// overwritten.
-							int num = 1;
-							while (File.Exists(this.directory + Path.GetFileNameWithoutExtension(this.filePath) + StringResources.ResolveString(916789412) + num.ToString(StringResources.ResolveString(916786447))))
+							int number = 1;
+							while (File.Exists(this.directory + Path.GetFileNameWithoutExtension(this.filePath) + StringResources.ResolveString(916789412) + number.ToString(StringResources.ResolveString(916786447))))
 							{
-								num++;
+								number++;
 							}
-							File.Move(this.filePath, this.directory + Path.GetFileNameWithoutExtension(this.filePath) + StringResources.ResolveString(916789412) + num.ToString(StringResources.ResolveString(916786447)));
+							File.Move(this.filePath, this.directory + Path.GetFileNameWithoutExtension(this.filePath) + StringResources.ResolveString(916789412) + number.ToString(StringResources.ResolveString(916786447)));
 							this.writer = new StreamWriter(this.filePath, true);
 							this.currentSize = 0L;
 						}
@@ -112,18 +111,18 @@ internal sealed class FileLogger
 						this.writer.Close();
 						// Existing numbered files gain the old file date in their names before the
 						// current file takes the next free number.
-						int num2 = 1;
-						while (File.Exists(this.directory + Path.GetFileNameWithoutExtension(this.filePath) + StringResources.ResolveString(916789412) + num2.ToString(StringResources.ResolveString(916786447))))
+						int number = 1;
+						while (File.Exists(this.directory + Path.GetFileNameWithoutExtension(this.filePath) + StringResources.ResolveString(916789412) + number.ToString(StringResources.ResolveString(916786447))))
 						{
-							File.Move(this.directory + Path.GetFileNameWithoutExtension(this.filePath) + StringResources.ResolveString(916789412) + num2.ToString(StringResources.ResolveString(916786447)), this.directory + Path.GetFileNameWithoutExtension(this.filePath) + StringResources.ResolveString(916789412) + num2.ToString(StringResources.ResolveString(916786447)) + StringResources.ResolveString(916789412) + this.fileDate.ToString(StringResources.ResolveString(916786554)));
-							num2++;
+							File.Move(this.directory + Path.GetFileNameWithoutExtension(this.filePath) + StringResources.ResolveString(916789412) + number.ToString(StringResources.ResolveString(916786447)), this.directory + Path.GetFileNameWithoutExtension(this.filePath) + StringResources.ResolveString(916789412) + number.ToString(StringResources.ResolveString(916786447)) + StringResources.ResolveString(916789412) + this.fileDate.ToString(StringResources.ResolveString(916786554)));
+							number++;
 						}
-						File.Move(this.filePath, this.directory + Path.GetFileNameWithoutExtension(this.filePath) + StringResources.ResolveString(916789412) + num2.ToString(StringResources.ResolveString(916786447)) + StringResources.ResolveString(916789412) + this.fileDate.ToString(StringResources.ResolveString(916786554)));
+						File.Move(this.filePath, this.directory + Path.GetFileNameWithoutExtension(this.filePath) + StringResources.ResolveString(916789412) + number.ToString(StringResources.ResolveString(916786447)) + StringResources.ResolveString(916789412) + this.fileDate.ToString(StringResources.ResolveString(916786554)));
 						this.writer = new StreamWriter(this.filePath, true);
 						this.fileDate = DateTime.Now;
 						this.currentSize = 0L;
 					}
-					this.writer.Write(obj2);
+					this.writer.Write(entry);
 				}
 			}
 			if (this.writer != null)
@@ -163,8 +162,7 @@ internal sealed class FileLogger
 	/// </summary>
 	public void Log(string category, string source, string member, string message, object[] details)
 	{
-		Queue obj = this.queue;
-		lock (obj)
+		lock (this.queue)
 		{
 			this.queue.Enqueue(this.FormatEntry(category, source, member, message, details));
 		}
