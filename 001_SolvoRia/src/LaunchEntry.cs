@@ -24,7 +24,7 @@ internal class LaunchEntry : INotifyPropertyChanged, IDisplayItem
     /// When pElem is null, the info comes from an ItemLoader. CreateInfo also overwrites Texte, so
     /// the displayed text can change whenever the lazy value is first built.
     /// </summary>
-    internal LaunchEntry(string pId, string pTexte = null, Lazy<ImageRequest> pElem = null, bool pIconeFichier = false, bool Melange = false)
+    internal LaunchEntry(string pId, string pTexte = null, Lazy<ImageRequest> pElem = null, bool pIconeFichier = false, bool pChargementImmédiat = false)
     {
         ItemLoader Chargeur = new ItemLoader();
         Chargeur.Path = pId;
@@ -33,12 +33,12 @@ internal class LaunchEntry : INotifyPropertyChanged, IDisplayItem
         {
             pElem = new Lazy<ImageRequest>(new Func<ImageRequest>(Chargeur.CreateInfo));
         }
-        // Melange forces the info to load now, on the constructing thread, instead of on first
+        // pChargementImmédiat forces the info to load now, on the constructing thread, instead of on first
         // tooltip or icon access.
-        if (Melange) { ImageRequest Temp = pElem.Value; }
-        // Without Melange the text comes from the file name alone, so the info does not have to
+        if (pChargementImmédiat) { ImageRequest info = pElem.Value; }
+        // Without pChargementImmédiat the text comes from the file name alone, so the info does not have to
         // load just to label the node.
-        if (pTexte == null) if (Melange) pTexte = pElem.Value.IconPath(); else pTexte = FileSystemHelper.GetNameWithoutRawExtension(Chargeur.Path);
+        if (pTexte == null) if (pChargementImmédiat) pTexte = pElem.Value.IconPath(); else pTexte = FileSystemHelper.GetNameWithoutRawExtension(Chargeur.Path);
         Texte = pTexte;
         _elem = pElem;
         Path = Chargeur.Path;
@@ -46,15 +46,15 @@ internal class LaunchEntry : INotifyPropertyChanged, IDisplayItem
         ItemList<ImageSource> Sources = new ItemList<ImageSource>();
         // Exactly one icon source is registered: the info-based one, or the file-based one when
         // UseFileIcon is set.
-        if (!UseFileIcon) Sources.Add(new ValueProvider<ImageSource>(IconeDéterminée));
-        if (UseFileIcon) Sources.Add(new ValueProvider<ImageSource>(IconeDéterminée3));
+        if (!UseFileIcon) Sources.Add(new ValueProvider<ImageSource>(IconeMiniature));
+        if (UseFileIcon) Sources.Add(new ValueProvider<ImageSource>(IconeDuType));
         // File-icon entries resolve at the lowest thread priority so they yield to info-based
         // icons.
         ThreadPriority Priorite = UseFileIcon ? ThreadPriority.Lowest : ThreadPriority.Normal;
         _iconeAfficheeMem = new RaceValue<ImageSource>(StringResources.ResolveString(916790076), new MessageHandler(RaisePropertyChanged), Sources, true, (ImageSource)null, Priorite);
         // Reads Icone and Texte so their values are requested during construction rather than on
         // first display.
-        if (Melange)
+        if (pChargementImmédiat)
         {
             ImageSource TempIcone = Icone;
             string TempTexte = Texte;
@@ -195,20 +195,20 @@ internal class LaunchEntry : INotifyPropertyChanged, IDisplayItem
         }
     }
 
-    private ImageSource IconeDéterminée()
+    private ImageSource IconeMiniature()
     {
-        IconImage Temp = ImageLoader.LoadImage(_elem.Value, 32, 32);
+        IconImage image = ImageLoader.LoadImage(_elem.Value, 32, 32);
         // When no image loads, the current icon is kept rather than cleared.
-        if (Temp == null) if (_iconeAfficheeMem.Value != null) return _iconeAfficheeMem.Value; else return null;
-        return Temp.ToImageSource();
+        if (image == null) if (_iconeAfficheeMem.Value != null) return _iconeAfficheeMem.Value; else return null;
+        return image.ToImageSource();
     }
 
-    private ImageSource IconeDéterminée3()
+    private ImageSource IconeDuType()
     {
-        IconImage Temp = null;
-        if (GetInfo() != null) Temp = ImageLoader.LoadFromPath(GetInfo().AlternatePath(), 32, 32, Path);
-        if (Temp == null) if (_iconeAfficheeMem.Value != null) return _iconeAfficheeMem.Value; else return null;
-        return Temp.ToImageSource();
+        IconImage image = null;
+        if (GetInfo() != null) image = ImageLoader.LoadFromPath(GetInfo().AlternatePath(), 32, 32, Path);
+        if (image == null) if (_iconeAfficheeMem.Value != null) return _iconeAfficheeMem.Value; else return null;
+        return image.ToImageSource();
     }
 
     private sealed class ItemLoader
@@ -226,9 +226,9 @@ internal class LaunchEntry : INotifyPropertyChanged, IDisplayItem
         /// </summary>
         public ImageRequest CreateInfo()
         {
-            ImageRequest Temp = ImageRequest.FromPath(Path, new Func<string, int, string>(ResourceText.ReadText));
-            Owner.Texte = Temp.IconPath();
-            return Temp;
+            ImageRequest info = ImageRequest.FromPath(Path, new Func<string, int, string>(ResourceText.ReadText));
+            Owner.Texte = info.IconPath();
+            return info;
         }
     }
 }

@@ -11,8 +11,8 @@ internal struct OnceGuard
 	{
 		// Only the caller that swaps 0 to 1 runs the action; the state stays 1 even if the action
 		// throws.
-		int num = Interlocked.CompareExchange(ref this.state, 1, 0);
-		if (num == 0)
+		int previous = Interlocked.CompareExchange(ref this.state, 1, 0);
+		if (previous == 0)
 		{
 			action();
 		}
@@ -20,8 +20,8 @@ internal struct OnceGuard
 
 	internal T TryRunOnce<T>(Func<T> func)
 	{
-		int num = Interlocked.CompareExchange(ref this.state, 1, 0);
-		if (num == 0)
+		int previous = Interlocked.CompareExchange(ref this.state, 1, 0);
+		if (previous == 0)
 		{
 			return func();
 		}

@@ -10,7 +10,7 @@ namespace BindableText
     /// </summary>
     public class BindableRun : Run
     {
-        public static readonly DependencyProperty BoundTextProperty = DependencyProperty.Register(StringResources.ResolveString(916791084), typeof(string), typeof(BindableRun), new PropertyMetadata(new PropertyChangedCallback(_tressaillement_du_texte_bindable)));
+        public static readonly DependencyProperty BoundTextProperty = DependencyProperty.Register(StringResources.ResolveString(916791084), typeof(string), typeof(BindableRun), new PropertyMetadata(new PropertyChangedCallback(OnBoundTextChanged)));
 
         public BindableRun()
         {
@@ -20,7 +20,7 @@ namespace BindableText
         /// Copies every new BoundText value into Text; Text is not copied back, so a direct change
         /// to Text is not reflected in BoundText.
         /// </summary>
-        private static void _tressaillement_du_texte_bindable(DependencyObject obj, DependencyPropertyChangedEventArgs args)
+        private static void OnBoundTextChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
             ((Run)obj).Text = (string)args.NewValue;
         }
