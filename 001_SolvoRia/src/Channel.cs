@@ -136,7 +136,7 @@ internal abstract class ServiceClient : PipeClientBase, IDisposable
     private BinaryReader reader;
     private BinaryWriter writer;
     private readonly Lazy<IFormatter> formatter;
-    private FileStore server;
+    private HelperProcess server;
     private readonly string serverName;
     private readonly object sendLock = new object();
     private int nextMessageId;
@@ -162,7 +162,7 @@ internal abstract class ServiceClient : PipeClientBase, IDisposable
     {
         if (serverName is not null)
         {
-            this.server = new FileStore(serverName);
+            this.server = new HelperProcess(serverName);
             if (connect)
             {
                 this.server.Open();

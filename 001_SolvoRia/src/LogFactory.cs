@@ -6,9 +6,9 @@ using System;
 /// </summary>
 internal static class LogFactory
 {
-	public static IMemberInvoker GetLogger(Type type)
+	public static ILogger GetLogger(Type type)
 	{
-		return new FileLogInvoker(type.Name);
+		return new FileLogWriter(type.Name);
 	}
 
 	public static void Configure(string path, int maxSizeKb, bool enabled)
@@ -25,11 +25,11 @@ internal static class LogFactory
 	/// Logs the sender as the message and the arguments as its details, under the name of the
 	/// event, while the log is enabled.
 	/// </summary>
-	private sealed class FileLogInvoker : IMemberInvoker
+	private sealed class FileLogWriter : ILogger
 	{
 		private readonly string source;
 
-		public FileLogInvoker(string source)
+		public FileLogWriter(string source)
 		{
 			this.source = source;
 		}

@@ -1,7 +1,7 @@
-internal interface IMemberInvoker
+internal interface ILogger
 {
 	/// <summary>
-	/// All raise methods take the sender and an argument array as for a reflected event.
+	/// Each method logs its first argument as the message and the array as its details.
 	/// </summary>
 	void RaiseChanged(object sender, object[] args);
 
