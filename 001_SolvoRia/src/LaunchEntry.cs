@@ -14,7 +14,7 @@ internal class LaunchEntry : INotifyPropertyChanged, IDisplayItem
     internal bool RequiresElevation;
     private Lazy<ImageRequest> _elem;
     protected string text;
-    private ThreadSafeObservableList<IDisplayItem> _sousTuis;
+    private ThreadSafeObservableList<IDisplayItem> _enfants;
     private bool _expanded;
     private IDisplayItem _parent;
     internal bool UseFileIcon;
@@ -136,14 +136,14 @@ internal class LaunchEntry : INotifyPropertyChanged, IDisplayItem
 
     public ThreadSafeObservableList<IDisplayItem> GetChildren()
     {
-        return _sousTuis;
+        return _enfants;
     }
 
     public void SetChildren(ThreadSafeObservableList<IDisplayItem> value)
     {
-        if (_sousTuis != value)
+        if (_enfants != value)
         {
-            _sousTuis = value;
+            _enfants = value;
             RaisePropertyChanged(StringResources.ResolveString(916790122));
         }
     }

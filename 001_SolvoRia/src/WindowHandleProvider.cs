@@ -22,7 +22,7 @@ public sealed class WindowHandleProvider
     /// <summary>
     /// Holds one interop helper per window, shared by every provider built for that window.
     /// </summary>
-    private static Dictionary<Window, WindowInteropHelper> whs = new Dictionary<Window, WindowInteropHelper>();
+    private static Dictionary<Window, WindowInteropHelper> helpers = new Dictionary<Window, WindowInteropHelper>();
 
     public IntPtr Send(uint message, IntPtr param, IntPtr lParam)
     {
@@ -40,16 +40,16 @@ public sealed class WindowHandleProvider
     {
         WindowInteropHelper help;
 
-        if (whs.TryGetValue(wnd, out help))
+        if (helpers.TryGetValue(wnd, out help))
             return help;
 
         help = new WindowInteropHelper(wnd);
 
         if (help != null)
         {
-            whs.Add(wnd, help);
+            helpers.Add(wnd, help);
             // A closed window's helper is dropped, so neither stays referenced from here.
-            wnd.Closed += (sender, e) => whs.Remove(wnd);
+            wnd.Closed += (sender, e) => helpers.Remove(wnd);
         }
 
         return help;

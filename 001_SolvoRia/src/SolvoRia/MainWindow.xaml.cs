@@ -744,7 +744,7 @@ namespace SolvoRia
             ErrorReporter.ReportError(texte);
         }
 
-        private void MenuItem6_Click(object sender, RoutedEventArgs e)
+        private void Explorer_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -762,7 +762,7 @@ namespace SolvoRia
             { }
         }
 
-        private void button1_Click(object sender, RoutedEventArgs e)
+        private void ClearSearch_Click(object sender, RoutedEventArgs e)
         {
             searchBox.Text = String.Empty;
         }
@@ -771,7 +771,7 @@ namespace SolvoRia
         /// The refresh is deferred to context-idle priority, so fast typing lets the list filters
         /// re-run after the input has been handled.
         /// </summary>
-        void textBox1_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
+        void searchBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             Action action = new Action(() =>
             {
@@ -803,7 +803,7 @@ namespace SolvoRia
             {
                 if (e.Key == Key.F1)
                 {
-                    MenuItem6_Click(this, null);
+                    Explorer_Click(this, null);
                     e.Handled = true;
                 }
             }
@@ -814,14 +814,14 @@ namespace SolvoRia
 
         private void ListBox_MouseMove(object sender, MouseEventArgs e)
         {
-            TailingMouseMove(sender, e, System.Windows.DragDropEffects.Copy);
+            StartDragOnMouseMove(sender, e, System.Windows.DragDropEffects.Copy);
         }
 
         /// <summary>
         /// A drag starts only while the left button is down over a selected entry. The source list
         /// goes along with the data, so a drop can tell a reorder from a copy.
         /// </summary>
-        private void TailingMouseMove(object sender, MouseEventArgs e, System.Windows.DragDropEffects effets)
+        private void StartDragOnMouseMove(object sender, MouseEventArgs e, System.Windows.DragDropEffects effets)
         {
             try
             {
@@ -985,7 +985,7 @@ namespace SolvoRia
 
         private void listBoxClient_MouseMove(object sender, MouseEventArgs e)
         {
-            TailingMouseMove(sender, e, System.Windows.DragDropEffects.Move);
+            StartDragOnMouseMove(sender, e, System.Windows.DragDropEffects.Move);
         }
 
         private void CommandBinding_Executed(object sender, RoutedEventArgs e)
@@ -999,7 +999,7 @@ namespace SolvoRia
         /// search box, so typing filters the lists without first clicking the box. The event is
         /// marked handled first, so no other control also receives the same text.
         /// </summary>
-        private void References_TextComposition(object sender, TextCompositionEventArgs e)
+        private void Window_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             try
             {

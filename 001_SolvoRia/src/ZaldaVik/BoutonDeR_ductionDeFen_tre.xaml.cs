@@ -15,7 +15,7 @@ namespace ZaldaVik
     public partial class BoutonDeRéductionDeFenêtre : UserControl
     {
         private Window? Fenêtre_parente;
-        private WindowHandleProvider? Encoche;
+        private WindowHandleProvider? PoignéeFenêtre;
 
         /// <summary>
         /// Looks up the main window when the control is created, so it must be created after
@@ -34,10 +34,10 @@ namespace ZaldaVik
                 // whose maximised size the system would not otherwise fit to the work area.
                 if (Fenêtre_parente.WindowStyle == WindowStyle.None && Fenêtre_parente.AllowsTransparency == true)
                 {
-                    Encoche = new(Fenêtre_parente);
+                    PoignéeFenêtre = new(Fenêtre_parente);
                     // The hook is attached in SourceInitialized because the native window handle
                     // does not exist earlier.
-                    Fenêtre_parente.SourceInitialized += (sender, e) => HwndSource.FromHwnd(Encoche.GetHandle()).AddHook(new HwndSourceHook(WindowProc));
+                    Fenêtre_parente.SourceInitialized += (sender, e) => HwndSource.FromHwnd(PoignéeFenêtre.GetHandle()).AddHook(new HwndSourceHook(WindowProc));
                 }
             }
         }
