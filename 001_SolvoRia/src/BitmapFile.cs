@@ -8,25 +8,25 @@ using System.IO;
 /// </summary>
 internal sealed class BitmapFile
 {
-    CompressedBitmap _HUFF = new CompressedBitmap();
+    CompressedBitmap _bits = new CompressedBitmap();
     string file;
     string path;
-    bool _ogm = false;
+    bool _readOnly = false;
     object _lock = new object();
 
     /// <summary>
     /// Create or open a bitmap file.
     /// </summary>
-    /// <param name="_file">Path where we read and write the file</param>
+    /// <param name="folder">Path where we read and write the file</param>
     /// <param name="file">Name of file and extension</param>
-    public BitmapFile(string _file, string file)
+    public BitmapFile(string folder, string file)
     {
         // A suffix from the string table is appended when the name lacks the checked text. A
         // trailing separator is ensured, so path + file forms a full path.
         this.file = file;
         if (!this.file.Contains(StringResources.ResolveString(916789412)))
             this.file += StringResources.ResolveString(916786432);
-        this.path = _file;
+        this.path = folder;
         if (!path.EndsWith(Path.DirectorySeparatorChar.ToString()))
             path = path + Path.DirectorySeparatorChar;
 
@@ -41,7 +41,7 @@ internal sealed class BitmapFile
     public CompressedBitmap GetBitmap()
     {
         // Returns a copy, so callers cannot change the held bitmap.
-        return _HUFF.Copy();
+        return _bits.Copy();
     }
 
     /// <summary>
@@ -52,12 +52,12 @@ internal sealed class BitmapFile
     public void SetBit(object data, int A)
     {
         // data must be a boxed bool; anything else throws InvalidCastException.
-        _HUFF.Set(A, (bool)data);
+        _bits.Set(A, (bool)data);
     }
 
     public void Compact()
     {
-        _HUFF.Compact();
+        _bits.Compact();
     }
 
     /// <summary>
@@ -65,7 +65,7 @@ internal sealed class BitmapFile
     /// </summary>
     public void Save()
     {
-        if (!_ogm)
+        if (!_readOnly)
             AjouterMaintenant();
     }
 
@@ -74,13 +74,13 @@ internal sealed class BitmapFile
     /// </summary>
     public void Flush()
     {
-        if (!_ogm)
+        if (!_readOnly)
             AjouterMaintenant();
     }
 
     public void Merge(CompressedBitmap other)
     {
-        _HUFF = _HUFF.Or(other);
+        _bits = _bits.Or(other);
     }
 
     /// <summary>
@@ -98,7 +98,7 @@ internal sealed class BitmapFile
 
         if (bytes.Length % 4 > 0)
         {
-            _type = (CompressedBitmap.TYPE)Enum.ToObject(typeof(CompressedBitmap.TYPE), bytes[0]);
+            _type = (CompressedBitmap.TYPE)bytes[0];
             index = 1;
         }
 
@@ -109,7 +109,7 @@ internal sealed class BitmapFile
             _data.Add((UInt32)ByteConverter.ReadInt32(bytes, i * 4 + index));
         }
 
-        _HUFF = new CompressedBitmap(_type, _data.ToArray());
+        _bits = new CompressedBitmap(_type, _data.ToArray());
     }
 
     /// <summary>
@@ -120,7 +120,7 @@ internal sealed class BitmapFile
     {
         CompressedBitmap.TYPE type;
 
-        uint[] words = _HUFF.GetCompressedWords(out type);
+        uint[] words = _bits.GetCompressedWords(out type);
 
         MemoryStream ms = new MemoryStream();
 
@@ -138,6 +138,6 @@ internal sealed class BitmapFile
 
     internal void RemoveBit(int index)
     {
-        _HUFF.Remove(index);
+        _bits.Remove(index);
     }
 }

@@ -37,7 +37,7 @@ internal sealed class NativeLibrary : IDisposable
         LOAD_LIBRARY_AS_IMAGE_RESOURCE = 0x00000020,
     }
 
-    private IntPtr m;
+    private IntPtr module;
 
     [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
     private static extern IntPtr LoadLibraryEx(string lpLibFileName, IntPtr hFile, LoadFlags dwFlags);
@@ -52,8 +52,8 @@ internal sealed class NativeLibrary : IDisposable
     {
         // Mapped as an image resource only, so the module's code is never run and only its string
         // resources are read.
-        m = LoadLibraryEx(library, IntPtr.Zero, LoadFlags.LOAD_LIBRARY_AS_IMAGE_RESOURCE);
-        if (m == IntPtr.Zero)
+        module = LoadLibraryEx(library, IntPtr.Zero, LoadFlags.LOAD_LIBRARY_AS_IMAGE_RESOURCE);
+        if (module == IntPtr.Zero)
         {
             throw new Win32Exception(Marshal.GetLastWin32Error());
         }
@@ -64,7 +64,7 @@ internal sealed class NativeLibrary : IDisposable
         IntPtr handle;
         // A buffer size of zero asks LoadString for a read-only pointer into the loaded module,
         // not a copy; the returned length excludes any terminator.
-        int length = LoadString(m, nativeResourceId, out handle, 0);
+        int length = LoadString(module, nativeResourceId, out handle, 0);
 
         // Zero means the resource is missing or empty; both give null.
         if (length == 0)
@@ -81,7 +81,7 @@ internal sealed class NativeLibrary : IDisposable
     internal IntPtr GetStringPointer(int nativeResourceId)
     {
         IntPtr handle;
-        int length = LoadString(m, nativeResourceId, out handle, 0);
+        int length = LoadString(module, nativeResourceId, out handle, 0);
 
         if (length == 0)
         {
@@ -94,7 +94,7 @@ internal sealed class NativeLibrary : IDisposable
     /// <summary>
     /// Finalizer and Dispose both call FreeLibrary with the same handle.
     /// </summary>
-    public void Dispose() { FreeLibrary(m); GC.SuppressFinalize(this); }
+    public void Dispose() { FreeLibrary(module); GC.SuppressFinalize(this); }
     ~NativeLibrary() { Dispose(); }
 
     internal static string ResolvePath(string library, int resourceId)
