@@ -20,8 +20,8 @@ sealed class Optional<T0>
 sealed class StructKeyedPair<T0, T1> : StructKeyedBase<T0, T1> where T0 : struct
 {
 	internal StructKeyedPair(
-		  StructKeyedBase<T0, T1>.ValueFactory GLR
-		) : base(GLR)
+		  StructKeyedBase<T0, T1>.ValueFactory factory
+		) : base(factory)
 	{
 	}
 }

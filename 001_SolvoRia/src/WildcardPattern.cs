@@ -9,9 +9,9 @@ sealed class WildcardPattern
 	internal readonly string Pattern;
 	internal readonly bool HasWildcards;
 
-	internal WildcardPattern(string nf)
+	internal WildcardPattern(string pattern)
 	{
-		Pattern = nf;
-		HasWildcards = nf.Contains('?') || nf.Contains('*');
+		Pattern = pattern;
+		HasWildcards = pattern.Contains('?') || pattern.Contains('*');
 	}
 }
