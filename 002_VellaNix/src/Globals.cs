@@ -162,9 +162,9 @@ internal static class AppEnvironment
         return null;
     }
 
-    static internal bool? IsSupportedFileItem(DocumentReader item_)
+    static internal bool? IsSupportedFileItem(ShortcutInfo item_)
     {
-        string str = item_.GetAuthor() != null ? item_.GetAuthor() : item_.GetFilePath();
+        string str = item_.GetTargetPath() != null ? item_.GetTargetPath() : item_.GetFilePath();
         string extension = Path.GetExtension(str);
 
         return IsKnownExtension(extension);
@@ -176,7 +176,7 @@ internal static class AppEnvironment
         bool matchesProgressFile = ((extension == ".w") || (extension == ".p") || (extension == ".lst"));
         if (matchesProgressFile)
         {
-            DocumentReader item = DocumentReader.Create(filepath_, lookupItemGUID_);
+            ShortcutInfo item = ShortcutInfo.Create(filepath_, lookupItemGUID_);
             if ((item != null) && (item.GetTargetExists() == true))
             {
                 extension = Path.GetExtension(item.GetFilePath()).ToLower();

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-internal sealed class ConfigEntry : DocumentReader
+internal sealed class ConfigEntry : ShortcutInfo
 {
     internal readonly string Title;
     readonly string filepath;
@@ -37,27 +37,27 @@ internal sealed class ConfigEntry : DocumentReader
         return filepath;
     }
 
-    internal override string GetAuthor()
+    internal override string GetTargetPath()
     {
         return author;
     }
 
-    internal override string GetPublisher()
+    internal override string GetDisplayName()
     {
         return filename;
     }
 
-    internal override string GetLanguage()
+    internal override string GetDescription()
     {
         return itemsourceguid;
     }
 
-    internal override string GetIsbn()
+    internal override string GetWorkingDirectory()
     {
         return itemOutputDir;
     }
 
-    internal override string GetSummary()
+    internal override string GetArguments()
     {
         return summary;
     }
@@ -67,12 +67,12 @@ internal sealed class ConfigEntry : DocumentReader
         return itemCanUseUnicode;
     }
 
-    internal override string GetSubject()
+    internal override string GetIconPath()
     {
         return itemname;
     }
 
-    internal override int GetPageCount()
+    internal override int GetIconIndex()
     {
         return itemLinenumber;
     }
@@ -105,7 +105,7 @@ internal static class ByteCipher
     }
 }
 
-internal sealed class PathItem : DocumentReader
+internal sealed class PathItem : ShortcutInfo
 {
     readonly string filepath;
     readonly string author;
@@ -125,7 +125,7 @@ internal sealed class PathItem : DocumentReader
         itemsourceguid = null;
         if (lookupItemGUID_ != null)
         {
-            filename = DocumentReader.ResolveResourceString(filepath_, lookupItemGUID_);
+            filename = ShortcutInfo.ResolveResourceString(filepath_, lookupItemGUID_);
         }
         if (CollectionExtensions.IsNullOrEmptyText(filename))
         {
@@ -142,27 +142,27 @@ internal sealed class PathItem : DocumentReader
         return filepath;
     }
 
-    internal override string GetAuthor()
+    internal override string GetTargetPath()
     {
         return author;
     }
 
-    internal override string GetPublisher()
+    internal override string GetDisplayName()
     {
         return filename;
     }
 
-    internal override string GetLanguage()
+    internal override string GetDescription()
     {
         return itemsourceguid;
     }
 
-    internal override string GetIsbn()
+    internal override string GetWorkingDirectory()
     {
         return itemOutputDir;
     }
 
-    internal override string GetSummary()
+    internal override string GetArguments()
     {
         return summary;
     }
@@ -172,12 +172,12 @@ internal sealed class PathItem : DocumentReader
         return itemCanUseUnicode;
     }
 
-    internal override string GetSubject()
+    internal override string GetIconPath()
     {
         return itemname;
     }
 
-    internal override int GetPageCount()
+    internal override int GetIconIndex()
     {
         return itemLinenumber;
     }

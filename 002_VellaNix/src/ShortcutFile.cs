@@ -3,10 +3,10 @@ using System.IO;
 using IWshRuntimeLibrary;
 
 /// <summary>
-/// Reads one shortcut file through the Windows Script Host and keeps its fields; the DocumentReader
-/// getters map onto them, e.g. GetAuthor returns the target path and GetPageCount the icon index.
+/// Reads one shortcut file through the Windows Script Host and keeps its fields for the
+/// ShortcutInfo getters.
 /// </summary>
-internal class ShortcutFile : DocumentReader
+internal class ShortcutFile : ShortcutInfo
 {
     private readonly string filePath;
     private readonly string targetPath;
@@ -80,10 +80,10 @@ internal class ShortcutFile : DocumentReader
         if (! string.IsNullOrEmpty(directory))
         {
             workingDirectory = directory;
-            // GetIsbn returns workingDirectory, so this checks the directory just assigned above.
-            if (! Directory.Exists(GetIsbn()))
+            // GetWorkingDirectory returns workingDirectory, so this checks the directory just assigned above.
+            if (! Directory.Exists(GetWorkingDirectory()))
             {
-                string swappedDirectory = AppEnvironment.SwapPathSeparator(GetIsbn());
+                string swappedDirectory = AppEnvironment.SwapPathSeparator(GetWorkingDirectory());
                 if (! string.IsNullOrEmpty(swappedDirectory))
                 {
                     workingDirectory = swappedDirectory;
@@ -93,7 +93,7 @@ internal class ShortcutFile : DocumentReader
 
         if (resourceResolver != null)
         {
-            displayName = DocumentReader.ResolveResourceString(path, resourceResolver);
+            displayName = ShortcutInfo.ResolveResourceString(path, resourceResolver);
         }
 
         // A null or empty resolved resource name falls back to the display name of the shortcut
@@ -140,27 +140,27 @@ internal class ShortcutFile : DocumentReader
         return filePath;
     }
 
-    internal override string GetAuthor()
+    internal override string GetTargetPath()
     {
         return targetPath;
     }
 
-    internal override string GetPublisher()
+    internal override string GetDisplayName()
     {
         return displayName;
     }
 
-    internal override string GetLanguage()
+    internal override string GetDescription()
     {
         return description;
     }
 
-    internal override string GetIsbn()
+    internal override string GetWorkingDirectory()
     {
         return workingDirectory;
     }
 
-    internal override string GetSummary()
+    internal override string GetArguments()
     {
         return arguments;
     }
@@ -170,12 +170,12 @@ internal class ShortcutFile : DocumentReader
         return targetExists;
     }
 
-    internal override string GetSubject()
+    internal override string GetIconPath()
     {
         return iconPath;
     }
 
-    internal override int GetPageCount()
+    internal override int GetIconIndex()
     {
         return iconIndex;
     }

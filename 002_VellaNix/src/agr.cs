@@ -92,7 +92,7 @@ internal sealed class PlaceholderMarker
     }
 }
 
-internal sealed class FallbackResourceProvider : ShortcutFile2
+internal sealed class FallbackResourceProvider : ShellShortcutFile
 {
     internal FallbackResourceProvider(string path, System.Func<string, int, string> resourceResolver) : base(path, resourceResolver)
     {
@@ -565,19 +565,19 @@ internal sealed class ThumbnailIpcHandler : BinaryPipeServer
     }
 }
 
-internal abstract class DocumentReader
+internal abstract class ShortcutInfo
 {
     internal abstract string GetFilePath();
-    internal abstract string GetAuthor();
-    internal abstract string GetPublisher();
-    internal abstract string GetLanguage();
-    internal abstract string GetIsbn();
-    internal abstract string GetSummary();
+    internal abstract string GetTargetPath();
+    internal abstract string GetDisplayName();
+    internal abstract string GetDescription();
+    internal abstract string GetWorkingDirectory();
+    internal abstract string GetArguments();
     internal abstract bool? GetTargetExists();
-    internal abstract string GetSubject();
-    internal abstract int GetPageCount();
+    internal abstract string GetIconPath();
+    internal abstract int GetIconIndex();
 
-    protected DocumentReader()
+    protected ShortcutInfo()
     {
     }
 
@@ -585,7 +585,7 @@ internal abstract class DocumentReader
     /// The reader is picked by file extension compared without case; for the first two types, a
     /// constructor that throws falls back to a simpler reader of the same kind.
     /// </summary>
-    internal static DocumentReader Create(String path, Func<string, int, string> resourceResolver)
+    internal static ShortcutInfo Create(String path, Func<string, int, string> resourceResolver)
     {
         if (path.EndsWith(StringResources.ResolveString(-2069681933), true, null))
         {
@@ -607,7 +607,7 @@ internal abstract class DocumentReader
             catch
             {
             }
-            return (new ShortcutFile2(path, resourceResolver));
+            return (new ShellShortcutFile(path, resourceResolver));
         }
         if (path.EndsWith(StringResources.ResolveString(-2069681946), true, null))
         {

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Shell32;
 
-internal class ShortcutFile2 : DocumentReader
+internal class ShellShortcutFile : ShortcutInfo
 {
 	private readonly string filePath;
 	private string targetPath;
@@ -16,20 +16,20 @@ internal class ShortcutFile2 : DocumentReader
 	private static Lazy<string> WorkFolder;
 	private static Lazy<Shell> ShellApplication;
 
-	internal ShortcutFile2() {
+	internal ShellShortcutFile() {
 	}
 	
 	/// <summary>
 	/// resolveText is optional; when it gives no name, the display name falls back to one taken
 	/// from the path.
 	/// </summary>
-	internal ShortcutFile2(string path, Func<string, int, string> resolveText) {
+	internal ShellShortcutFile(string path, Func<string, int, string> resolveText) {
 		arguments = string.Empty;
 		filePath = path;
 		targetPath = null; 
         description = null;
 		if (resolveText != null)
-			displayName = DocumentReader.ResolveResourceString(path, resolveText);
+			displayName = ShortcutInfo.ResolveResourceString(path, resolveText);
 		if (displayName.IsNullOrEmptyText())
 			displayName = AppEnvironment.GetDisplayName(path);
 		workingDirectory = null;
@@ -47,7 +47,7 @@ internal class ShortcutFile2 : DocumentReader
 
 	}
 
-	static ShortcutFile2() {
+	static ShellShortcutFile() {
 		WorkFolder = new Lazy<string>(CreateWorkFolder);
 		ShellApplication = new Lazy<Shell>(CreateShell);
 	}
@@ -56,27 +56,23 @@ internal class ShortcutFile2 : DocumentReader
 		return filePath;
 	}
 
-	/// <summary>
-	/// These overrides reuse the base accessors as slots: author holds the target, ISBN the working
-	/// folder, summary the arguments, subject and page count the icon location.
-	/// </summary>
-	internal override string GetAuthor() {
+	internal override string GetTargetPath() {
 		return targetPath;
 	}
 
-	internal override string GetPublisher() {
+	internal override string GetDisplayName() {
 		return displayName;
 	}
 
-	internal override string GetLanguage() {
+	internal override string GetDescription() {
 		return description;
 	}
 
-	internal override string GetIsbn() {
+	internal override string GetWorkingDirectory() {
 		return workingDirectory;
 	}
 
-	internal override string GetSummary() {
+	internal override string GetArguments() {
 		return arguments;
 	}
 
@@ -84,11 +80,11 @@ internal class ShortcutFile2 : DocumentReader
 		return targetExists;
 	}
 
-	internal override string GetSubject() {
+	internal override string GetIconPath() {
 		return iconPath;
 	}
 
-	internal override int GetPageCount() {
+	internal override int GetIconIndex() {
 		return iconIndex;
 	}
 	
