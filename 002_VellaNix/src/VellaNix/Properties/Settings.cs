@@ -1,5 +1,3 @@
-using System.Runtime.InteropServices;
-
 namespace VellaNix.Properties
 {
 	[global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
@@ -20,14 +18,4 @@ namespace VellaNix.Properties
 			}
 		}
 	}
-}
-
-/// <summary>
-/// Pack 4 with two ints gives an 8-byte layout matching a native width and height pair.
-/// </summary>
-[StructLayout(LayoutKind.Sequential, Pack = 4)]
-internal struct NativeSize
-{
-	public int Width;
-	public int Height;
 }
