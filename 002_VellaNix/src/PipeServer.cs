@@ -15,16 +15,16 @@ internal abstract class PipeServer : IDisposable
     private readonly System.Collections.Generic.List<AutoResetEvent> workerHandles = new System.Collections.Generic.List<AutoResetEvent>();
     internal readonly string PipeName;
     readonly System.Collections.Generic.List<Thread> workerThreads;
-    private readonly bool s_bClosePageAndWaitForDisconnectFromClient;
-    private int iConnectionThreadsCount;
+    private readonly bool exitWhenClientLeaves;
+    private int sessionEventCount;
     bool running;
     object lockThis = new object();
 
     internal abstract void DoProcess(NamedPipeServerStream pipeStream);
 
-    internal PipeServer(string pipeName_, bool startConnectFirstly_ = true, bool s_bClosePageAndWaitForDisconnectFromClient_ = false, int iTimeout_ = 500)
+    internal PipeServer(string pipeName_, bool startConnectFirstly_ = true, bool exitWhenClientLeaves_ = false, int iTimeout_ = 500)
     {
-        s_bClosePageAndWaitForDisconnectFromClient = s_bClosePageAndWaitForDisconnectFromClient_;
+        exitWhenClientLeaves = exitWhenClientLeaves_;
         PipeName = pipeName_;
         Timeout = iTimeout_;
         workerThreads = new System.Collections.Generic.List<Thread>();
@@ -44,14 +44,12 @@ internal abstract class PipeServer : IDisposable
 
     internal void Start()
     {
-        bool lockWasTaken = false;
-        try
+        lock (lockThis)
         {
-            System.Threading.Monitor.Enter(lockThis, ref lockWasTaken);
             if (IsRunning() || isDisposed)
                 return;
 
-            iConnectionThreadsCount = 0;
+            sessionEventCount = 0;
             connectionTimeoutHandle = new EventWaitHandle(false, EventResetMode.AutoReset);
 
             SetIsRunning(true);
@@ -70,11 +68,6 @@ internal abstract class PipeServer : IDisposable
             };
             threadConnecting.Start();
         }
-        finally
-        {
-            if (lockWasTaken)
-                System.Threading.Monitor.Exit(lockThis);
-        }
     }
     internal void Stop()
     {
@@ -82,10 +75,8 @@ internal abstract class PipeServer : IDisposable
     }
     internal void StopWithTimeout(int connectionTimeout)
     {
-        bool lockWasTaken = false;
-        try
+        lock (lockThis)
         {
-            System.Threading.Monitor.Enter(lockThis, ref lockWasTaken);
             SetIsRunning(false);
 
             int minimumTick = Math.Min(100, connectionTimeout);
@@ -142,17 +133,11 @@ internal abstract class PipeServer : IDisposable
             workerThreads.Clear();
             workerHandles.Clear();
         }
-        finally
-        {
-            if (lockWasTaken)
-                System.Threading.Monitor.Exit(lockThis);
-
-        }
     }
 
     private void Process(AutoResetEvent handle, NamedPipeServerStream pipeStream)
     {
-        Interlocked.Increment(ref iConnectionThreadsCount);
+        Interlocked.Increment(ref sessionEventCount);
         try
         {
             DoProcess(pipeStream);
@@ -166,10 +151,10 @@ internal abstract class PipeServer : IDisposable
         pipeStream.Dispose();
         handle.Set();
 
-        Interlocked.Increment(ref iConnectionThreadsCount);
-        if (s_bClosePageAndWaitForDisconnectFromClient && (iConnectionThreadsCount == 2))
+        Interlocked.Increment(ref sessionEventCount);
+        if (exitWhenClientLeaves && (sessionEventCount == 2))
         {
-            CheckKillCurrentProces();
+            KillCurrentProcess();
         }
     }
 
@@ -208,7 +193,7 @@ internal abstract class PipeServer : IDisposable
             {
                 pipeStream.Dispose();
                 if (System.Diagnostics.Debugger.IsAttached)
-                    System.Diagnostics.Trace.WriteLine("***INTERRUPT*** " + PipeName + " (ConnectionsList.Connect)"); 
+                    System.Diagnostics.Trace.WriteLine("***INTERRUPT*** " + PipeName + " (PipeServer.Connect)"); 
                 return;
             }
             AutoResetEvent are = new AutoResetEvent(false);
@@ -231,7 +216,7 @@ internal abstract class PipeServer : IDisposable
             workerHandles.Add(are);
 
             thread.IsBackground = true;
-            thread.Name = string.Format("AbstractBaseConnection.Connect-{0}", workerThreads.Count - 1);
+            thread.Name = string.Format("PipeServer.Connect-{0}", workerThreads.Count - 1);
             thread.Start();
         }
         catch
@@ -279,10 +264,8 @@ internal abstract class PipeServer : IDisposable
 
     public void Dispose()
     {
-        bool lockWasTaken = false;
-        try
+        lock (lockThis)
         {
-            System.Threading.Monitor.Enter(lockThis, ref lockWasTaken);
             if (isDisposed)
                 return;
 
@@ -290,20 +273,12 @@ internal abstract class PipeServer : IDisposable
 
             this.Stop();
         }
-        finally
-        {
-            if (lockWasTaken)
-                System.Threading.Monitor.Exit(lockThis);
-        }
     }
 
-    private void CheckKillCurrentProces()
+    private void KillCurrentProcess()
     {            
-        bool lockWasTaken = false;
-        try
+        lock (lockThis)
         {
-            System.Threading.Monitor.Enter(lockThis, ref lockWasTaken);
-
             Dispose();
 
             System.Diagnostics.Process theProcess = System.Diagnostics.Process.GetCurrentProcess();
@@ -332,11 +307,6 @@ internal abstract class PipeServer : IDisposable
             {
             }
         }
-        finally
-        {
-            if (lockWasTaken)
-                System.Threading.Monitor.Exit(lockThis);
-        }
     }
 }
 
@@ -345,8 +315,8 @@ internal abstract class BinaryPipeServer : PipeServer
     internal abstract object HandleCommand(short packetType_, object bundleIn_);
     internal abstract void OnShutdownRequested();
 
-    internal BinaryPipeServer(string pipeName_, bool startConnectFirstly_ = true, bool s_bClosePageAndWaitForDisconnectFromClient_ = false, int iTimeout_ = 500)
-        : base(pipeName_, startConnectFirstly_, s_bClosePageAndWaitForDisconnectFromClient_, iTimeout_)
+    internal BinaryPipeServer(string pipeName_, bool startConnectFirstly_ = true, bool exitWhenClientLeaves_ = false, int iTimeout_ = 500)
+        : base(pipeName_, startConnectFirstly_, exitWhenClientLeaves_, iTimeout_)
     {
     }
 
@@ -358,15 +328,15 @@ internal abstract class BinaryPipeServer : PipeServer
 
     internal sealed class PipeSession : IDisposable
     {
-        private readonly BinaryPipeServer f_oServerStream;
+        private readonly BinaryPipeServer server;
         readonly NamedPipeServerStream pipeStream;
         BinaryWriter bw;
         private readonly System.Lazy<IFormatter> formatter;
         // A request holds a file name and a few numbers; a longer payload is refused unread.
         private const int MaxRequestLength = 1 << 20;
-        internal PipeSession(BinaryPipeServer oMyConnection_, NamedPipeServerStream pipeStream_)
+        internal PipeSession(BinaryPipeServer server_, NamedPipeServerStream pipeStream_)
         {
-            f_oServerStream = oMyConnection_;
+            server = server_;
             pipeStream = pipeStream_;
             bw = new BinaryWriter(pipeStream_);
             formatter = new System.Lazy<IFormatter>(() => new BinaryFormatter { Binder = new SolvoRia.IPC.MessageBinder() });
@@ -376,35 +346,35 @@ internal abstract class BinaryPipeServer : PipeServer
         {
             while (pipeStream.IsConnected)
             {
-                MessageHeader oUnionHeader = new MessageHeader();
+                MessageHeader header = new MessageHeader();
                 byte[] headerData = new byte[16];
-                int read_ = f_oServerStream.ReadExactly(pipeStream, headerData, 0, 16);
+                int read_ = server.ReadExactly(pipeStream, headerData, 0, 16);
                 if (read_ == 0)
                     return;
                 if (read_ != 16)
                     throw new System.IO.InvalidDataException();
 
-                oUnionHeader.ParseHeader(headerData);
+                header.ParseHeader(headerData);
 
-                if (oUnionHeader.Command == -1)
-                    f_oServerStream.OnShutdownRequested();
+                if (header.Command == -1)
+                    server.OnShutdownRequested();
 
-                if (oUnionHeader.PayloadLength < 0 || oUnionHeader.PayloadLength > MaxRequestLength)
+                if (header.PayloadLength < 0 || header.PayloadLength > MaxRequestLength)
                     throw new System.IO.InvalidDataException();
-                oUnionHeader.Payload = new byte[oUnionHeader.PayloadLength];
-                read_ = f_oServerStream.ReadExactly(pipeStream, oUnionHeader.Payload, 0, oUnionHeader.PayloadLength);
-                if (read_ != oUnionHeader.PayloadLength)
+                header.Payload = new byte[header.PayloadLength];
+                read_ = server.ReadExactly(pipeStream, header.Payload, 0, header.PayloadLength);
+                if (read_ != header.PayloadLength)
                     throw new System.IO.InvalidDataException();
-                if (oUnionHeader.Flags != 0)
+                if (header.Flags != 0)
                     throw new System.IO.InvalidDataException();
 
                 object rawBundleIn_;
-                using (MemoryStream mStrRead = new MemoryStream(oUnionHeader.Payload))
+                using (MemoryStream mStrRead = new MemoryStream(header.Payload))
                 {
                     rawBundleIn_ = formatter.Value.Deserialize(mStrRead);
                 }
 
-                var oBundleOut = f_oServerStream.HandleCommand(oUnionHeader.Command, rawBundleIn_);
+                var oBundleOut = server.HandleCommand(header.Command, rawBundleIn_);
                 if (oBundleOut == null) { oBundleOut = SerializedReturnState.Null; }
 
                 byte[] responseData;
@@ -426,10 +396,10 @@ internal abstract class BinaryPipeServer : PipeServer
 
                 MessageHeader outObject = new MessageHeader()
                 {
-                    Sequence = oUnionHeader.Sequence,
+                    Sequence = header.Sequence,
                     PayloadLength = responseData.Length,
                     Flags = 0,
-                    Command = oUnionHeader.Command,
+                    Command = header.Command,
                     Payload = responseData,
                 };
                 outObject.Id = 1;

@@ -3,7 +3,7 @@ using System.IO;
 
 internal sealed class ThumbnailIpcHandler : BinaryPipeServer
 {
-    internal ThumbnailIpcHandler(Boolean startImmediately = true, Boolean throwOnError = false) : base(StringResources.ResolveString(-2069681883), startImmediately, throwOnError, 500)
+    internal ThumbnailIpcHandler(Boolean startImmediately = true, Boolean exitWhenClientLeaves = false) : base(StringResources.ResolveString(-2069681883), startImmediately, exitWhenClientLeaves, 500)
     {
     }
     
