@@ -9,9 +9,9 @@ internal static class Constants
     internal static readonly string ProfileDataDirectory = StringResources.ResolveString(916788845);
     internal static readonly string SlashString = StringResources.ResolveString(916788828);
 
-    internal static readonly string ItemsAfterRead = StringResources.ResolveString(916788644);
-    internal static readonly string rgcItemGUIDString = StringResources.ResolveString(916788639);
-    internal static readonly string rgcTagsItemsString = StringResources.ResolveString(916788613);
-    internal static readonly string itemLinenumberString = StringResources.ResolveString(916788724);
-    internal static readonly string rgcFilenameString = StringResources.ResolveString(916788708);
+    internal static readonly string SettingsSection = StringResources.ResolveString(916788644);
+    internal static readonly string TitleKey = StringResources.ResolveString(916788639);
+    internal static readonly string IconFileKey = StringResources.ResolveString(916788613);
+    internal static readonly string IconIndexKey = StringResources.ResolveString(916788724);
+    internal static readonly string WorkingDirectoryKey = StringResources.ResolveString(916788708);
 }

@@ -5,31 +5,31 @@ internal sealed class ConfigEntry : ShortcutInfo
 {
     internal readonly string Title;
     readonly string filepath;
-    readonly string author;
-    readonly string filename;
-    readonly string itemsourceguid;
-    readonly string itemOutputDir;
-    readonly string summary;
-    readonly bool? itemCanUseUnicode;
-    readonly string itemname;
-    readonly int itemLinenumber;
+    readonly string targetPath;
+    readonly string displayName;
+    readonly string description;
+    readonly string workingDirectory;
+    readonly string arguments;
+    readonly bool? targetExists;
+    readonly string iconPath;
+    readonly int iconIndex;
 
-    internal ConfigEntry(string sData_)
+    internal ConfigEntry(string path_)
     {
-        var iniFile = new IniFile(sData_);
-        Title = iniFile.GetValue(Constants.ItemsAfterRead, Constants.rgcItemGUIDString);
-        string tmpData = iniFile.GetValue(Constants.ItemsAfterRead, Constants.rgcTagsItemsString);
-        itemname = string.IsNullOrEmpty(tmpData) ? null : tmpData;
-        tmpData = iniFile.GetValue(Constants.ItemsAfterRead, Constants.itemLinenumberString);
-        itemLinenumber = string.IsNullOrEmpty(tmpData) ? 0 : int.Parse(tmpData);
-        tmpData = iniFile.GetValue(Constants.ItemsAfterRead, Constants.rgcFilenameString);
-        itemOutputDir = string.IsNullOrEmpty(tmpData) ? null : tmpData;
-        filepath = sData_;
-        author = null;
-        filename = Path.GetFileNameWithoutExtension(sData_);
-        itemsourceguid = Title;
-        summary = null;
-        itemCanUseUnicode = false;
+        var iniFile = new IniFile(path_);
+        Title = iniFile.GetValue(Constants.SettingsSection, Constants.TitleKey);
+        string tmpData = iniFile.GetValue(Constants.SettingsSection, Constants.IconFileKey);
+        iconPath = string.IsNullOrEmpty(tmpData) ? null : tmpData;
+        tmpData = iniFile.GetValue(Constants.SettingsSection, Constants.IconIndexKey);
+        iconIndex = string.IsNullOrEmpty(tmpData) ? 0 : int.Parse(tmpData);
+        tmpData = iniFile.GetValue(Constants.SettingsSection, Constants.WorkingDirectoryKey);
+        workingDirectory = string.IsNullOrEmpty(tmpData) ? null : tmpData;
+        filepath = path_;
+        targetPath = null;
+        displayName = Path.GetFileNameWithoutExtension(path_);
+        description = Title;
+        arguments = null;
+        targetExists = false;
     }
 
     internal override string GetFilePath()
@@ -39,42 +39,42 @@ internal sealed class ConfigEntry : ShortcutInfo
 
     internal override string GetTargetPath()
     {
-        return author;
+        return targetPath;
     }
 
     internal override string GetDisplayName()
     {
-        return filename;
+        return displayName;
     }
 
     internal override string GetDescription()
     {
-        return itemsourceguid;
+        return description;
     }
 
     internal override string GetWorkingDirectory()
     {
-        return itemOutputDir;
+        return workingDirectory;
     }
 
     internal override string GetArguments()
     {
-        return summary;
+        return arguments;
     }
 
     internal override System.Nullable<bool> GetTargetExists()
     {
-        return itemCanUseUnicode;
+        return targetExists;
     }
 
     internal override string GetIconPath()
     {
-        return itemname;
+        return iconPath;
     }
 
     internal override int GetIconIndex()
     {
-        return itemLinenumber;
+        return iconIndex;
     }
 }
 
@@ -108,33 +108,33 @@ internal static class ByteCipher
 internal sealed class PathItem : ShortcutInfo
 {
     readonly string filepath;
-    readonly string author;
-    readonly string filename;
-    readonly string itemsourceguid;
-    readonly string itemOutputDir;
-    readonly string summary;
-    readonly bool? itemCanUseUnicode;
-    readonly string itemname;
-    readonly int itemLinenumber;
+    readonly string targetPath;
+    readonly string displayName;
+    readonly string description;
+    readonly string workingDirectory;
+    readonly string arguments;
+    readonly bool? targetExists;
+    readonly string iconPath;
+    readonly int iconIndex;
 
-    internal PathItem(string filepath_, Func<string, int, string> lookupItemGUID_)
+    internal PathItem(string filepath_, Func<string, int, string> resolveText_)
     {
-        summary = string.Empty;
+        arguments = string.Empty;
         filepath = filepath_;
-        author = null;
-        itemsourceguid = null;
-        if (lookupItemGUID_ != null)
+        targetPath = null;
+        description = null;
+        if (resolveText_ != null)
         {
-            filename = ShortcutInfo.ResolveResourceString(filepath_, lookupItemGUID_);
+            displayName = ShortcutInfo.ResolveResourceString(filepath_, resolveText_);
         }
-        if (CollectionExtensions.IsNullOrEmptyText(filename))
+        if (CollectionExtensions.IsNullOrEmptyText(displayName))
         {
-            filename = AppEnvironment.GetDisplayName(filepath_);
+            displayName = AppEnvironment.GetDisplayName(filepath_);
         }
-        itemOutputDir = null;
-        itemCanUseUnicode = false;
-        itemname = null;
-        itemLinenumber = 0;
+        workingDirectory = null;
+        targetExists = false;
+        iconPath = null;
+        iconIndex = 0;
     }
 
     internal override string GetFilePath()
@@ -144,49 +144,49 @@ internal sealed class PathItem : ShortcutInfo
 
     internal override string GetTargetPath()
     {
-        return author;
+        return targetPath;
     }
 
     internal override string GetDisplayName()
     {
-        return filename;
+        return displayName;
     }
 
     internal override string GetDescription()
     {
-        return itemsourceguid;
+        return description;
     }
 
     internal override string GetWorkingDirectory()
     {
-        return itemOutputDir;
+        return workingDirectory;
     }
 
     internal override string GetArguments()
     {
-        return summary;
+        return arguments;
     }
 
     internal override System.Nullable<bool> GetTargetExists()
     {
-        return itemCanUseUnicode;
+        return targetExists;
     }
 
     internal override string GetIconPath()
     {
-        return itemname;
+        return iconPath;
     }
 
     internal override int GetIconIndex()
     {
-        return itemLinenumber;
+        return iconIndex;
     }
 }
 
 internal sealed class ResolvedItem : ShortcutFile
 {
-    internal ResolvedItem(string filepath_, Func<string, int, string> lookupItemGUID_)
-        : base(filepath_, lookupItemGUID_)
+    internal ResolvedItem(string filepath_, Func<string, int, string> resolveText_)
+        : base(filepath_, resolveText_)
     {
     }
 }
