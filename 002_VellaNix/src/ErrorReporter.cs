@@ -94,14 +94,8 @@ public static class ErrorReporter
 
   static void Log(string text, bool throwIt, bool throwExAfterwards)
   {
-    bool lockWasTaken = false;
-    // The lock object is copied to a local so Enter and Exit always act on the same instance.
-    object temp = syncObj;
-    try
+    lock (syncObj)
     {
-      // Passing lockWasTaken lets the finally block release the lock only if Enter actually
-      // acquired it.
-      Monitor.Enter(temp, ref lockWasTaken);
       // Only one report is shown at a time; any message arriving while a window is open is
       // dropped, not queued.
       if (exInHandling)
@@ -110,11 +104,6 @@ public static class ErrorReporter
       // message is ignored.
       exInHandling = true;
       LogInternal(text, throwIt, throwExAfterwards);
-    }
-    finally
-    {
-      if (lockWasTaken)
-        Monitor.Exit(temp);
     }
   }
 
@@ -189,10 +178,10 @@ public static class ErrorReporter
         // horizontal panel.
         lowerRow.SetBinding(RowDefinition.HeightProperty, exitButtonRowBinding);
         buttonPanel.Children.Add(exitButton);
-        var pathtButton = new Button();
-        pathtButton.Content = PassthroughExtensions.Self(ManagementExtensions_VisualBasic.Properties.Resources.SaveAs);
-        pathtButton.Click += PathtButton_Click;
-        buttonPanel.Children.Add(pathtButton);
+        var saveAsButton = new Button();
+        saveAsButton.Content = PassthroughExtensions.Self(ManagementExtensions_VisualBasic.Properties.Resources.SaveAs);
+        saveAsButton.Click += SaveAsButton_Click;
+        buttonPanel.Children.Add(saveAsButton);
 
         exWin.Content = grid;
 
@@ -207,7 +196,7 @@ public static class ErrorReporter
     }
   }
 
-  static void PathtButton_Click(object sender, RoutedEventArgs e)
+  static void SaveAsButton_Click(object sender, RoutedEventArgs e)
   {
     try
     {
