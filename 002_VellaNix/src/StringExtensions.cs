@@ -39,7 +39,7 @@ internal sealed class XmlMenuBuilder
         System.Xml.XmlNodeList nodes = Document.GetElementsByTagName(StringResources.ResolveString(-2069683748));
         // The rows are appended under the first element with this tag in the template; if the
         // template had none, indexing would fail.
-        System.Xml.XmlNode parent = nodes[(System.Int32)0];
+        System.Xml.XmlNode parent = nodes[0];
         System.String namespaceUri = StringResources.ResolveString(-2069684184);
         foreach (System.Collections.Generic.List<System.String> row in rows)
         {
