@@ -136,7 +136,7 @@ internal abstract class ServiceClient : PipeClientBase, IDisposable
     private BinaryReader reader;
     private BinaryWriter writer;
     private readonly Lazy<IFormatter> formatter;
-    private HelperProcess server;
+    private FileStore server;
     private readonly string serverName;
     private readonly object sendLock = new object();
     private int nextMessageId;
@@ -162,7 +162,7 @@ internal abstract class ServiceClient : PipeClientBase, IDisposable
     {
         if (serverName is not null)
         {
-            this.server = new HelperProcess(serverName);
+            this.server = new FileStore(serverName);
             if (connect)
             {
                 this.server.Open();

@@ -128,7 +128,7 @@ internal sealed class DiskIndex<T0> where T0 : IComparable<T0>
     private int _derniereValeur;
     private int _taillePage;
     private double _dureeDivisions;
-    private ILogger _journal = LogFactory.GetLogger(typeof(DiskIndex<T0>));
+    private IMemberInvoker _journal = LogFactory.GetLogger(typeof(DiskIndex<T0>));
     private SynchronizedSortedList<T0, Point2> _racines = new SynchronizedSortedList<T0, Point2>();
     private PageDictionary<int, IndexPage<T0>> _pages = new PageDictionary<int, IndexPage<T0>>();
     private List<int> _libres = new List<int>();

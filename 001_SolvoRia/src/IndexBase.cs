@@ -289,7 +289,7 @@ where T0 : IComparable<T0>
     deletedBits.SetBit(true,position);
     return index.Delete(key);
   }
-  ILogger logger=LogFactory.GetLogger(typeof(IndexBase<T0>));
+  IMemberInvoker logger=LogFactory.GetLogger(typeof(IndexBase<T0>));
   string folder=string.Empty;
   string baseName=string.Empty;
   byte keySize;

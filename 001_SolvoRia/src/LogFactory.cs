@@ -6,7 +6,7 @@ using System;
 /// </summary>
 internal static class LogFactory
 {
-	public static ILogger GetLogger(Type type)
+	public static IMemberInvoker GetLogger(Type type)
 	{
 		return new FileLogWriter(type.Name);
 	}
@@ -25,7 +25,7 @@ internal static class LogFactory
 	/// Logs the sender as the message and the arguments as its details, under the name of the
 	/// event, while the log is enabled.
 	/// </summary>
-	private sealed class FileLogWriter : ILogger
+	private sealed class FileLogWriter : IMemberInvoker
 	{
 		private readonly string source;
 

@@ -162,7 +162,7 @@ internal static class AppEnvironment
         return null;
     }
 
-    static internal bool? IsSupportedFileItem(ShortcutInfo item_)
+    static internal bool? IsSupportedFileItem(DocumentReader item_)
     {
         string str = item_.GetTargetPath() != null ? item_.GetTargetPath() : item_.GetFilePath();
         string extension = Path.GetExtension(str);
@@ -176,7 +176,7 @@ internal static class AppEnvironment
         bool matchesProgressFile = ((extension == ".w") || (extension == ".p") || (extension == ".lst"));
         if (matchesProgressFile)
         {
-            ShortcutInfo item = ShortcutInfo.Create(filepath_, lookupItemGUID_);
+            DocumentReader item = DocumentReader.Create(filepath_, lookupItemGUID_);
             if ((item != null) && (item.GetTargetExists() == true))
             {
                 extension = Path.GetExtension(item.GetFilePath()).ToLower();

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-internal sealed class ConfigEntry : ShortcutInfo
+internal sealed class ConfigEntry : DocumentReader
 {
     internal readonly string Title;
     readonly string filepath;
@@ -105,7 +105,7 @@ internal static class ByteCipher
     }
 }
 
-internal sealed class PathItem : ShortcutInfo
+internal sealed class PathItem : DocumentReader
 {
     readonly string filepath;
     readonly string targetPath;
@@ -125,7 +125,7 @@ internal sealed class PathItem : ShortcutInfo
         description = null;
         if (resolveText_ != null)
         {
-            displayName = ShortcutInfo.ResolveResourceString(filepath_, resolveText_);
+            displayName = DocumentReader.ResolveResourceString(filepath_, resolveText_);
         }
         if (CollectionExtensions.IsNullOrEmptyText(displayName))
         {

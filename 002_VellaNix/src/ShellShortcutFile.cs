@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Shell32;
 
-internal class ShellShortcutFile : ShortcutInfo
+internal class ShellShortcutFile : DocumentReader
 {
 	private readonly string filePath;
 	private string targetPath;
@@ -29,7 +29,7 @@ internal class ShellShortcutFile : ShortcutInfo
 		targetPath = null; 
         description = null;
 		if (resolveText != null)
-			displayName = ShortcutInfo.ResolveResourceString(path, resolveText);
+			displayName = DocumentReader.ResolveResourceString(path, resolveText);
 		if (displayName.IsNullOrEmptyText())
 			displayName = AppEnvironment.GetDisplayName(path);
 		workingDirectory = null;

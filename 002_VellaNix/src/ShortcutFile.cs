@@ -4,9 +4,9 @@ using IWshRuntimeLibrary;
 
 /// <summary>
 /// Reads one shortcut file through the Windows Script Host and keeps its fields for the
-/// ShortcutInfo getters.
+/// DocumentReader getters.
 /// </summary>
-internal class ShortcutFile : ShortcutInfo
+internal class ShortcutFile : DocumentReader
 {
     private readonly string filePath;
     private readonly string targetPath;
@@ -93,7 +93,7 @@ internal class ShortcutFile : ShortcutInfo
 
         if (resourceResolver != null)
         {
-            displayName = ShortcutInfo.ResolveResourceString(path, resourceResolver);
+            displayName = DocumentReader.ResolveResourceString(path, resourceResolver);
         }
 
         // A null or empty resolved resource name falls back to the display name of the shortcut

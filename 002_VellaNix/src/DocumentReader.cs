@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-internal abstract class ShortcutInfo
+internal abstract class DocumentReader
 {
     internal abstract string GetFilePath();
     internal abstract string GetTargetPath();
@@ -13,7 +13,7 @@ internal abstract class ShortcutInfo
     internal abstract string GetIconPath();
     internal abstract int GetIconIndex();
 
-    protected ShortcutInfo()
+    protected DocumentReader()
     {
     }
 
@@ -21,7 +21,7 @@ internal abstract class ShortcutInfo
     /// The reader is picked by file extension compared without case; for the first two types, a
     /// constructor that throws falls back to a simpler reader of the same kind.
     /// </summary>
-    internal static ShortcutInfo Create(String path, Func<string, int, string> resourceResolver)
+    internal static DocumentReader Create(String path, Func<string, int, string> resourceResolver)
     {
         if (path.EndsWith(StringResources.ResolveString(-2069681933), true, null))
         {

@@ -1,4 +1,4 @@
-internal interface ILogger
+internal interface IMemberInvoker
 {
 	/// <summary>
 	/// Each method logs its first argument as the message and the array as its details.

@@ -6,12 +6,12 @@ using System.IO;
 /// The helper process that a ServiceClient talks to: an executable beside the launcher's, started
 /// by Open unless it already runs, and ended by Dispose if the shutdown command left it running.
 /// </summary>
-internal sealed class HelperProcess : IDisposable
+internal sealed class FileStore : IDisposable
 {
     private readonly string path;
     private Process process;
 
-    internal HelperProcess(string fileName)
+    internal FileStore(string fileName)
     {
         path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName);
     }
