@@ -8,35 +8,35 @@ internal sealed class FileImageRequest : ImageRequest
 {
     internal readonly string title;
     private readonly string filePath;
-    private readonly string location;
-    private readonly string fileName;
+    private readonly string targetPath;
     private readonly string displayName;
-    private readonly string author;
-    private readonly string license;
-    private readonly bool? isReadOnly;
-    private readonly string version;
-    private readonly int index;
+    private readonly string description;
+    private readonly string workingDirectory;
+    private readonly string arguments;
+    private readonly bool? targetExists;
+    private readonly string iconLocation;
+    private readonly int iconIndex;
 
     internal FileImageRequest(string path)
     {
-        // All values come from the same section. Missing or empty version and author become null,
-        // and a missing index becomes 0. A non-numeric index makes int.Parse throw
-        // FormatException. Location and license are always null and IsReadOnly is always false for
-        // this request type.
+        // All values come from the same section. A missing or empty icon location or working folder
+        // becomes null, and a missing icon index becomes 0. A non-numeric index makes int.Parse
+        // throw FormatException. The target and arguments are always null and TargetExists is
+        // always false for this request type.
         IniFile ini = new IniFile(path);
         title = ini.GetValue(StringResources.ResolveString(916788644), StringResources.ResolveString(916788639));
         string value = ini.GetValue(StringResources.ResolveString(916788644), StringResources.ResolveString(916788613));
-        version = string.IsNullOrEmpty(value) ? null : value;
+        iconLocation = string.IsNullOrEmpty(value) ? null : value;
         value = ini.GetValue(StringResources.ResolveString(916788644), StringResources.ResolveString(916788724));
-        index = string.IsNullOrEmpty(value) ? 0 : int.Parse(value);
+        iconIndex = string.IsNullOrEmpty(value) ? 0 : int.Parse(value);
         value = ini.GetValue(StringResources.ResolveString(916788644), StringResources.ResolveString(916788708));
-        author = string.IsNullOrEmpty(value) ? null : value;
+        workingDirectory = string.IsNullOrEmpty(value) ? null : value;
         filePath = path;
-        location = null;
-        fileName = Path.GetFileNameWithoutExtension(path);
-        displayName = title;
-        license = null;
-        isReadOnly = false;
+        targetPath = null;
+        displayName = Path.GetFileNameWithoutExtension(path);
+        description = title;
+        arguments = null;
+        targetExists = false;
     }
 
     internal override string ShortcutFilePath()
@@ -44,43 +44,43 @@ internal sealed class FileImageRequest : ImageRequest
         return filePath;
     }
 
-    internal override string AlternatePath()
+    internal override string TargetPath()
     {
-        return location;
+        return targetPath;
     }
 
-    internal override string IconPath()
-    {
-        return fileName;
-    }
-
-    internal override string Description()
+    internal override string DisplayName()
     {
         return displayName;
     }
 
+    internal override string Description()
+    {
+        return description;
+    }
+
     internal override string WorkingDirectory()
     {
-        return author;
+        return workingDirectory;
     }
 
     internal override string Arguments()
     {
-        return license;
+        return arguments;
     }
 
     internal override bool? TargetExists()
     {
-        return isReadOnly;
+        return targetExists;
     }
 
     internal override string IconLocation()
     {
-        return version;
+        return iconLocation;
     }
 
     internal override int IconIndex()
     {
-        return index;
+        return iconIndex;
     }
 }

@@ -241,7 +241,7 @@ static class FileSystemHelper
 	#region Extension ok pour background fait
 	internal static Nullable<bool> IsImageFile(ImageRequest requête)
 	{
-		var chemin = requête.AlternatePath() != null ? requête.AlternatePath()
+		var chemin = requête.TargetPath() != null ? requête.TargetPath()
 		: requête.ShortcutFilePath();
 		return IsImageExtension(Path.GetExtension(chemin));
 	}

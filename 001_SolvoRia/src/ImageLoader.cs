@@ -59,9 +59,9 @@ static class ImageLoader
 	}
 
 	/// <summary>
-	/// Tries sources in a fixed order: icon location first for file requests, then alternate path
-	/// for URL and template items, then the target path, then icon location for other items, then
-	/// the alternate path. The first non-null result wins.
+	/// Tries sources in a fixed order: icon location first for file requests, then the target for
+	/// URL and template items, then the listed file itself, then icon location for other items,
+	/// then the target. The first non-null result wins.
 	/// </summary>
 	internal static IconImage LoadImageFromSource(ImageRequest item, int largeur, int hauteur, out bool bonneQualité)
 	{
@@ -78,7 +78,7 @@ static class ImageLoader
 		}
 		if (item is UrlImageRequest || item is TemplateCommand)
 		{
-			ret = DecodeFile(item.AlternatePath(), largeur, hauteur, out mauvaiseQualité, 0, true, false);
+			ret = DecodeFile(item.TargetPath(), largeur, hauteur, out mauvaiseQualité, 0, true, false);
 			if (ret != null) { bonneQualité = !mauvaiseQualité; return ret; }
 		}
 		ret = DecodeFile(item.ShortcutFilePath(), largeur, hauteur, out mauvaiseQualité, 0, true, false);
@@ -92,7 +92,7 @@ static class ImageLoader
 				if (ret != null) { bonneQualité = !mauvaiseQualité; return ret; }
 			}
 		}
-		ret = DecodeFile(item.AlternatePath(), largeur, hauteur, out mauvaiseQualité, item.IconIndex(), true, true);
+		ret = DecodeFile(item.TargetPath(), largeur, hauteur, out mauvaiseQualité, item.IconIndex(), true, true);
 		if (ret != null) { bonneQualité = !mauvaiseQualité; return ret; }
 		// The last resort is never marked good quality, so it is never cached.
 		bonneQualité = false;

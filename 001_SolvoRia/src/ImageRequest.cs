@@ -9,8 +9,8 @@ using System.IO;
 internal abstract class ImageRequest
 {
 	internal abstract string ShortcutFilePath();
-	internal abstract string AlternatePath();
-	internal abstract string IconPath();
+	internal abstract string TargetPath();
+	internal abstract string DisplayName();
 	internal abstract string Description();
 	internal abstract string WorkingDirectory();
 	internal abstract string Arguments();

@@ -38,7 +38,7 @@ internal class LaunchEntry : INotifyPropertyChanged, IDisplayItem
         if (pChargementImmédiat) { ImageRequest info = pElem.Value; }
         // Without pChargementImmédiat the text comes from the file name alone, so the info does not have to
         // load just to label the node.
-        if (pTexte == null) if (pChargementImmédiat) pTexte = pElem.Value.IconPath(); else pTexte = FileSystemHelper.GetNameWithoutRawExtension(Chargeur.Path);
+        if (pTexte == null) if (pChargementImmédiat) pTexte = pElem.Value.DisplayName(); else pTexte = FileSystemHelper.GetNameWithoutRawExtension(Chargeur.Path);
         Texte = pTexte;
         _elem = pElem;
         Path = Chargeur.Path;
@@ -79,11 +79,11 @@ internal class LaunchEntry : INotifyPropertyChanged, IDisplayItem
     {
         get
         {
-            string R = GetInfo().IconPath();
+            string R = GetInfo().DisplayName();
             if (RequiresElevation) R = R + " [alt]";
             if (GetInfo().Description() != null) R = R + "\n" + GetInfo().Description();
             if (GetInfo() is BlankShortcutInfo) R = R + "\n" + GetInfo().ShortcutFilePath();
-            if ((GetInfo() is LinkInfo) || (GetInfo() is ShortcutFile)) if (GetInfo().AlternatePath() != null) R = R + "\n" + GetInfo().AlternatePath();
+            if ((GetInfo() is LinkInfo) || (GetInfo() is ShortcutFile)) if (GetInfo().TargetPath() != null) R = R + "\n" + GetInfo().TargetPath();
             return R;
         }
     }
@@ -206,7 +206,7 @@ internal class LaunchEntry : INotifyPropertyChanged, IDisplayItem
     private ImageSource IconeDuType()
     {
         IconImage image = null;
-        if (GetInfo() != null) image = ImageLoader.LoadFromPath(GetInfo().AlternatePath(), 32, 32, Path);
+        if (GetInfo() != null) image = ImageLoader.LoadFromPath(GetInfo().TargetPath(), 32, 32, Path);
         if (image == null) if (_iconeAfficheeMem.Value != null) return _iconeAfficheeMem.Value; else return null;
         return image.ToImageSource();
     }
@@ -227,7 +227,7 @@ internal class LaunchEntry : INotifyPropertyChanged, IDisplayItem
         public ImageRequest CreateInfo()
         {
             ImageRequest info = ImageRequest.FromPath(Path, new Func<string, int, string>(ResourceText.ReadText));
-            Owner.Texte = info.IconPath();
+            Owner.Texte = info.DisplayName();
             return info;
         }
     }

@@ -11,7 +11,7 @@ internal class LinkInfo : ImageRequest
 {
 	private string shortcutFilePath;
 	private string targetPath;
-	private string iconPath;
+	private string displayName;
 	private string description;
 	private string workingDirectory;
 	private string arguments;
@@ -28,11 +28,11 @@ internal class LinkInfo : ImageRequest
 		targetExists = false;
 		if (nameResolver != null)
 		{
-			iconPath = ImageRequest.ResolveName(path, nameResolver);
+			displayName = ImageRequest.ResolveName(path, nameResolver);
 		}
-		if (CollectionExtensions.IsNullOrEmptyText(iconPath))
+		if (CollectionExtensions.IsNullOrEmptyText(displayName))
 		{
-			iconPath = FileSystemHelper.GetNameWithoutRawExtension(path);
+			displayName = FileSystemHelper.GetNameWithoutRawExtension(path);
 		}
 		TryLoadShortcut(path);
 
@@ -48,8 +48,8 @@ internal class LinkInfo : ImageRequest
 	}
 
 	internal override string ShortcutFilePath() => shortcutFilePath;
-	internal override string AlternatePath() => targetPath;
-	internal override string IconPath() => iconPath;
+	internal override string TargetPath() => targetPath;
+	internal override string DisplayName() => displayName;
 	internal override string Description() => description;
 	internal override string WorkingDirectory() => workingDirectory;
 	internal override string Arguments() => arguments;

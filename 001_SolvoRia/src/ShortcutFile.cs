@@ -9,7 +9,7 @@ internal class ShortcutFile : ImageRequest
 {
 	private readonly string shortcutFilePath;
 	private readonly string targetPath;
-	private readonly string iconPath;
+	private readonly string displayName;
 	private readonly string description;
 	private readonly string workingDirectory;
 	private readonly string arguments;
@@ -84,11 +84,11 @@ internal class ShortcutFile : ImageRequest
 		{
 			// The resolver's name is preferred; the file name without extension is used when the
 			// resolver gives nothing.
-			iconPath = ImageRequest.ResolveName(path, nameResolver);
+			displayName = ImageRequest.ResolveName(path, nameResolver);
 		}
-		if (CollectionExtensions.IsNullOrEmptyText(iconPath))
+		if (CollectionExtensions.IsNullOrEmptyText(displayName))
 		{
-			iconPath = FileSystemHelper.GetNameWithoutRawExtension(path);
+			displayName = FileSystemHelper.GetNameWithoutRawExtension(path);
 		}
 
 		// Description and Arguments reads that throw are ignored and leave the fields null.
@@ -123,8 +123,8 @@ internal class ShortcutFile : ImageRequest
 	}
 
 	internal override string ShortcutFilePath() => shortcutFilePath;
-	internal override string AlternatePath() => targetPath;
-	internal override string IconPath() => iconPath;
+	internal override string TargetPath() => targetPath;
+	internal override string DisplayName() => displayName;
 	internal override string Description() => description;
 	internal override string WorkingDirectory() => workingDirectory;
 	internal override string Arguments() => arguments;
@@ -196,7 +196,7 @@ internal sealed class BlankShortcutInfo : ImageRequest
 {
 	private readonly string shortcutFilePath;
 	private readonly string targetPath;
-	private readonly string iconPath;
+	private readonly string displayName;
 	private readonly string description;
 	private readonly string workingDirectory;
 	private readonly string arguments;
@@ -212,11 +212,11 @@ internal sealed class BlankShortcutInfo : ImageRequest
 		description = null;
 		if (nameResolver != null)
 		{
-			iconPath = ImageRequest.ResolveName(path, nameResolver);
+			displayName = ImageRequest.ResolveName(path, nameResolver);
 		}
-		if (CollectionExtensions.IsNullOrEmptyText(iconPath))
+		if (CollectionExtensions.IsNullOrEmptyText(displayName))
 		{
-			iconPath = FileSystemHelper.GetNameWithoutRawExtension(path);
+			displayName = FileSystemHelper.GetNameWithoutRawExtension(path);
 		}
 		workingDirectory = null;
 		targetExists = false;
@@ -225,8 +225,8 @@ internal sealed class BlankShortcutInfo : ImageRequest
 	}
 
 	internal override string ShortcutFilePath() => shortcutFilePath;
-	internal override string AlternatePath() => targetPath;
-	internal override string IconPath() => iconPath;
+	internal override string TargetPath() => targetPath;
+	internal override string DisplayName() => displayName;
 	internal override string Description() => description;
 	internal override string WorkingDirectory() => workingDirectory;
 	internal override string Arguments() => arguments;
