@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using Timer=System.Timers.Timer;
 // ReSharper disable PossibleUnintendedReferenceComparison
 // ReSharper disable StaticFieldInitializersReferesToNonStaticField

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.ComponentModel;
-using System.Threading;
 
 /// <summary>
 /// Encapsule une valeur gérant ses dépendances ainsi que tous les événements requis pour le binding WPF

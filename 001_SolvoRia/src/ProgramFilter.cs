@@ -39,11 +39,11 @@ internal static class ProgramFilter
 
     private static ObservableValue<WildcardPattern> CreateFilter()
     {
-        var filter = new ObservableValue<WildcardPattern>();
+        var observable = new ObservableValue<WildcardPattern>();
 
-        filter.Initialise(CreatePattern, new BindingList {SolvoRia.MainWindow.Instance.Value.searchText});
+        observable.Initialise(CreatePattern, new BindingList {SolvoRia.MainWindow.Instance.Value.searchText});
 
-        return filter;
+        return observable;
     }
 
     private static WildcardPattern CreatePattern()
